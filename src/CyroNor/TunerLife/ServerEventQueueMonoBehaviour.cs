@@ -1,0 +1,59 @@
+using CyroNor;
+using CyroNor.TunerLife.Net.Server;
+using System.Collections.Generic;
+using System;
+
+namespace CyroNor.TunerLife
+{
+	/// <summary>
+	/// Lets server callbacks, which may arrive off the main thread, be deferred and run later from
+	/// a MonoBehaviour update.
+	/// </summary>
+	public class ServerEventQueueMonoBehaviour : UnityEngine.MonoBehaviour
+	{
+		protected Queue<EventQueueElement> mEventQueue = new Queue<EventQueueElement>();
+		
+		
+		/// <summary>
+		/// The returned listener only enqueues; nothing runs until ProcessEventQueue is called.
+		/// </summary>
+		protected ServerEventHandler CreateQueuedListener(Action<DataEventArgs> handler)
+		{
+			ServerEventHandler result = delegate(DataEventArgs e) {
+				this.mEventQueue.Enqueue(new EventQueueElement(handler, e));
+			};
+			return result;
+		}
+		
+		protected void ProcessEventQueue()
+		{
+			// Drains everything queued, including elements added by handlers while draining.
+			while(mEventQueue.Count > 0)
+			{
+				EventQueueElement curQueueElelement = mEventQueue.Dequeue();
+				try
+				{
+					// Any exception from a handler is swallowed so the rest of the queue still
+					// runs.
+					curQueueElelement.handler.DynamicInvoke(curQueueElelement.args);
+				}
+				catch(System.Exception)
+				{
+				}
+			}
+		}
+		
+		
+		protected sealed class EventQueueElement
+		{
+			public Action<DataEventArgs> handler;
+			public DataEventArgs args;
+			
+			public EventQueueElement(Action<DataEventArgs> handler, DataEventArgs args)
+			{
+				this.handler = handler;
+				this.args = args;
+			}
+		}
+	}
+}
