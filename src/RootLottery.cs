@@ -1,5 +1,4 @@
 using UnityEngine;
-using CyroNor.Test;
 
 public class RootLottery : MonoBehaviour {
 

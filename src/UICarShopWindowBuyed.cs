@@ -7,7 +7,6 @@ using CyroNor;
 using CyroNor.Social;
 using CyroNor.TunerLife;
 using CyroNor.TunerLife.Net;
-using CyroNor.TunerLife.Net.Req;
 
 /// <summary>
 /// Post-purchase dialog; on close it can post the purchase to the player's social network if the

@@ -1,6 +1,5 @@
 using CyroNor.TunerLife;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Shows a quest's description, its first reward and its tasks, with an optional countdown.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using CyroNor.Utils;
 using CyroNor.TunerLife;
-using Bumpkit;
 
 /// <summary>
 /// One part tile: stats, upgrade points, install state and a wear frame.

@@ -1,5 +1,5 @@
 using CyroNor;
-using CyroNor.TunerLife.Net.Server;
+using static CyroNor.TunerLife.Net.Server;
 using System.Collections.Generic;
 using System;
 

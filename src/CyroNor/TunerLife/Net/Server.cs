@@ -5,8 +5,6 @@ using CyroNor.Social;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using MiniJSON;
-using SocketIOClient;
 using System.Net.Sockets;
 using System.Linq;
 using System.Timers;

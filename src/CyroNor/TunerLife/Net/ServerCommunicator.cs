@@ -1,5 +1,4 @@
 using System;
-using Odnoklassniki;
 using CyroNor;
 using CyroNor.Snipe;
 using System.Timers;
