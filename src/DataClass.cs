@@ -2,6 +2,7 @@ using LitJson;
 using CyroNor;
 using System;
 using UnityEngine;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// Base for server messages, with reflection-driven population of public fields from an

@@ -4,6 +4,7 @@ using CyroNor.TunerLife;
 using System;
 using System.Collections;
 using UnityEngine;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// One garage backdrop: each instance serves a single sceneType and composes body, wheel and vinyl

@@ -45,7 +45,7 @@ public static void Load( string urlImage, UITexture uiTexture, bool resize = fal
 /// <summary>
 /// Does nothing when no ImageLoader is in the scene.
 /// </summary>
-public static void Load( string urlImage, System.Action<DataImage> callBack, UITexture uiTexture, bool resize ) {
+public static void Load( string urlImage, System.Action<DataImage> callBack, UITexture uiTexture, bool resize = false ) {
 	if ( Instance != null )
 		Instance.LoadImage( urlImage, callBack, uiTexture, resize );
 }

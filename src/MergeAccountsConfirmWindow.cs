@@ -2,12 +2,12 @@ using UnityEngine;
 using CyroNor;
 using CyroNor.TunerLife;
 
-[RequireComponent(typeof(UIDialogWindow))]
+[RequireComponent(typeof(CyroNor.UIDialogWindow))]
 public class MergeAccountsConfirmWindow : MonoBehaviour
 {
     public static void Show()
     {
-        UIDialogWindow.Show("UI/_Panels/MergeAccountsConfirmWindow");
+        CyroNor.UIDialogWindow.Show("UI/_Panels/MergeAccountsConfirmWindow");
     }
 
     public static System.Action callback;
@@ -25,6 +25,6 @@ public class MergeAccountsConfirmWindow : MonoBehaviour
         }
         callback = null;
 
-        GetComponent<UIDialogWindow>().Hide();
+        GetComponent<CyroNor.UIDialogWindow>().Hide();
     }
 }

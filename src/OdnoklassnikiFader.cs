@@ -40,7 +40,7 @@ public class OdnoklassnikiFader : MonoBehaviour
 	{
 		if (SocialNetwork.Initialized)
 		{
-			if (!SocialNetwork.NetworkType.Equals(SocNetType.OK))
+			if (!SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI))
 			{
 				base.gameObject.SetActive(false);
 			}
@@ -53,7 +53,7 @@ public class OdnoklassnikiFader : MonoBehaviour
 
 	private void OnSocNetInitialized(CyroNor.DataEventArgs data)
 	{
-		if (!SocialNetwork.NetworkType.Equals(SocNetType.OK))
+		if (!SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI))
 		{
 			base.gameObject.SetActive(false);
 		}

@@ -6,7 +6,6 @@ using CyroNor.TunerLife;
 using CyroNor.Social;
 using CyroNor.Utils;
 
-using Odnoklassniki.Util;
 
 
 [RequireComponent(typeof(Camera))]
@@ -147,7 +146,7 @@ public class PhotoMagazineRoot : MonoBehaviour
 			mPostTitle = LocaleManager.GetString("PHOTO_MAGAZINE_POST_TITLE").Replace("%game_url%", game_url);
 			mPostText = LocaleManager.GetString("PHOTO_MAGAZINE_POST_TEXT").Replace("%game_url%", game_url);
 
-			if( SocialNetwork.NetworkType.Equals(NetworkType.VK) )
+			if( SocialNetwork.NetworkType.Equals(SocialNetworkType.VKONTAKTE) )
 			{
 				if( (SocialNetwork.Provider as VKProvider).AppPhotoAlbumID > 0 )
 				{
@@ -162,12 +161,12 @@ public class PhotoMagazineRoot : MonoBehaviour
 				}
 			}
 			else
-			if( SocialNetwork.NetworkType.Equals(NetworkType.FACEBOOK) )
+			if( SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK) )
 			{
 				(SocialNetwork.Provider as FacebookProvider).UploadImagesToAppAlbumAndWallPost(mImages.ToArray(), mPostText, mPostTitle, mPostText);
 			}
 			else
-			if( SocialNetwork.NetworkType.Equals(NetworkType.OK) )
+			if( SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI) )
 			{
 				(SocialNetwork.Provider as OdnoklassnikiProvider).UploadImagesToAppAlbumAndWallPost(mImages.ToArray(), mPostText, mPostTitle, mPostText);
 			}
@@ -179,7 +178,7 @@ public class PhotoMagazineRoot : MonoBehaviour
 
 	private void DestroyTextures()
 	{
-		if( SocialNetwork.NetworkType.Equals(NetworkType.OK) && Odnoklassniki.OKWidgets.HasActiveWidget() )
+		if( SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI) && Odnoklassniki.OKWidgets.HasActiveWidget() )
 		{
 			//В ОК пока идет перелогаривание под оффером, ждем и разрушаем картинки попозже
 			this.Invoke("DestroyTextures", 2.0f);

@@ -3,6 +3,7 @@ using System.Collections;
 using CyroNor;
 using CyroNor.TunerLife.Net;
 using CyroNor.Social;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// Static helpers that turn each player action into a named server request. Each ExpandoObject key

@@ -8,6 +8,7 @@ using CyroNor.TunerLife.Net;
 using CyroNor.Social;
 using CyroNor.Analytics;
 using CyroNor.Utils;
+using Debug = CyroNor.Debug;
 
 public class Response : ServerEventQueueMonoBehaviour
 {

@@ -63,7 +63,7 @@ public class UICarShopWindowBuyed : GameEvent
 
         // Posting is offered on every network except CUSTOM; the checkbox block is hidden
         // otherwise.
-        mCanPost = SocialNetwork.NetworkType.Equals(NetworkType.CUSTOM) == false;
+        mCanPost = SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API) == false;
 
         if (checkerBlock != null)
             checkerBlock.SetActive(mCanPost);
@@ -89,10 +89,10 @@ public class UICarShopWindowBuyed : GameEvent
         {
             string title = CyroNor.Utils.LocaleManager.GetString("CAR_BOUGHT_POST_TITLE");
             string message = CyroNor.Utils.LocaleManager.GetString("CAR_BOUGHT_POST_TEXT");
-            if (SocialNetwork.NetworkType.Equals(NetworkType.VK))
+            if (SocialNetwork.NetworkType.Equals(SocialNetworkType.VKONTAKTE))
                 message += "\n" + CyroNor.Utils.LocaleManager.GetString("URL_GAME_VK");
 
-            if (SocialNetwork.NetworkType.Equals(NetworkType.FB))
+            if (SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK))
             {
                 // Открытый граф
                 CyroNor.ExpandoObject args = new CyroNor.ExpandoObject();

@@ -5,6 +5,7 @@ using CyroNor.TunerLife;
 using CyroNor.Snipe;
 using CyroNor.Utils;
 using CyroNor.Social;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// Invite list of friends who don't play yet. Rows of 3 are shown through a small ring of pooled

@@ -38,7 +38,7 @@ public class UIFriendList : GameEvent
 		buttonFriendAdd.gameObject.SetActive(false);
 		buttonFriendAdd.transform.parent = transform;
 		
-		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.Standalone);
+		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
 		if(authPanel != null)
 		{
 			authPanel.SetActive(notHas);			
@@ -146,7 +146,7 @@ public class UIFriendList : GameEvent
 	}
 	private void OnGarageSceneChange(GarageSceneType garage_scene)
 	{
-		panel.gameObject.SetActive(garage_scene == GarageSceneType.Main || garage_scene == GarageSceneType.Launching || garage_scene == GarageSceneType.CarAngle || garage_scene == GarageSceneType.CarSide);
+		panel.gameObject.SetActive(garage_scene == GarageSceneType.Main || garage_scene == GarageSceneType.CarAngle || garage_scene == GarageSceneType.CarSide);
 	}
 
     private void UpdateList()
@@ -320,7 +320,7 @@ public class UIFriendList : GameEvent
 
 	public void Show()
 	{
-		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.Standalone);
+		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
 		authPanel.SetActive(notHas);			
 		rootFriends.parent.gameObject.SetActive(!notHas);		
 		
@@ -361,7 +361,7 @@ public class UIFriendList : GameEvent
 
 	public void InviteFriends()
 	{
-		if(CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.Facebook)
+		if(CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.FACEBOOK)
 		{
 			CyroNor.Social.SocialNetwork.ShowInviteWindow(CyroNor.Utils.LocaleManager.GetString("FRIENDS_INVITE_MESSAGE"));
 		}

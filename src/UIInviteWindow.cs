@@ -5,6 +5,7 @@ using CyroNor.TunerLife;
 using CyroNor.Snipe;
 using CyroNor.Utils;
 using CyroNor.Social;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// Friend invite window. It matches the other invite window, but without a progress bar, with its

@@ -7,6 +7,7 @@ using CyroNor.TunerLife;
 using CyroNor;
 using CyroNor.Social;
 using CyroNor.Utils;
+using Debug = CyroNor.Debug;
 
 public class UILogin : GameEvent
 {
@@ -310,7 +311,7 @@ public class UILogin : GameEvent
 		// Facebook params
 		userData["permissions"] = FACEBOOK_PERMISSIONS; // comma-separated permissions
 		
-		SocialNetwork.Init(SocType.FACEBOOK, userData);
+		SocialNetwork.Init(SocialNetworkType.FACEBOOK, userData);
 		Debug.Log("SocNet Init Called");
 	}
 	
@@ -333,7 +334,7 @@ public class UILogin : GameEvent
 		userData["app_id"] = VK_APP_ID; // unique application Id
 		userData["scope"] = VK_SCOPE; // comma-separated permissions
 		
-		SocialNetwork.Init(SocType.VKONTAKTE, userData);
+		SocialNetwork.Init(SocialNetworkType.VKONTAKTE, userData);
 		Debug.Log("SocNet Init Called");
 	}
 
@@ -345,7 +346,7 @@ public class UILogin : GameEvent
             panelUserData.alpha = 1.0f;
         }
 
-        SocialNetwork.Init(SocType.ODNOKLASSNIKI);
+        SocialNetwork.Init(SocialNetworkType.ODNOKLASSNIKI);
         Debug.Log("SocNet Init Called");
     }
 	
@@ -371,7 +372,7 @@ public class UILogin : GameEvent
 		SocialNetwork.InitializationFailedEvent += OnGCSocNetInitFailed;
 		
 		// initialize Unity Social through interface
-        SocialNetwork.Init(SocType.GAME_CENTER);
+        SocialNetwork.Init(SocialNetworkType.UNITY_SOCIAL_API);
 		Debug.Log("SocNet Init Called");
 		
 		// disable button to exclude repeated calls
@@ -453,11 +454,11 @@ public class UILogin : GameEvent
 		SocialNetwork.ProfilesEvent += OnSocNetPers;
 		SocialNetwork.RequestProfiles(SocialNetwork.ViewerID);
 
-        if (SocialNetwork.NetworkType.Equals(SocType.FACEBOOK))
+        if (SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK))
         {
             ((FacebookProvider)SocialNetwork.Provider).ApplicationNamespace = FB_APP_NAMESPACE;
         }
-        else if (SocialNetwork.NetworkType.Equals(SocType.ODNOKLASSNIKI) && ((OdnoklassnikiProvider)SocialNetwork.Provider).fader == null)
+        else if (SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI) && ((OdnoklassnikiProvider)SocialNetwork.Provider).fader == null)
         {
             ((OdnoklassnikiProvider)SocialNetwork.Provider).fader = OdnoklassnikiFader.Instance.gameObject;
         }
@@ -483,7 +484,7 @@ public class UILogin : GameEvent
 		
 		SetSocNetProfile(profile);
 		
-		if (!SocialNetwork.NetworkType.Equals(SocType.GAME_CENTER))
+		if (!SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API))
 		{
 			// start game with default network type
 			Play();

@@ -56,7 +56,7 @@ public class UILotteryWinWindow : GameEvent
 		labelPrice.text = lotteryWin.price;
 		// Wall posting is offered on every network except MAILRU; mCanPost also hides the share
 		// checkbox.
-		mCanPost = !CyroNor.Social.SocialNetwork.NetworkType.Equals(CyroNor.Social.SocialNetwork.MAILRU);
+		mCanPost = !CyroNor.Social.SocialNetwork.NetworkType.Equals(CyroNor.Social.SocialNetworkType.MAILRU);
 		if(checkerBlock != null)
 		{
 			checkerBlock.SetActive(mCanPost);
@@ -104,7 +104,7 @@ public class UILotteryWinWindow : GameEvent
 					{
 						// OK reads the id from the "ogid" attribute, other networks from the node
 						// text.
-						if(CyroNor.Social.SocialNetwork.NetworkType.Equals(CyroNor.Social.SocialNetwork.OK))
+						if(CyroNor.Social.SocialNetwork.NetworkType.Equals(CyroNor.Social.SocialNetworkType.ODNOKLASSNIKI))
 						{
 							if(prize.type == "item")
 							{

@@ -3,6 +3,7 @@ using System.Collections;
 using CyroNor;
 using CyroNor.Utils;
 using CyroNor.TunerLife;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// StylingItem.Update compares items by state, so Vinyls items get no view events.

@@ -3,6 +3,7 @@ using System;
 using CyroNor;
 using CyroNor.Utils;
 using CyroNor.TunerLife;
+using Debug = CyroNor.Debug;
 
 /// <summary>
 /// Underhood screen: lists the current car's parts by group, a crash page with repair-all, and the

@@ -96,7 +96,7 @@ public class UIUserActionPanel : GameEvent
 		SetButton(buttonCallCops, true);
 		
 		int n;
-		for (n = 0; n < user.userInfo.garageDisabled.Length; n++)
+		for (n = 0; n < user.userInfo.garageDisabled.Count; n++)
 		{
 			switch (user.userInfo.garageDisabled[n])
 			{

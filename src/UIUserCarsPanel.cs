@@ -14,7 +14,7 @@ public class UIUserCarsPanel : GameEvent
 			case ClientEvent.SceneSetted:
 				GarageSceneType type = (GarageSceneType)(int)args[0]; 
 				// In a friend's garage or any other scene the panel slides out.
-				if (type == GarageSceneType.Garage && Player.curFriend == null) 
+				if (type == GarageSceneType.Main && Player.curFriend == null) 
 				{
 					Show();
 				}

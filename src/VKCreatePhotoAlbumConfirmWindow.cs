@@ -11,7 +11,7 @@ public class VKCreatePhotoAlbumConfirmWindow : MonoBehaviour
 	
 	public static void Show()
 	{
-		UIDialogWindow.Show("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", true);
+		CyroNor.UIDialogWindow.Show("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", true);
 	}
 	
 	public static void Show(System.Action callback)
@@ -64,7 +64,7 @@ public class VKCreatePhotoAlbumConfirmWindow : MonoBehaviour
 	public static void CheckNeedToCreateAlbum(System.Action clbk)
 	{
 		// On VK with no album yet, clbk waits until the album exists; otherwise it runs at once.
-		if(SocialNetwork.NetworkType.Equals(SocNetType.VKontakte) && ((VKProvider)SocialNetwork.Provider).AppPhotoAlbumID <= 0)
+		if(SocialNetwork.NetworkType.Equals(SocialNetworkType.VKONTAKTE) && ((VKProvider)SocialNetwork.Provider).AppPhotoAlbumID <= 0)
 		{
 			callback = clbk;
 			DoCreateAlbum();

@@ -243,15 +243,6 @@ public enum ClientEvent
 
 ///////////
 
-    public enum StylingState
-    {
-        Disks,
-        Paints,
-        Vinyls,
-    }
-
-///////////
-
     public enum AnchorType
     {
         Center,

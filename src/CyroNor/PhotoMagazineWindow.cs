@@ -26,7 +26,7 @@ namespace CyroNor
 		public void OnButtonShareClick()
 		{
 			// Without a real network the user is sent to sign in instead of sharing.
-			if(SocialNetwork.NetworkType.Equals(NetworkType.DUMMY))
+			if(SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API))
 			{
 				Hide();
 				SocialAuthNeededWindow.Show();

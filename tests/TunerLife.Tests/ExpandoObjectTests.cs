@@ -3,6 +3,8 @@ using System.Collections;
 using CyroNor;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TunerLife.Tests
 {
 	public class ExpandoObjectTests

@@ -49,7 +49,7 @@ namespace CyroNor.Social
 		private DataCallback mCreatePhotoAlbumCallback;
 		private DataCallback mUpdateAppAlbumUploadURLCallback;
 
-		public VKProvider() : base(NetworkType.VK)
+		public VKProvider() : base(SocialNetworkType.VKONTAKTE)
 		{
 		}
 
@@ -311,9 +311,9 @@ namespace CyroNor.Social
 			Request("apps.sendRequest", parameters, OnUserInvite);
 		}
 
-		public void Invite(string message, string[] user_ids)
+		public override void ShowInviteWindow(string message = "")
 		{
-			if(user_ids != null && user_ids.Length > 0)
+			if(mInitialized)
 			{
 				// This VKScript is sent through execute. Its response is an array with one entry
 				// per request, and only the first entry is checked in OnUsersInvite.
@@ -335,6 +335,11 @@ namespace CyroNor.Social
 
 				mVK.Call(req);
 			}
+		}
+
+		// The VK plug-in has no payment window.
+		public override void ShowPaymentWindow(float price = 0, string id = "", string name = "")
+		{
 		}
 
 		public void SendUserRequest(string user_id, string title, string text, string request_key = "")

@@ -540,7 +540,7 @@ namespace CyroNor.TunerLife
 				btnScreenshot.isEnabled = false;
 			}
 			
-			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.Emulator))
+			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API))
 			{
 				SocialAuthNeededWindow.Show();
 			}
@@ -576,15 +576,15 @@ namespace CyroNor.TunerLife
 			texture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
 			texture.Apply(false);
 
-			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.VKontakte))
+			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.VKONTAKTE))
 			{
 				(SocialNetwork.Provider as VKProvider).UploadImageToAppAlbumAndWallPost(texture, post_text, post_title, post_text, null);
 			}
-			else if (SocialNetwork.NetworkType.Equals(SocialNetworkType.Facebook))
+			else if (SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK))
 			{
 				(SocialNetwork.Provider as FacebookProvider).UploadImageToAppAlbumAndWallPost(texture, post_text, post_title, post_text, null);
 			}
-			else if (SocialNetwork.NetworkType.Equals(SocialNetworkType.Odnoklassniki))
+			else if (SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI))
 			{
 				(SocialNetwork.Provider as OdnoklassnikiProvider).UploadImageToAppAlbumAndWallPost(texture, post_text, post_title, post_text, null);
 			}
@@ -600,7 +600,7 @@ namespace CyroNor.TunerLife
 		/// </summary>
 		private void DestroyTexture(Texture texture)
 		{
-			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.Odnoklassniki) && Odnoklassniki.OKWidgets.HasActiveWidget())
+			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI) && Odnoklassniki.OKWidgets.HasActiveWidget())
 			{
 				Invoke("DestroyTexture", 2f);
 				return;

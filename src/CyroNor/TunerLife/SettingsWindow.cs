@@ -79,7 +79,7 @@ namespace CyroNor.TunerLife
 			GameEventDispatcher.GameEvent(ClientEvent.FaderShow);
 			
 			// Own and None both count as not logged in to a social network.
-			bool logged_in = !SocialNetwork.NetworkType.Equals(SocNetType.None) && !SocialNetwork.NetworkType.Equals(SocNetType.Own);
+			bool logged_in = !SocialNetwork.NetworkType.Equals(SocialNetworkType.NONE) && !SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API);
 			
 			if(panelUser != null)
 			{
@@ -93,17 +93,17 @@ namespace CyroNor.TunerLife
 
 			if(iconVK != null)
 			{
-				iconVK.SetActive(SocialNetwork.NetworkType.Equals(SocNetType.VKontakte));
+				iconVK.SetActive(SocialNetwork.NetworkType.Equals(SocialNetworkType.VKONTAKTE));
 			}
 			
 			if(iconFB != null)
 			{
-				iconFB.SetActive(SocialNetwork.NetworkType.Equals(SocNetType.Facebook));
+				iconFB.SetActive(SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK));
 			}
 			
 			if(iconOD != null)
 			{
-				iconOD.SetActive(SocialNetwork.NetworkType.Equals(SocNetType.Odnoklassniki));
+				iconOD.SetActive(SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI));
 			}
 		
 			if(SocialNetwork.ViewerProfile != null)

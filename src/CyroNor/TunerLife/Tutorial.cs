@@ -349,7 +349,7 @@ namespace CyroNor.TunerLife
 				
 				// The own-garage tutorial starts only without a visited friend and once a car is
 				// owned.
-				if (scene == GarageSceneType.Default && Player.curFriend == null && Global.Server.Pers.HasCar)
+				if (scene == GarageSceneType.Main && Player.curFriend == null && Global.Server.Pers.HasCar)
 				{
 					Show(STAGE_GARAGE);
 				}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using CyroNor;
 using CyroNor.Social;
+using CyroNor.Utils;
 
 namespace CyroNor.TunerLife
 {

@@ -1,0 +1,306 @@
+// Stand-in for the game server's logic: players kept in memory, the shop catalogue and a new player's start from data/game.json, and a method per command.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace TunerLifeServer
+{
+	/// <summary>One connection (common, chat or race) and the player logged in on it.</summary>
+	public class Session
+	{
+		public readonly Action<string> Send;
+		public JsonObject Player;
+
+		public Session(Action<string> send)
+		{
+			Send = send;
+		}
+	}
+
+	public class Game
+	{
+		public int HttpPort;
+		public int TcpPort;
+		public int WsPort;
+
+		/// <summary>Fills the reply and returns its errorCode.</summary>
+		private delegate string Command(Session session, JsonObject request, JsonObject reply);
+
+		private readonly JsonObject mData;
+		private readonly Dictionary<string, Command> mCommands;
+		private readonly List<JsonObject> mPlayers = new List<JsonObject>();
+		private int mNextID = 1;
+
+		public Game(string data_dir)
+		{
+			mData = JsonNode.Parse(File.ReadAllText(Path.Combine(data_dir, "game.json"))).AsObject();
+			mCommands = new Dictionary<string, Command>
+			{
+				{ "user.register", Register },
+				{ "user.login", Login },
+				{ "user.logout", Logout },
+				{ "common/user.logout", Logout },
+				{ "user.ping", Ping },
+				{ "user.info", Info },
+				{ "user.setInfo", SetInfo },
+				{ "shop.get", ShopGet },
+				// The commands of the later jobs go here.
+			};
+		}
+
+		public void Handle(Session session, string json)
+		{
+			JsonObject request = JsonNode.Parse(json).AsObject();
+			string type = Str(request["type"]);
+			JsonObject reply = new JsonObject { ["type"] = type, ["errorCode"] = "ok" };
+			Command command;
+			lock (this)
+			{
+				reply["errorCode"] = mCommands.TryGetValue(type, out command) ? command(session, request, reply) : "unknownCommand";
+			}
+			// The client measures its lag from the time it sent.
+			if (request["_clientTime"] != null)
+				reply["_clientTime"] = request["_clientTime"].DeepClone();
+
+			Console.WriteLine("snipe " + type + " -> " + reply["errorCode"]);
+			session.Send(reply.ToJsonString());
+		}
+
+		//-----------------------------------------------------
+		// Accounts
+		//-----------------------------------------------------
+		private string Register(Session session, JsonObject request, JsonObject reply)
+		{
+			string name = Str(request["name"]);
+			string network_type = Str(request["networktype"]);
+			string network_id = Str(request["networkid"]);
+			if (FindPlayer("name", name) != null)
+				return "userExists";
+			if (network_id != string.Empty && FindByNetwork(network_type, network_id) != null)
+				return "networkidExists";
+
+			JsonObject player = mData["newPlayer"].DeepClone().AsObject();
+			player["id"] = mNextID++;
+			player["name"] = name;
+			player["password"] = Str(request["password"]);
+			player["gender"] = Int(request["gender"]);
+			player["networktype"] = network_type;
+			player["networkid"] = network_id;
+			player["loginCount"] = 0;
+
+			JsonObject start = mData["start"].AsObject();
+			JsonObject car = NewCar(ShopItem(Int(start["car"])));
+			foreach (JsonNode item_id in start["items"].AsArray())
+				car["items"].AsArray().Add(NewItem(ShopItem(Int(item_id))));
+			player["cars"] = new JsonArray(car);
+			player["currentCarID"] = car["id"].DeepClone();
+
+			mPlayers.Add(player);
+			reply["id"] = player["id"].DeepClone();
+			return "ok";
+		}
+
+		/// <summary>
+		/// The common connection logs in by name, or as "$NT$" with loginNetworkID; the chat and race
+		/// connections log in by the id the first login gave.
+		/// </summary>
+		private string Login(Session session, JsonObject request, JsonObject reply)
+		{
+			bool common = request["name"] != null;
+			string name = Str(request["name"]);
+			JsonObject player;
+			if (!common)
+				player = FindPlayer("id", Str(request["id"]));
+			else if (name.Length > 1 && name.StartsWith("$") && name.EndsWith("$"))
+				player = FindByNetwork(name.Trim('$'), Str(request["loginNetworkID"]));
+			else
+				player = FindPlayer("name", name);
+
+			if (player == null)
+				return "userNotFound";
+			if (Str(player["password"]) != Str(request["password"]))
+				return "wrongPassword";
+
+			session.Player = player;
+			if (!common)
+				return "ok";
+
+			player["loginCount"] = Int(player["loginCount"]) + 1;
+			if (request["info"] != null)
+				player["info"] = request["info"].DeepClone();
+			foreach (string key in new[] { "id", "name", "loginCount", "tutorialStage", "settingsVideo", "settingsSound", "settingsMusic", "isMuted", "hasPayed" })
+				reply[key] = player[key] == null ? null : player[key].DeepClone();
+			reply["chatHost"] = "127.0.0.1";
+			reply["chatPort"] = TcpPort;
+			return "ok";
+		}
+
+		private string Logout(Session session, JsonObject request, JsonObject reply)
+		{
+			session.Player = null;
+			return "ok";
+		}
+
+		private string Ping(Session session, JsonObject request, JsonObject reply)
+		{
+			return "ok";
+		}
+
+		/// <summary>A player by id, by network id and type, or else the session's own; then all their state but the password, and their current car's figures.</summary>
+		private string Info(Session session, JsonObject request, JsonObject reply)
+		{
+			JsonObject player;
+			if (request["id"] != null)
+				player = FindPlayer("id", Str(request["id"]));
+			else if (request["networkid"] != null)
+				player = FindByNetwork(Str(request["networktype"]), Str(request["networkid"]));
+			else if (session.Player != null)
+				player = session.Player;
+			else
+				return "notLoggedIn";
+
+			if (player == null)
+			{
+				reply["networkid"] = request["networkid"] == null ? null : request["networkid"].DeepClone();
+				reply["networktype"] = request["networktype"] == null ? null : request["networktype"].DeepClone();
+				return "noSuchUser";
+			}
+
+			foreach (KeyValuePair<string, JsonNode> field in player)
+			{
+				if (field.Key != "password")
+					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
+			}
+			reply["infoUID"] = player["id"].DeepClone();
+			reply["level"] = Level(Int(player["reputation"]));
+
+			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
+			if (car != null)
+			{
+				// Installed parts add their power, moment and mass to the car's own.
+				JsonArray items = car["items"].AsArray();
+				double power = Num(car["enginePower"]) + items.Sum(i => Num(i["attrs"]["enginePower"]));
+				double moment = Num(car["engineMoment"]) + items.Sum(i => Num(i["attrs"]["engineMoment"]));
+				reply["carID"] = car["modelID"].DeepClone();
+				reply["carName"] = car["name"].DeepClone();
+				reply["carPower"] = Float(power);
+				reply["carMoment"] = Float(moment);
+				reply["carMass"] = Int(car["mass"]) + items.Sum(i => Int(i["attrs"]["mass"]));
+				reply["carMaxSpeed"] = car["maxSpeed"].DeepClone();
+				reply["carColorID"] = car["colorID"].DeepClone();
+				reply["carDiskID"] = car["diskID"].DeepClone();
+				reply["carVinylID"] = car["vinylID"].DeepClone();
+				reply["carVinylSet"] = car["vinylSet"].DeepClone();
+				reply["carRating"] = (int)Math.Round(power);
+				reply["carMaxRating"] = ShopItem(Int(car["itemid"]))["maxRating"].DeepClone();
+				reply["carItems"] = items.DeepClone();
+			}
+			return "ok";
+		}
+
+		private string SetInfo(Session session, JsonObject request, JsonObject reply)
+		{
+			if (session.Player == null)
+				return "notLoggedIn";
+			session.Player["info"] = request["data"] == null ? null : request["data"].DeepClone();
+			return "ok";
+		}
+
+		//-----------------------------------------------------
+		// Shop
+		//-----------------------------------------------------
+		/// <summary>Without a group the groups; with one, its items from offset on.</summary>
+		private string ShopGet(Session session, JsonObject request, JsonObject reply)
+		{
+			int group = Int(request["groupID"]);
+			if (group == 0)
+			{
+				reply["itemGroups"] = mData["groups"].DeepClone();
+				return "ok";
+			}
+			reply["groupID"] = group;
+			reply["shopItems"] = new JsonArray(mData["items"].AsArray().Where(i => Int(i["groupID"]) == group)
+				.Skip(Int(request["offset"])).Select(i => i.DeepClone()).ToArray());
+			return "ok";
+		}
+
+		private JsonObject ShopItem(int id)
+		{
+			return mData["items"].AsArray().Select(i => i.AsObject()).First(i => Int(i["id"]) == id);
+		}
+
+		/// <summary>A player's car made from a shop car: its model's figures, no parts yet.</summary>
+		private JsonObject NewCar(JsonObject shop_car)
+		{
+			JsonObject attrs = shop_car["attrs"].AsObject();
+			return new JsonObject
+			{
+				["id"] = mNextID++, ["itemid"] = shop_car["id"].DeepClone(), ["modelID"] = attrs["carID"].DeepClone(),
+				["name"] = shop_car["name"].DeepClone(), ["mass"] = shop_car["mass"].DeepClone(),
+				["enginePower"] = shop_car["enginePower"].DeepClone(), ["engineMoment"] = shop_car["engineMoment"].DeepClone(),
+				["maxSpeed"] = shop_car["maxSpeed"].DeepClone(), ["modelMaxSpeed"] = shop_car["maxSpeed"].DeepClone(),
+				["priceRU"] = attrs["priceRU"].DeepClone(), ["priceEU"] = attrs["priceEU"].DeepClone(),
+				["colorID"] = attrs["colorID"].DeepClone(), ["diskID"] = 0, ["vinylID"] = 0, ["hasVinyl"] = false, ["vinylSet"] = false,
+				["items"] = new JsonArray(),
+			};
+		}
+
+		/// <summary>A part installed on a player's car, made from a shop part: new, fully whole.</summary>
+		private JsonObject NewItem(JsonObject shop_part)
+		{
+			JsonObject item = new JsonObject { ["id"] = mNextID++, ["itemid"] = shop_part["id"].DeepClone() };
+			foreach (string key in new[] { "name", "stringID", "typeID", "slotID", "groupID", "grade", "isBreakable", "attrs" })
+				item[key] = shop_part[key] == null ? null : shop_part[key].DeepClone();
+			item["life"] = 100;
+			item["lvl"] = 1;
+			item["exp"] = 0;
+			item["mexp"] = 100;
+			item["timeLeft"] = 0;
+			item["repairPrice"] = 0;
+			return item;
+		}
+
+		//-----------------------------------------------------
+		// Helpers
+		//-----------------------------------------------------
+		private JsonObject FindPlayer(string key, string value)
+		{
+			return mPlayers.FirstOrDefault(p => Str(p[key]) == value);
+		}
+
+		private JsonObject FindByNetwork(string network_type, string network_id)
+		{
+			return mPlayers.FirstOrDefault(p => Str(p["networktype"]) == network_type && Str(p["networkid"]) == network_id);
+		}
+
+		/// <summary>The level is the count of level thresholds the reputation has reached.</summary>
+		private int Level(int reputation)
+		{
+			return mData["levels"].AsArray().Count(threshold => Int(threshold) <= reputation);
+		}
+
+		private static string Str(JsonNode node)
+		{
+			return node == null ? string.Empty : node.ToString();
+		}
+
+		private static int Int(JsonNode node)
+		{
+			return (int)Num(node);
+		}
+
+		private static double Num(JsonNode node)
+		{
+			return node == null ? 0 : double.Parse(node.ToString(), CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>A fraction is written with its decimal point (30.0), as the client casts such fields to float.</summary>
+		private static JsonNode Float(double value)
+		{
+			return JsonNode.Parse(value.ToString("0.0##", CultureInfo.InvariantCulture));
+		}
+	}
+}

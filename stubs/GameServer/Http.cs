@@ -1,0 +1,135 @@
+// Stand-in for the web hosts the game loads from (CDN, resource and upload servers): plain HTTP/1.1, also as the http_proxy, so any host's URL is served by its path.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+
+namespace TunerLifeServer
+{
+	public class Http
+	{
+		private readonly Game mGame;
+		private readonly string mRoot;
+		private readonly Dictionary<string, byte[]> mUploads = new Dictionary<string, byte[]>();
+
+		public Http(Game game, string root)
+		{
+			mGame = game;
+			mRoot = root;
+		}
+
+		/// <summary>Answers the requests of one connection until the peer closes it.</summary>
+		public void Serve(TcpClient client)
+		{
+			NetworkStream stream = client.GetStream();
+			string head;
+			while ((head = ReadHead(stream)) != null)
+			{
+				string[] lines = head.Split("\r\n");
+				string[] start = lines[0].Split(' ');
+				int length = 0;
+				string content_type = string.Empty;
+				foreach (string line in lines)
+				{
+					int colon = line.IndexOf(':');
+					string name = colon > 0 ? line.Substring(0, colon).Trim().ToLowerInvariant() : string.Empty;
+					if (name == "content-length")
+						length = int.Parse(line.Substring(colon + 1).Trim());
+					else if (name == "content-type")
+						content_type = line.Substring(colon + 1).Trim();
+				}
+				byte[] body = new byte[length];
+				stream.ReadExactly(body, 0, length);
+
+				// Proxy form ("GET http://cdn.example/tl2/x.txt?v=1") and origin form ("GET /tl2/x.txt") give the same path.
+				string path = Uri.UnescapeDataString(new Uri(new Uri("http://localhost"), start[1]).AbsolutePath);
+				int status = 200;
+				byte[] content;
+				if (start[0] == "POST")
+				{
+					lock (mUploads)
+						mUploads[path] = FilePart(body, content_type);
+					content = Encoding.UTF8.GetBytes("ok");
+				}
+				else
+				{
+					content = Get(path);
+					if (content == null)
+					{
+						status = 404;
+						content = Encoding.UTF8.GetBytes("not found: " + path);
+					}
+				}
+				Console.WriteLine("http " + start[0] + " " + start[1] + " -> " + status);
+
+				string reply = "HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: " + ContentType(path) +
+					"\r\nContent-Length: " + content.Length + "\r\n\r\n";
+				stream.Write(Encoding.ASCII.GetBytes(reply));
+				stream.Write(content);
+			}
+		}
+
+		/// <summary>An upload made here, else the data folder's file (ports filled into text), else the blank image for an image path.</summary>
+		private byte[] Get(string path)
+		{
+			lock (mUploads)
+			{
+				if (mUploads.ContainsKey(path))
+					return mUploads[path];
+			}
+
+			string file = Path.Combine(mRoot, path.TrimStart('/'));
+			string ext = Path.GetExtension(path).ToLowerInvariant();
+			if (File.Exists(file))
+			{
+				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
+					return File.ReadAllBytes(file);
+				string text = File.ReadAllText(file).Replace("%HTTP_PORT%", mGame.HttpPort.ToString()).Replace("%TCP_PORT%", mGame.TcpPort.ToString());
+				return Encoding.UTF8.GetBytes(text);
+			}
+			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
+				return File.ReadAllBytes(Path.Combine(mRoot, "blank.png"));
+			return null;
+		}
+
+		private static string ContentType(string path)
+		{
+			string ext = Path.GetExtension(path).ToLowerInvariant();
+			if (ext == ".png")
+				return "image/png";
+			if (ext == ".jpg" || ext == ".jpeg")
+				return "image/jpeg";
+			return "text/plain; charset=utf-8";
+		}
+
+		/// <summary>The first file of a multipart form (what WWWForm.AddBinaryData posts), or the whole body.</summary>
+		private static byte[] FilePart(byte[] body, string content_type)
+		{
+			int at = content_type.IndexOf("boundary=");
+			if (at < 0)
+				return body;
+			byte[] boundary = Encoding.ASCII.GetBytes("\r\n--" + content_type.Substring(at + 9).Trim('"'));
+			int start = body.AsSpan().IndexOf("\r\n\r\n"u8);
+			if (start < 0)
+				return body;
+			start += 4;
+			int end = body.AsSpan(start).IndexOf(boundary);
+			return body.AsSpan(start, end < 0 ? body.Length - start : end).ToArray();
+		}
+
+		/// <summary>Reads the request line and headers up to the blank line; null when the peer has closed.</summary>
+		public static string ReadHead(Stream stream)
+		{
+			StringBuilder head = new StringBuilder();
+			while (head.Length < 4 || head.ToString(head.Length - 4, 4) != "\r\n\r\n")
+			{
+				int b = stream.ReadByte();
+				if (b < 0)
+					return null;
+				head.Append((char)b);
+			}
+			return head.ToString(0, head.Length - 4);
+		}
+	}
+}

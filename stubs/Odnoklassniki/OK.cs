@@ -1,0 +1,101 @@
+// Stand-in for the Odnoklassniki Unity SDK's OK class.
+using System;
+using System.Collections.Generic;
+
+namespace Odnoklassniki
+{
+	/// <summary>
+	/// Signs in the local player. A request to OK's servers gets an empty list, and the dialogs
+	/// (publish, invite, suggest) cannot open: they answer with an error and close at once.
+	/// </summary>
+	public static class OK
+	{
+		private static string sUserId; // the signed-in user, null while signed out
+
+		public static bool IsLoggedIn
+		{
+			get { return sUserId != null; }
+		}
+
+		public static void Init(Action<bool> callback)
+		{
+			callback(true);
+		}
+
+		public static void Auth(Action<bool> callback)
+		{
+			LocalPlayer player = LocalPlayer.Read();
+			sUserId = (player != null ? player.id : null);
+			callback(IsLoggedIn);
+		}
+
+		public static void Logout()
+		{
+			sUserId = null;
+		}
+
+		public static void GetCurrentUser(Action<OKUserInfo> callback)
+		{
+			OKUserInfo[] users = Users(new string[] { sUserId });
+			callback(users.Length > 0 ? users[0] : null);
+		}
+
+		/// <summary>
+		/// Only the signed-in local player's profile is known here; other ids are left out.
+		/// </summary>
+		public static void GetInfo(OKGetInfoCallback callback, string[] uids, string[] fields)
+		{
+			callback(Users(uids));
+		}
+
+		public static void API(string method, Action<HTTP.Response> callback)
+		{
+			callback(new HTTP.Response());
+		}
+
+		public static void GetAppUsers(Action<string[]> callback)
+		{
+			callback(new string[0]);
+		}
+
+		public static void OpenPublishDialog(Action<HTTP.Response> callback, Action onClosed, List<OKMedia> media)
+		{
+			DialogNotAvailable(callback, onClosed);
+		}
+
+		public static void OpenInviteDialog(Action<HTTP.Response> callback, Action onClosed, string text, params string[] uids)
+		{
+			DialogNotAvailable(callback, onClosed);
+		}
+
+		public static void OpenSuggestDialog(Action<HTTP.Response> callback, Action onClosed, string text, params string[] uids)
+		{
+			DialogNotAvailable(callback, onClosed);
+		}
+
+		private static void DialogNotAvailable(Action<HTTP.Response> callback, Action onClosed)
+		{
+			HTTP.Response response = new HTTP.Response();
+			response.Error = "Odnoklassniki is not available";
+			callback(response);
+			if (onClosed != null) onClosed();
+		}
+
+		private static OKUserInfo[] Users(string[] uids)
+		{
+			List<OKUserInfo> users = new List<OKUserInfo>();
+			LocalPlayer player = LocalPlayer.Read();
+			if (IsLoggedIn && player != null && player.id == sUserId && Array.IndexOf(uids, player.id) >= 0)
+			{
+				OKUserInfo info = new OKUserInfo();
+				info.uid = player.id;
+				info.firstName = player.first_name;
+				info.lastName = player.last_name;
+				info.gender = player.gender;
+				info.online = "mobile";
+				users.Add(info);
+			}
+			return users.ToArray();
+		}
+	}
+}

@@ -1,0 +1,205 @@
+// Stand-in for the Unity player's frame loop (the engine's native side): one call runs one frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public static class EngineLoop
+	{
+		internal static readonly List<GameObject> objects = new List<GameObject>();
+		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		internal static readonly List<Invocation> invokes = new List<Invocation>();
+		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+
+		// One frame: Start of new scripts, FixedUpdate, Update, Invoke timers, coroutines, LateUpdate,
+		// end-of-frame coroutines, then the objects destroyed during the frame go.
+		public static void RunFrame(float deltaTime = 1f / 60f)
+		{
+			Time.Advance(deltaTime);
+			SceneManager.LoadPending();
+			foreach (MonoBehaviour b in Live())
+			{
+				if (!b.started && b.isActiveAndEnabled)
+				{
+					b.started = true;
+					Messages.Call(b, "Start");
+				}
+			}
+			Send("FixedUpdate");
+			ResumeCoroutines(FramePhase.Fixed);
+			Send("Update");
+			foreach (Invocation i in invokes.ToArray())
+			{
+				if (i.owner.destroyed)
+				{
+					invokes.Remove(i);
+				}
+				else if (Time.time >= i.time && invokes.Remove(i))
+				{
+					Messages.Call(i.owner, i.methodName);
+				}
+			}
+			ResumeCoroutines(FramePhase.Update);
+			Send("LateUpdate");
+			ResumeCoroutines(FramePhase.EndOfFrame);
+			foreach (KeyValuePair<Object, float> pending in pendingDestroy.ToArray())
+			{
+				if (pending.Value <= Time.time)
+				{
+					pendingDestroy.Remove(pending);
+					DestroyNow(pending.Key);
+				}
+			}
+		}
+
+		// A prefab for the host to build: a tree outside the scene (its scripts get no messages, Find does not
+		// see it, a scene load keeps it) that Instantiate copies into the scene.
+		public static GameObject CreatePrefab(string name)
+		{
+			GameObject prefab = new GameObject(name);
+			prefab.isPrefab = true;
+			return prefab;
+		}
+
+		// Sends OnApplicationQuit to the scripts and saves PlayerPrefs, as the player does on quit.
+		public static void Quit()
+		{
+			foreach (MonoBehaviour b in Live())
+			{
+				Messages.Call(b, "OnApplicationQuit");
+			}
+			PlayerPrefs.Save();
+		}
+
+		// Destroys every object and clears time, scene and timers (for tests).
+		public static void Reset()
+		{
+			foreach (GameObject go in objects.ToArray())
+			{
+				if (go.transform.parent == null)
+				{
+					DestroyNow(go);
+				}
+			}
+			objects.Clear();
+			coroutines.Clear();
+			invokes.Clear();
+			pendingDestroy.Clear();
+			Time.Reset();
+			SceneManager.Reset();
+			PlayerPrefs.Reload();
+			Social.Active = null;
+			Purchasing.StandardPurchasingModule.TestApprovePurchases(false);
+		}
+
+		static void Send(string message)
+		{
+			foreach (MonoBehaviour b in Live())
+			{
+				if (b.started && b.isActiveAndEnabled)
+				{
+					Messages.Call(b, message);
+				}
+			}
+		}
+
+		static List<MonoBehaviour> Live()
+		{
+			return AllObjects(typeof(MonoBehaviour), false).Cast<MonoBehaviour>().ToList();
+		}
+
+		static void ResumeCoroutines(FramePhase phase)
+		{
+			foreach (Coroutine c in coroutines.ToArray())
+			{
+				if (c.Ready(phase))
+				{
+					c.Run(phase);
+				}
+			}
+		}
+
+		internal static IEnumerable<Object> AllObjects(Type type, bool includeInactive)
+		{
+			foreach (GameObject go in objects.ToArray())
+			{
+				if (go.destroyed || !includeInactive && !go.activeInHierarchy)
+				{
+					continue;
+				}
+				if (type.IsInstanceOfType(go))
+				{
+					yield return go;
+				}
+				foreach (Component c in go.components.ToArray())
+				{
+					if (!c.destroyed && type.IsInstanceOfType(c))
+					{
+						yield return c;
+					}
+				}
+			}
+		}
+
+		internal static void ScheduleDestroy(Object obj, float time)
+		{
+			pendingDestroy.Add(new KeyValuePair<Object, float>(obj, time));
+		}
+
+		// Destroys at once: OnDisable and OnDestroy of the scripts, then the object leaves the tree.
+		internal static void DestroyNow(Object obj)
+		{
+			if (obj.destroyed)
+			{
+				return;
+			}
+			if (obj is GameObject go)
+			{
+				if (go.activeInHierarchy)
+				{
+					go.Deactivate();
+				}
+				foreach (Transform child in go.transform.children.ToArray())
+				{
+					DestroyNow(child.gameObject);
+				}
+				foreach (Component c in go.components.ToArray())
+				{
+					DestroyComponent(c);
+				}
+				go.destroyed = true;
+				go.transform.parent = null;
+				objects.Remove(go);
+			}
+			else if (obj is Component c)
+			{
+				if (!(c is Transform))
+				{
+					c.Deactivated();
+					DestroyComponent(c);
+					c.gameObject.components.Remove(c);
+				}
+			}
+			else
+			{
+				obj.destroyed = true;
+			}
+		}
+
+		static void DestroyComponent(Component c)
+		{
+			if (c is MonoBehaviour b)
+			{
+				b.StopRoutines();
+				invokes.RemoveAll(i => i.owner == b);
+				if (b.awoken)
+				{
+					Messages.Call(b, "OnDestroy");
+				}
+			}
+			c.destroyed = true;
+		}
+	}
+}
