@@ -10,7 +10,7 @@ dotnet build -v q -nologo stubs/GameServer >/dev/null
 dotnet build -v q -nologo stubs/Player >/dev/null
 if ! (exec 3<>/dev/tcp/127.0.0.1/$TCP_PORT) 2>/dev/null; then
 	dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --http $HTTP_PORT --tcp $TCP_PORT --ws $WS_PORT --data stubs/GameServer/data > "${SERVER_LOG:-gameserver.log}" 2>&1 &
-	trap 'kill $! 2>/dev/null' EXIT
+	trap 'kill $! 2>/dev/null || true' EXIT
 	until (exec 3<>/dev/tcp/127.0.0.1/$TCP_PORT) 2>/dev/null; do sleep 0.2; done
 fi
 export http_proxy=http://127.0.0.1:$HTTP_PORT no_proxy=127.0.0.1,localhost

@@ -2,7 +2,6 @@
 // written), runs the frame loop, and reads typed lines as the player's taps.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -25,42 +24,34 @@ namespace TunerLife.Host
 			Console.SetOut(new TimedWriter(Console.Out));
 			new Thread(ReadTaps) { IsBackground = true }.Start();
 
-			SceneManager.sceneLoaded += OnSceneLoaded;
-			BuildStartScene();
+			LoadStartScene();
 
-			string tap = null;
+			string tap;
 			while (true)
 			{
 				EngineLoop.RunFrame();
 				Thread.Sleep(16);
-				if (tap == null && (DateTime.Now - sLastOutput).TotalSeconds >= SETTLE_SECONDS)
-				{
-					sTaps.TryTake(out tap);
-				}
-				if (tap != null && Deliver(tap))
+				if ((DateTime.Now - sLastOutput).TotalSeconds >= SETTLE_SECONDS && sTaps.TryTake(out tap))
 				{
 					if (tap == "quit")
 					{
 						break;
 					}
-					tap = null;
+					Deliver(tap);
 				}
 			}
 			EngineLoop.Quit();
 		}
 
-		// `<object name> <method> [argument]`, sent once the object is there; `quit` ends the game.
-		static bool Deliver(string tap)
+		// `<object name> <method> [argument]`, sent to the named active object.
+		static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0 || tap == "quit")
+			GameObject target = words.Length < 2 ? null : GameObject.Find(words[0]);
+			if (target == null)
 			{
-				return true;
-			}
-			GameObject target = GameObject.Find(words[0]);
-			if (target == null || words.Length < 2)
-			{
-				return false;
+				Console.WriteLine("> " + tap + ": no such object, or no method named");
+				return;
 			}
 			Console.WriteLine("> " + tap);
 			if (words.Length > 2)
@@ -71,7 +62,6 @@ namespace TunerLife.Host
 			{
 				target.SendMessage(words[1]);
 			}
-			return true;
 		}
 
 		static void ReadTaps()
@@ -84,9 +74,10 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check.
-		static void BuildStartScene()
+		// The first scene: the version check; the next ones are built as they load.
+		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
 			check.panelNewVersion = new GameObject("panelNewVersion");
@@ -108,6 +99,7 @@ namespace TunerLife.Host
 			app.AddComponent<Request>();
 			app.AddComponent<Response>();
 			app.AddComponent<global::Player>();
+			app.AddComponent<User>();
 			app.AddComponent<ShopModule>();
 			app.AddComponent<Wallet>();
 			app.AddComponent<ImageLoader>();

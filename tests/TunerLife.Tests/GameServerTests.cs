@@ -135,7 +135,7 @@ namespace TunerLife.Tests
 			throw new TimeoutException("no " + type + " reply");
 		}
 
-		private static string DataFolder()
+		internal static string DataFolder()
 		{
 			for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
 			{

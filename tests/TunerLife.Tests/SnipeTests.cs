@@ -137,24 +137,20 @@ namespace TunerLife.Tests
 		[Fact]
 		public void WebSocketCarriesTheLoginExchange()
 		{
-			TcpListener closed = Listen();
 			TcpListener free = Listen();
-			int closed_port = ((IPEndPoint)closed.LocalEndpoint).Port;
 			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			closed.Stop();
 			free.Stop();
 			HttpListener http = new HttpListener();
 			http.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			http.Start();
 			ServerCommunicator communicator = new ServerCommunicator();
-			communicator.Init("127.0.0.1", closed_port, "127.0.0.1", port);
+			communicator.Init("127.0.0.1", port, "127.0.0.1", port);
 			ManualResetEvent connected = new ManualResetEvent(false);
 			ManualResetEvent login_reply = new ManualResetEvent(false);
 			communicator.ConnectionSucceeded += delegate { connected.Set(); };
 			communicator.DataReceived += delegate { login_reply.Set(); };
 
-			// The socket fails; the fallback that ServerCommunicator's timer would start after 10 seconds, now.
-			communicator.Connect();
+			// As Server connects the chat and race when the common connection went over a web socket.
 			communicator.ConnectWebSocket();
 			Task<HttpListenerContext> context = http.GetContextAsync();
 			Assert.True(context.Wait(WAIT));

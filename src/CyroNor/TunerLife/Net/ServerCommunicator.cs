@@ -111,6 +111,14 @@ namespace CyroNor.TunerLife.Net
 				{
 					mConnectTimer.Stop();
 				}
+				else
+				{
+					// Not come from Connect, so the client's events are not joined yet.
+					mClient.ConnectionSucceeded += new SnipeClient.SnipeServerEventHandler(OnConnection);
+					mClient.ConnectionFailed += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+					mClient.ConnectionLost += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+					mClient.DataReceived += new SnipeClient.SnipeServerEventHandler(OnServerData);
+				}
 				
 				mClient.ConnectWebSocket(mWebSocketServerAddress, mWebSocketServerPort);
 			}
