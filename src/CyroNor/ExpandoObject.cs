@@ -27,11 +27,6 @@ namespace CyroNor
 			set { mMembers[name] = value; }
 		}
 
-		public int Count
-		{
-			get { return mMembers.Count; }
-		}
-
 		public bool HasMember(string name)
 		{
 			return mMembers.ContainsKey(name);
