@@ -13,6 +13,10 @@ namespace TunerLifeServer
 	{
 		public readonly Action<string> Send;
 		public JsonObject Player;
+		/// <summary>Logged in by name (the common connection), not by id (chat, race).</summary>
+		public bool Common;
+		/// <summary>calendar.events has gone out on this connection.</summary>
+		public bool CalendarSent;
 
 		public Session(Action<string> send)
 		{
@@ -20,7 +24,7 @@ namespace TunerLifeServer
 		}
 	}
 
-	public class Game
+	public partial class Game
 	{
 		public int HttpPort;
 		public int TcpPort;
@@ -32,6 +36,9 @@ namespace TunerLifeServer
 		private readonly JsonObject mData;
 		private readonly Dictionary<string, Command> mCommands;
 		private readonly List<JsonObject> mPlayers = new List<JsonObject>();
+		private readonly List<Session> mSessions = new List<Session>();
+		/// <summary>Pushes made while a command runs, sent after its reply.</summary>
+		private readonly List<KeyValuePair<Session, string>> mOutbox = new List<KeyValuePair<Session, string>>();
 		private int mNextID = 1;
 
 		public Game(string data_dir)
@@ -57,9 +64,14 @@ namespace TunerLifeServer
 			string type = Str(request["type"]);
 			JsonObject reply = new JsonObject { ["type"] = type, ["errorCode"] = "ok" };
 			Command command;
+			KeyValuePair<Session, string>[] pushes;
 			lock (this)
 			{
+				if (!mSessions.Contains(session))
+					mSessions.Add(session);
 				reply["errorCode"] = mCommands.TryGetValue(type, out command) ? command(session, request, reply) : "unknownCommand";
+				pushes = mOutbox.ToArray();
+				mOutbox.Clear();
 			}
 			// The client measures its lag from the time it sent.
 			if (request["_clientTime"] != null)
@@ -67,6 +79,32 @@ namespace TunerLifeServer
 
 			Console.WriteLine("snipe " + type + " -> " + reply["errorCode"]);
 			session.Send(reply.ToJsonString());
+			foreach (KeyValuePair<Session, string> push in pushes)
+				push.Key.Send(push.Value);
+		}
+
+		/// <summary>The connection has closed: its player is no longer online on it.</summary>
+		public void Disconnect(Session session)
+		{
+			lock (this)
+				mSessions.Remove(session);
+		}
+
+		/// <summary>A server message to a player's common connections, sent after the current reply; false when the player isn't connected.</summary>
+		private bool Push(JsonObject player, string type, JsonObject message)
+		{
+			List<Session> sessions = mSessions.Where(s => s.Common && s.Player == player).ToList();
+			foreach (Session session in sessions)
+				Push(session, type, message);
+			return sessions.Count > 0;
+		}
+
+		private void Push(Session session, string type, JsonObject message)
+		{
+			message["type"] = type;
+			message["errorCode"] = "ok";
+			Console.WriteLine("snipe push " + type + " to " + Str(session.Player["name"]));
+			mOutbox.Add(new KeyValuePair<Session, string>(session, message.ToJsonString()));
 		}
 
 		//-----------------------------------------------------
@@ -125,6 +163,7 @@ namespace TunerLifeServer
 				return "wrongPassword";
 
 			session.Player = player;
+			session.Common = common;
 			if (!common)
 				return "ok";
 
@@ -197,6 +236,12 @@ namespace TunerLifeServer
 				reply["carRating"] = (int)Math.Round(power);
 				reply["carMaxRating"] = ShopItem(Int(car["itemid"]))["maxRating"].DeepClone();
 				reply["carItems"] = items.DeepClone();
+			}
+			// The client never asks for the calendar: it comes after the player's first own info.
+			if (player == session.Player && !session.CalendarSent)
+			{
+				session.CalendarSent = true;
+				Push(session, "calendar.events", new JsonObject { ["list"] = mData["calendar"].DeepClone() });
 			}
 			return "ok";
 		}

@@ -26,12 +26,19 @@ namespace TunerLifeServer
 			});
 
 			byte[] length = new byte[4];
-			while (true)
+			try
 			{
-				stream.ReadExactly(length, 0, 4);
-				byte[] body = new byte[length[0] << 24 | length[1] << 16 | length[2] << 8 | length[3]];
-				stream.ReadExactly(body, 0, body.Length);
-				game.Handle(session, Encoding.UTF8.GetString(body));
+				while (true)
+				{
+					stream.ReadExactly(length, 0, 4);
+					byte[] body = new byte[length[0] << 24 | length[1] << 16 | length[2] << 8 | length[3]];
+					stream.ReadExactly(body, 0, body.Length);
+					game.Handle(session, Encoding.UTF8.GetString(body));
+				}
+			}
+			finally
+			{
+				game.Disconnect(session);
 			}
 		}
 
@@ -55,19 +62,26 @@ namespace TunerLifeServer
 			});
 
 			byte[] buffer = new byte[8192];
-			while (true)
+			try
 			{
-				MemoryStream message = new MemoryStream();
-				WebSocketReceiveResult result;
-				do
+				while (true)
 				{
-					result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).GetAwaiter().GetResult();
-					if (result.MessageType == WebSocketMessageType.Close)
-						return;
-					message.Write(buffer, 0, result.Count);
+					MemoryStream message = new MemoryStream();
+					WebSocketReceiveResult result;
+					do
+					{
+						result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).GetAwaiter().GetResult();
+						if (result.MessageType == WebSocketMessageType.Close)
+							return;
+						message.Write(buffer, 0, result.Count);
+					}
+					while (!result.EndOfMessage);
+					game.Handle(session, Encoding.UTF8.GetString(message.ToArray()));
 				}
-				while (!result.EndOfMessage);
-				game.Handle(session, Encoding.UTF8.GetString(message.ToArray()));
+			}
+			finally
+			{
+				game.Disconnect(session);
 			}
 		}
 	}
