@@ -44,7 +44,7 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object.
-		static void Deliver(string tap)
+		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 			GameObject target = words.Length < 2 ? null : GameObject.Find(words[0]);
