@@ -820,6 +820,7 @@ public class Response : ServerEventQueueMonoBehaviour
 
 				friends.RemoveRange(0, friendsCount);
 				Request.UserCheckOnline(dCheckOnline);
+				dCheckOnline.list.Clear();
 			}
 
             // The blob is requested only once per run, and only for network type 1.
@@ -827,6 +828,11 @@ public class Response : ServerEventQueueMonoBehaviour
             {
                 server.Request( "common/friendsBlob.get" );
             }
+        }
+        else
+        {
+            // No friend to check: the friend list is built empty.
+            GameEventDispatcher.GameEvent(ClientEvent.CheckOnlineAllPortionsReceived);
         }
     }
 

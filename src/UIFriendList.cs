@@ -219,6 +219,7 @@ public class UIFriendList : GameEvent
             
 			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform);
 			btn.Init(appFriends[i]);
+			buttons.Add(btn);
 
             item.itemBackoundSprite = btn.background;
             // The offset of 1 skips the invite slot at mUsers index 0.

@@ -163,6 +163,13 @@ public class UIGadgets : GameEvent
 		}
 	}
 
+	// The friend garage's close button: back to the player's own garage.
+	public void FriendGarageExit()
+	{
+		GameEventDispatcher.GameEvent(ClientEvent.FriendGarageExit);
+		GameEventDispatcher.GameEvent(ClientEvent.SceneSet, GarageSceneType.CarFront);
+	}
+
 	public void Select_Vip()
 	{
 		GameEventDispatcher.GameEvent(ClientEvent.VipDialogShow);

@@ -187,6 +187,13 @@ public class UIUnderhood : GameEvent
 		GameEventDispatcher.GameEvent(ClientEvent.SceneSet, GarageSceneType.PartsShop);
 	}
 	
+	// The friend garage's close button under the hood: back to the player's own garage.
+	public void FriendGarageExit()
+	{
+		GameEventDispatcher.GameEvent(ClientEvent.FriendGarageExit);
+		GameEventDispatcher.GameEvent(ClientEvent.SceneSet, GarageSceneType.CarFront);
+	}
+
 	public void RepairAll()
 	{
 		Debug.Log("RepairAll Price = "+mRepairAllPrice);

@@ -16,9 +16,10 @@ namespace Facebook.Unity
 	}
 
 	/// <summary>
-	/// Signs in the local player. Of the Graph API it answers what it knows: the local player's
-	/// profile and empty friend lists; posts, app requests and other users' profiles get an error,
-	/// as Facebook's servers are out of reach.
+	/// Signs in the local player. Of the Graph API it answers what it knows: the local player's and
+	/// their friends' profiles, the friends who play the game (/me/friends) and those who could be
+	/// invited (/me/invitable_friends) from the friends setting (LocalPlayer.ReadFriends); an app request
+	/// goes to the friends among its recipients; posts get an error, as Facebook's servers are out of reach.
 	/// </summary>
 	public static class FB
 	{
@@ -53,24 +54,26 @@ namespace Facebook.Unity
 			if (method == HttpMethod.GET && IsLoggedIn && player != null && player.id == AccessToken.CurrentAccessToken.UserId)
 			{
 				string[] url = query.Split('?');
-				Dictionary<string, object> profile = new Dictionary<string, object> {
-					{ "id", player.id }, { "first_name", player.first_name }, { "last_name", player.last_name }, { "gender", player.gender } };
 
 				if (url[0] == "/me" || url[0] == "/" + player.id)
 				{
-					answer = profile;
+					answer = Profile(player);
 				}
 				else if (url[0] == "/me/friends" || url[0] == "/me/invitable_friends")
 				{
-					answer = new Dictionary<string, object> { { "data", new object[0] } };
+					bool app = (url[0] == "/me/friends");
+					answer = new Dictionary<string, object> { { "data", LocalPlayer.ReadFriends().FindAll(f => f.app == app).ConvertAll(Profile) } };
 				}
 				else if (url[0] == "/" && url.Length > 1 && url[1].StartsWith("ids="))
 				{
-					// Several users at once, keyed by id: only the local player is known here.
+					// Several users at once, keyed by id: the local player and their friends are known here.
 					Dictionary<string, object> users = new Dictionary<string, object>();
-					if (Array.IndexOf(url[1].Split('&')[0].Substring(4).Split(','), player.id) >= 0)
+					foreach (LocalPlayer user in LocalPlayer.Known(player.id))
 					{
-						users[player.id] = profile;
+						if (Array.IndexOf(url[1].Split('&')[0].Substring(4).Split(','), user.id) >= 0)
+						{
+							users[user.id] = Profile(user);
+						}
 					}
 					answer = users;
 				}
@@ -78,9 +81,18 @@ namespace Facebook.Unity
 			callback(answer != null ? new Result(JsonSerializer.Serialize(answer), null) : new Result(null, NOT_AVAILABLE));
 		}
 
+		/// <summary>
+		/// Sent to the recipients who are the player's friends (none chosen in the dialog when no one is named).
+		/// </summary>
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
 		{
-			callback(new Result(null, NOT_AVAILABLE));
+			List<string> recipients = new List<string>(to ?? new string[0]).FindAll(id => LocalPlayer.ReadFriends().Exists(f => f.id == id));
+			callback(IsLoggedIn ? new Result(JsonSerializer.Serialize(new Dictionary<string, object> { { "request", "1" }, { "to", recipients } }), null, recipients) : new Result(null, NOT_AVAILABLE));
+		}
+
+		private static Dictionary<string, object> Profile(LocalPlayer user)
+		{
+			return new Dictionary<string, object> { { "id", user.id }, { "first_name", user.first_name }, { "last_name", user.last_name }, { "gender", user.gender } };
 		}
 	}
 

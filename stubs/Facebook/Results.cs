@@ -1,4 +1,6 @@
 // Stand-in for the Facebook SDK for Unity's result types (Facebook.Unity).
+using System.Collections.Generic;
+
 namespace Facebook.Unity
 {
 	public interface IResult
@@ -17,20 +19,23 @@ namespace Facebook.Unity
 
 	public interface IAppRequestResult : IResult
 	{
+		IEnumerable<string> To { get; }
 	}
 
 	/// <summary>
-	/// An answer: the raw JSON text, or the error.
+	/// An answer: the raw JSON text, or the error; an app request's recipients.
 	/// </summary>
 	internal class Result : ILoginResult, IGraphResult, IAppRequestResult
 	{
 		public string RawResult { get; private set; }
 		public string Error { get; private set; }
+		public IEnumerable<string> To { get; private set; }
 
-		public Result(string raw_result, string error)
+		public Result(string raw_result, string error, IEnumerable<string> to = null)
 		{
 			RawResult = raw_result;
 			Error = error;
+			To = to;
 		}
 	}
 }

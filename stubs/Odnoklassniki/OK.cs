@@ -5,8 +5,10 @@ using System.Collections.Generic;
 namespace Odnoklassniki
 {
 	/// <summary>
-	/// Signs in the local player. A request to OK's servers gets an empty list, and the dialogs
-	/// (publish, invite, suggest) cannot open: they answer with an error and close at once.
+	/// Signs in the local player. Their friends come from the friends setting (LocalPlayer.ReadFriends):
+	/// friends.get lists them all and GetAppUsers those who play the game; any other request to OK's
+	/// servers gets an empty list, and the dialogs (publish, invite, suggest) cannot open: they answer
+	/// with an error and close at once.
 	/// </summary>
 	public static class OK
 	{
@@ -41,7 +43,7 @@ namespace Odnoklassniki
 		}
 
 		/// <summary>
-		/// Only the signed-in local player's profile is known here; other ids are left out.
+		/// Only the signed-in local player's and their friends' profiles are known here; other ids are left out.
 		/// </summary>
 		public static void GetInfo(OKGetInfoCallback callback, string[] uids, string[] fields)
 		{
@@ -50,12 +52,17 @@ namespace Odnoklassniki
 
 		public static void API(string method, Action<HTTP.Response> callback)
 		{
-			callback(new HTTP.Response());
+			HTTP.Response response = new HTTP.Response();
+			if (IsLoggedIn && method == "friends.get")
+			{
+				response.Array.AddRange(LocalPlayer.ReadFriends().ConvertAll(f => f.id));
+			}
+			callback(response);
 		}
 
 		public static void GetAppUsers(Action<string[]> callback)
 		{
-			callback(new string[0]);
+			callback(IsLoggedIn ? LocalPlayer.ReadFriends().FindAll(f => f.app).ConvertAll(f => f.id).ToArray() : new string[0]);
 		}
 
 		public static void OpenPublishDialog(Action<HTTP.Response> callback, Action onClosed, List<OKMedia> media)
@@ -84,9 +91,12 @@ namespace Odnoklassniki
 		private static OKUserInfo[] Users(string[] uids)
 		{
 			List<OKUserInfo> users = new List<OKUserInfo>();
-			LocalPlayer player = LocalPlayer.Read();
-			if (IsLoggedIn && player != null && player.id == sUserId && Array.IndexOf(uids, player.id) >= 0)
+			foreach (LocalPlayer player in IsLoggedIn ? LocalPlayer.Known(sUserId) : new List<LocalPlayer>())
 			{
+				if (Array.IndexOf(uids, player.id) < 0)
+				{
+					continue;
+				}
 				OKUserInfo info = new OKUserInfo();
 				info.uid = player.id;
 				info.firstName = player.first_name;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Social API (UnityEngine.dll): a local platform that signs in the one player named by TUNERLIFE_LOCAL_PLAYER.
+// Stand-in for the Unity engine's Social API (UnityEngine.dll): a local platform that signs in the one player named by TUNERLIFE_LOCAL_PLAYER, with the friends named by TUNERLIFE_FRIENDS.
 using System;
 using System.Linq;
 using UnityEngine.SocialPlatforms;
@@ -51,7 +51,8 @@ namespace UnityEngine.SocialPlatforms
 	}
 
 	// The built-in platform: the player is "id;first name;last name;gender" from TUNERLIFE_LOCAL_PLAYER;
-	// without it sign-in fails. No one else is known: no friends, and only the player can be looked up.
+	// without it sign-in fails. The player's friends are the entries of TUNERLIFE_FRIENDS, the same
+	// form separated by ","; the player and their friends can be looked up.
 	public class Local : ISocialPlatform
 	{
 		readonly LocalUser user = new LocalUser();
@@ -63,7 +64,19 @@ namespace UnityEngine.SocialPlatforms
 
 		public void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback)
 		{
-			callback(userIDs.Where(id => user.authenticated && id == user.id).Select(id => (IUserProfile)user).ToArray());
+			IUserProfile[] known = user.authenticated ? user.friends.Concat(new IUserProfile[] { user }).ToArray() : new IUserProfile[0];
+			callback(known.Where(profile => userIDs.Contains(profile.id)).ToArray());
+		}
+
+		class Friend : IUserProfile
+		{
+			public string id { get; set; }
+			public string userName { get; set; }
+
+			public Texture2D image
+			{
+				get { return null; }
+			}
 		}
 
 		class LocalUser : ILocalUser
@@ -80,7 +93,11 @@ namespace UnityEngine.SocialPlatforms
 
 			public IUserProfile[] friends
 			{
-				get { return new IUserProfile[0]; }
+				get
+				{
+					return (Environment.GetEnvironmentVariable("TUNERLIFE_FRIENDS") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+						.Select(entry => entry.Split(';')).Select(friend => (IUserProfile)new Friend { id = friend[0], userName = (friend[1] + " " + friend[2]).Trim() }).ToArray();
+				}
 			}
 
 			public void Authenticate(Action<bool> callback)

@@ -8,8 +8,9 @@ namespace com.playGenesis.VkUnityPlugin
 {
 	/// <summary>
 	/// Signs in the local player and answers VK API calls through the request's own callback:
-	/// users.get gives the local player's profile, the friend lists come back empty, and any other
-	/// method (wall posts, photos, requests) gets VK's error answer, as VK's servers are out of reach.
+	/// users.get gives the local player's and their friends' profiles, the friend lists come from the
+	/// friends setting (LocalPlayer.ReadFriends), a request to a friend is sent, and any other method
+	/// (wall posts, photos) gets VK's error answer, as VK's servers are out of reach.
 	/// </summary>
 	public class VkApi : MonoBehaviour
 	{
@@ -73,11 +74,19 @@ namespace com.playGenesis.VkUnityPlugin
 					answer = Users(args["user_ids"].Split(','));
 					break;
 				case "friends.get":
-					answer = new Dictionary<string, object> { { "count", 0 }, { "items", new object[0] } };
+					List<object> friends = Users(LocalPlayer.ReadFriends().ConvertAll(f => f.id).ToArray());
+					answer = new Dictionary<string, object> { { "count", friends.Count }, { "items", friends } };
 					break;
 				case "friends.getAppUsers":
+					answer = LocalPlayer.ReadFriends().FindAll(f => f.app).ConvertAll(f => f.id);
+					break;
 				case "friends.getOnline":
-					answer = new object[0];
+					answer = LocalPlayer.ReadFriends().ConvertAll(f => f.id);
+					break;
+				case "apps.sendRequest":
+					// The request's id, when it goes to a friend.
+					string to;
+					if (args.TryGetValue("user_id", out to) && LocalPlayer.ReadFriends().Exists(f => f.id == to)) answer = 1;
 					break;
 				}
 			}
@@ -89,17 +98,19 @@ namespace com.playGenesis.VkUnityPlugin
 		}
 
 		/// <summary>
-		/// The profiles known here: the signed-in local player's, if asked for.
+		/// The profiles known here, of those asked for: the signed-in local player's and their friends'.
 		/// </summary>
 		private List<object> Users(string[] user_ids)
 		{
 			List<object> users = new List<object>();
-			LocalPlayer player = LocalPlayer.Read();
-			if (player != null && Array.IndexOf(user_ids, player.id) >= 0)
+			foreach (LocalPlayer player in LocalPlayer.Known(CurrentToken.user_id))
 			{
-				users.Add(new Dictionary<string, object> {
-					{ "id", player.id }, { "first_name", player.first_name }, { "last_name", player.last_name },
-					{ "sex", player.gender == "female" ? 1 : 2 }, { "domain", "id" + player.id }, { "online", 1 } });
+				if (Array.IndexOf(user_ids, player.id) >= 0)
+				{
+					users.Add(new Dictionary<string, object> {
+						{ "id", player.id }, { "first_name", player.first_name }, { "last_name", player.last_name },
+						{ "sex", player.gender == "female" ? 1 : 2 }, { "domain", "id" + player.id }, { "online", 1 } });
+				}
 			}
 			return users;
 		}

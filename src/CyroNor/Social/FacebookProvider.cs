@@ -209,6 +209,7 @@ namespace CyroNor.Social
 				{
 					ExpandoObject response = new ExpandoObject();
 					response["result"] = true;
+					response["to"] = new List<string>(result.To);
 					DispatchEvent(SocialNetwork.UsersRequestSentEvent, response);
 				}
 				else

@@ -311,9 +311,14 @@ namespace CyroNor.Social
 			Request("apps.sendRequest", parameters, OnUserInvite);
 		}
 
+		// Friends are invited through the game's own invite window.
 		public override void ShowInviteWindow(string message = "")
 		{
-			if(mInitialized)
+		}
+
+		public void Invite(string message, string[] user_ids)
+		{
+			if(user_ids != null && user_ids.Length > 0)
 			{
 				// This VKScript is sent through execute. Its response is an array with one entry
 				// per request, and only the first entry is checked in OnUsersInvite.
