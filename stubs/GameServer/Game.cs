@@ -55,6 +55,16 @@ namespace TunerLifeServer
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
 				// The commands of the later jobs go here.
+				{ "user.checkOnline", CheckOnline },
+				{ "user.checkInactive", CheckInactive },
+				{ "user.invite", Invite },
+				{ "friend.inviteEnergy", InviteEnergy },
+				{ "friend.getEnergyInvites", GetEnergyInvites },
+				{ "garage.giveMoney", GiveMoney },
+				{ "garage.giveBeer", GiveBeer },
+				{ "garage.punctureTire", PunctureTire },
+				{ "garage.callCops", CallCops },
+				{ "garage.steal", Steal },
 			};
 		}
 
@@ -168,6 +178,7 @@ namespace TunerLifeServer
 				return "ok";
 
 			player["loginCount"] = Int(player["loginCount"]) + 1;
+			player["lastLogin"] = DateTime.UtcNow.ToString("o");
 			if (request["info"] != null)
 				player["info"] = request["info"].DeepClone();
 			foreach (string key in new[] { "id", "name", "loginCount", "tutorialStage", "settingsVideo", "settingsSound", "settingsMusic", "isMuted", "hasPayed" })
@@ -214,6 +225,8 @@ namespace TunerLifeServer
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
 			reply["infoUID"] = player["id"].DeepClone();
+			if (session.Player != null && player != session.Player)
+				reply["garageDisabled"] = GarageDisabled(session.Player, player);
 			reply["level"] = Level(Int(player["reputation"]));
 
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
