@@ -17,8 +17,12 @@ public static class GameEventDispatcher
 			mListeners.Add(listener);
 	}
 
+	/// <summary>
+	/// Each event is logged with its plain arguments (a screen, a name, a number).
+	/// </summary>
 	public static void GameEvent(ClientEvent eName, params object[] args)
 	{
+		UnityEngine.Debug.Log("[GameEvent] " + eName + string.Concat(System.Linq.Enumerable.Select(args, a => a is System.Enum || a is string || a is int ? " " + a : "")));
 		mListeners.RemoveAll(listener => listener == null);
 		// Listeners added by a handler hear from the next event on.
 		foreach (GameEvent listener in mListeners.ToArray())

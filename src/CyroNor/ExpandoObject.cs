@@ -42,12 +42,6 @@ namespace CyroNor
 			return new List<string>(mMembers.Keys);
 		}
 
-		/// <summary>A deep copy of nested objects and arrays.</summary>
-		public ExpandoObject Clone()
-		{
-			return FromJSONString(ToJSONString());
-		}
-
 		public string ToJSONString()
 		{
 			MemoryStream stream = new MemoryStream();
@@ -56,11 +50,6 @@ namespace CyroNor
 				Write(writer, this);
 			}
 			return Encoding.UTF8.GetString(stream.ToArray());
-		}
-
-		public override string ToString()
-		{
-			return ToJSONString();
 		}
 
 		/// <summary>Null when the text is not a JSON object.</summary>

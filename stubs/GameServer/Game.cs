@@ -237,11 +237,12 @@ namespace TunerLifeServer
 				reply["carMaxRating"] = ShopItem(Int(car["itemid"]))["maxRating"].DeepClone();
 				reply["carItems"] = items.DeepClone();
 			}
-			// The client never asks for the calendar: it comes after the player's first own info.
+			// The client never asks for the calendar, and its garage screens read it as soon as the player's
+			// first own info is in: it goes out ahead of that reply.
 			if (player == session.Player && !session.CalendarSent)
 			{
 				session.CalendarSent = true;
-				Push(session, "calendar.events", new JsonObject { ["list"] = mData["calendar"].DeepClone() });
+				session.Send(new JsonObject { ["type"] = "calendar.events", ["errorCode"] = "ok", ["list"] = mData["calendar"].DeepClone() }.ToJsonString());
 			}
 			return "ok";
 		}

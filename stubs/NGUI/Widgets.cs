@@ -36,9 +36,23 @@ public class UIWidget : UIRect
 	}
 }
 
+// Nothing is drawn: a label that shows a new text prints it, as the player would read it.
 public class UILabel : UIWidget
 {
-	public string text = "";
+	string mText = "";
+
+	public string text
+	{
+		get { return mText; }
+		set
+		{
+			if (value != mText && !string.IsNullOrEmpty(value) && gameObject.activeInHierarchy)
+			{
+				Debug.Log("[UILabel] " + (transform.parent != null ? transform.parent.name + "/" : "") + name + ": " + value);
+			}
+			mText = value;
+		}
+	}
 }
 
 public class UISprite : UIWidget

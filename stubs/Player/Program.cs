@@ -2,20 +2,26 @@
 // written), runs the frame loop, and reads typed lines as the player's taps.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using CyroNor;
+using CyroNor.Analytics;
 using CyroNor.TunerLife;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
 namespace TunerLife.Host
 {
 	public static class Program
 	{
-		// A tap waits until the game has printed nothing for this long, as a player waits for the screen to settle.
+		// A tap waits until the game has printed nothing (but labels) for this long, as a player waits for the screen to settle.
 		const double SETTLE_SECONDS = 1.5;
 
+		static GameObject sMainApp;
 		static readonly BlockingCollection<string> sTaps = new BlockingCollection<string>();
 		static DateTime sLastOutput = DateTime.Now;
 
@@ -43,11 +49,19 @@ namespace TunerLife.Host
 			EngineLoop.Quit();
 		}
 
-		// `<object name> <method> [argument]`, sent to the named active object.
+		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
+		// does what the garage's menu buttons, wired in the scene, do.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-			GameObject target = words.Length < 2 ? null : GameObject.Find(words[0]);
+			GarageSceneType screen;
+			if (words.Length == 2 && words[0] == "SceneSet" && Enum.TryParse(words[1], out screen))
+			{
+				Console.WriteLine("> " + tap);
+				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
+				return;
+			}
+			GameObject target = words.Length < 2 ? null : Find(words[0]);
 			if (target == null)
 			{
 				Console.WriteLine("> " + tap + ": no such object, or no method named");
@@ -62,6 +76,20 @@ namespace TunerLife.Host
 			{
 				target.SendMessage(words[1]);
 			}
+		}
+
+		// An active object by name or path, or a copy of the prefab of that name ("UIParty" finds "UIParty(Clone)");
+		// `<script>#n` is the n-th active object holding that script, as the rows of a list (`UIUserCarItem#2`).
+		static GameObject Find(string name)
+		{
+			int hash = name.LastIndexOf('#'), n;
+			if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n))
+			{
+				return GameObject.Find(name) ?? GameObject.Find(name + "(Clone)");
+			}
+			name = name.Substring(0, hash);
+			MonoBehaviour[] found = Object.FindObjectsOfType<MonoBehaviour>().Where(script => script.GetType().Name == name).ToArray();
+			return n >= 1 && n <= found.Length ? found[n - 1].gameObject : null;
 		}
 
 		static void ReadTaps()
@@ -85,31 +113,114 @@ namespace TunerLife.Host
 			check.gameObject.SetActive(true);
 		}
 
-		// The "Main" scene: Root with its MainApp prefab, and the login screen.
+		// The scripts that each scene holds, each on an object named after its class (the first scene's
+		// InitialCheckConnection is built above).
+		static readonly Dictionary<string, Type[]> sScenes = new Dictionary<string, Type[]>
+		{
+			{ "Main", new[] {
+				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+			{ "Loader", new[] { typeof(SceneLoader) } },
+			{ "Race", new[] { typeof(RaceScript) } },
+			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
+		};
+
+		// The garage's screens: prefabs in the Main screen's list, which ListGUI adds under Root once the
+		// player's info is in, each a copy named after its script with "(Clone)".
+		static readonly Type[] sGarage =
+		{
+			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
+			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
+			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
+			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
+			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
+			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
+			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
+			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
+			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow),
+			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
+		};
+		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
+
+		// Each scene's objects as its load makes them; "Main" also has Root with a ListGUI a screen, and the
+		// first time the MainApp prefab, the login screen and the prefabs that the code loads from Resources.
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 		{
-			if (scene.name != "Main")
+			Type[] scripts;
+			if (!sScenes.TryGetValue(scene.name, out scripts))
 			{
 				return;
 			}
-			GameObject app = EngineLoop.CreatePrefab("MainApp");
-			MainApp mainApp = app.AddComponent<MainApp>();
-			mainApp.bgRace = new GameObject("bgRace");
-			mainApp.bgRace.transform.parent = app.transform;
-			app.AddComponent<Request>();
-			app.AddComponent<Response>();
-			app.AddComponent<global::Player>();
-			app.AddComponent<User>();
-			app.AddComponent<ShopModule>();
-			app.AddComponent<Wallet>();
-			app.AddComponent<ImageLoader>();
+			if (scene.name == "Main")
+			{
+				BuildMain();
+			}
+			List<Component> created = new List<Component>();
+			foreach (Type type in scripts)
+			{
+				created.Add(Create(type, type.Name, null, false));
+			}
+			foreach (Component script in created)
+			{
+				EngineLoop.SetReferences(script);
+			}
+			foreach (Component script in created)
+			{
+				script.gameObject.SetActive(true);
+			}
+		}
+
+		static void BuildMain()
+		{
+			MainApp mainApp = Object.FindObjectOfType<MainApp>();
+			if (sMainApp == null)
+			{
+				sMainApp = EngineLoop.CreatePrefab("MainApp");
+				MainApp prefabApp = sMainApp.AddComponent<MainApp>();
+				prefabApp.bgRace = new GameObject("bgRace");
+				prefabApp.bgRace.transform.parent = sMainApp.transform;
+				sMainApp.AddComponent<Request>();
+				sMainApp.AddComponent<Response>();
+				sMainApp.AddComponent<global::Player>();
+				sMainApp.AddComponent<User>();
+				sMainApp.AddComponent<ShopModule>();
+				sMainApp.AddComponent<Wallet>();
+				sMainApp.AddComponent<ImageLoader>();
+				AddResources();
+				sGaragePrefabs.Clear();
+				foreach (Type type in sGarage)
+				{
+					sGaragePrefabs.Add(AddResource(null, type));
+				}
+				// The speed slider's track: four segments from its start.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
+					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+			}
 
 			Root root = Create<Root>("Root", null, false);
-			root.mainApp = mainApp;
+			root.mainApp = sMainApp.GetComponent<MainApp>();
 			root.rootCenter = root.rootTop = root.rootBottom = root.rootLeft = root.rootRight = root.transform;
 			root.rootTopLeft = root.rootTopRight = root.rootBottomLeft = root.rootBottomRight = root.transform;
-			root.rootBackGUI = root.rootVinyls = root.transform;
+			root.rootBackGUI = new GameObject("rootBackGUI").transform;
+			root.rootVinyls = new GameObject("rootVinyls").transform;
+			root.rootBackGUI.parent = root.rootVinyls.parent = root.transform;
+			foreach (GarageSceneType type in Enum.GetValues(typeof(GarageSceneType)))
+			{
+				ListGUI screen = root.gameObject.AddComponent<ListGUI>();
+				screen.scene = type;
+				screen.list = type == GarageSceneType.Main ? sGaragePrefabs : new List<GameObject>();
+				// The garage's views have a backdrop, named after the view.
+				screen.backName = type <= GarageSceneType.Styling ? type.ToString() : string.Empty;
+			}
 			root.gameObject.SetActive(true);
+			// The music, looked for by the two sound settings windows under these names.
+			Create<AudioSource>("Music", null, true);
+			Create<AudioSource>("AmbientSound", null, true);
+			if (mainApp != null)
+			{
+				return;
+			}
 
 			UILogin login = Create<UILogin>("UILogin", null, false);
 			login.labelPlay = Create<UILabel>("labelPlay", login.transform, true);
@@ -131,13 +242,59 @@ namespace TunerLife.Host
 			localization.gameObject.SetActive(true);
 		}
 
+		// The prefabs that the code loads from Resources: the garage's backdrops and the windows, each holding its script.
+		static void AddResources()
+		{
+			foreach (GarageSceneType type in Enum.GetValues(typeof(GarageSceneType)))
+			{
+				if (type <= GarageSceneType.Styling)
+				{
+					AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>().sceneType = type;
+				}
+			}
+			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
+			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
+			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
+			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
+			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
+			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));
+			AddResource("UI/_Panels/ReloginWindow", typeof(SocialAuthNeededWindow));
+			AddResource("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", typeof(VKCreatePhotoAlbumConfirmWindow));
+			AddResource("UI/_Panels/TutorialArrow", null);
+			AddResource("UI/_Panels/TutorialLeft", null);
+			AddResource("UI/_Panels/TutorialRight", null);
+			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
+			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
+			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
+		}
+
+		// A placeholder prefab holding the script (named after it), put under the path if there is one.
+		static GameObject AddResource(string path, Type script)
+		{
+			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
+			if (script != null)
+			{
+				EngineLoop.SetReferences(prefab.AddComponent(script));
+			}
+			if (path != null)
+			{
+				EngineLoop.AddResource(path, prefab);
+			}
+			return prefab;
+		}
+
 		// A new object holding one component; an inactive one wakes when its references are set.
 		static T Create<T>(string name, Transform parent, bool active) where T : Component
 		{
-			GameObject go = new GameObject(name);
+			return (T)Create(typeof(T), name, parent, active);
+		}
+
+		static Component Create(Type type, string name, Transform parent, bool active)
+		{
+			GameObject go = EngineLoop.CreatePlaceholder(name);
 			go.SetActive(active);
 			go.transform.parent = parent;
-			return go.AddComponent<T>();
+			return go.AddComponent(type);
 		}
 
 		// Notes the time of the game's last output line.
@@ -160,9 +317,13 @@ namespace TunerLife.Host
 				mOut.Write(value);
 			}
 
+			// A label's new text (a running timer, say) is the screen, not the game going on.
 			public override void WriteLine(string value)
 			{
-				sLastOutput = DateTime.Now;
+				if (value == null || !value.StartsWith("[UILabel]"))
+				{
+					sLastOutput = DateTime.Now;
+				}
 				mOut.WriteLine(value);
 				mOut.Flush();
 			}

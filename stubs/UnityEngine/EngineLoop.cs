@@ -1,7 +1,9 @@
 // Stand-in for the Unity player's frame loop (the engine's native side): one call runs one frame.
 using System;
 using System.Collections.Generic;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -61,6 +63,101 @@ namespace UnityEngine
 			GameObject prefab = new GameObject(name);
 			prefab.isPrefab = true;
 			return prefab;
+		}
+
+		// An object of the scene as the host builds it: it stands for whatever the scene's object holds, so
+		// GetComponent finds (makes) any component that the code asks it for.
+		public static GameObject CreatePlaceholder(string name, bool prefab = false)
+		{
+			GameObject go = prefab ? CreatePrefab(name) : new GameObject(name);
+			go.isPlaceholder = true;
+			return go;
+		}
+
+		// A prefab that Resources.Load finds under the path, as one built into the player's resources.
+		public static void AddResource(string path, GameObject prefab)
+		{
+			Resources.prefabs[path] = prefab;
+		}
+
+		// Sets a script's serialized references as a scene file does. Each public field of a GameObject or
+		// Component type that is still empty points at the scene's script of that type where the script's own
+		// parents hold one or a root object of the scene named after it does, else at a new child named after the field, a
+		// placeholder holding a component of that type whose references are set the same way; an empty
+		// array or list of them gets `count` such children. A null string becomes "", as the serializer
+		// leaves it.
+		public static void SetReferences(Component script, int count = 3)
+		{
+			for (Type type = script.GetType(); type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
+			{
+				foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)))
+					{
+						continue;
+					}
+					object value = f.GetValue(script);
+					Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() :
+						f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+					if (f.FieldType == typeof(string) && value == null)
+					{
+						f.SetValue(script, string.Empty);
+					}
+					else if (IsReference(f.FieldType) && (value == null || value is Object o && o == null))
+					{
+						f.SetValue(script, Reference(script, f.Name, f.FieldType));
+					}
+					else if (element != null && IsReference(element) && (value == null || ((IList)value).Count == 0))
+					{
+						IList list = f.FieldType.IsArray ? Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(f.FieldType);
+						for (int i = 0; i < count; i++)
+						{
+							object item = Reference(script, f.Name + i, element);
+							if (f.FieldType.IsArray)
+							{
+								list[i] = item;
+							}
+							else
+							{
+								list.Add(item);
+							}
+						}
+						f.SetValue(script, list);
+					}
+				}
+			}
+		}
+
+		static bool IsReference(Type type)
+		{
+			return type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(MonoBehaviour);
+		}
+
+		static object Reference(Component owner, string name, Type type)
+		{
+			if (typeof(MonoBehaviour).IsAssignableFrom(type))
+			{
+				for (Transform t = owner.transform; t != null; t = t.parent)
+				{
+					MonoBehaviour own = t.GetComponents<MonoBehaviour>().FirstOrDefault(type.IsInstanceOfType);
+					if (own != null)
+					{
+						return own;
+					}
+				}
+				Object root = AllObjects(type, true).FirstOrDefault(c => c.name == type.Name && ((Component)c).transform.parent == null && !((Component)c).gameObject.isPrefab);
+				if (root != null)
+				{
+					return root;
+				}
+			}
+			GameObject child = CreatePlaceholder(name);
+			child.transform.SetParent(owner.transform, false);
+			if (type == typeof(GameObject))
+			{
+				return child;
+			}
+			return type == typeof(Transform) ? child.transform : child.GetComponent(type);
 		}
 
 		// Sends OnApplicationQuit to the scripts and saves PlayerPrefs, as the player does on quit.

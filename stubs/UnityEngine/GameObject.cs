@@ -32,6 +32,8 @@ namespace UnityEngine
 		internal bool activeSelfFlag = true;
 		internal bool keepOnLoad;
 		internal bool isPrefab;
+		// Made by EngineLoop.SetReferences: it stands for whatever the scene's object holds.
+		internal bool isPlaceholder;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -133,7 +135,7 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		internal Component AddComponent(Type type)
+		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
 			{
@@ -156,9 +158,21 @@ namespace UnityEngine
 			return (T)(object)GetComponent(typeof(T));
 		}
 
+		// A placeholder makes the component asked for, its references set, as the scene's object would hold it.
 		internal Component GetComponent(Type type)
 		{
-			return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+			Component found = components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+			if (found == null && isPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+			{
+				found = (Component)Activator.CreateInstance(type, true);
+				Attach(found);
+				EngineLoop.SetReferences(found);
+				if (activeInHierarchy)
+				{
+					found.Activated();
+				}
+			}
+			return found;
 		}
 
 		public T[] GetComponents<T>()
@@ -166,9 +180,11 @@ namespace UnityEngine
 			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
 		}
 
+		// A placeholder with none in its tree makes one, as for GetComponent.
 		public T GetComponentInChildren<T>()
 		{
-			return GetComponentsInChildren<T>().FirstOrDefault();
+			T found = GetComponentsInChildren<T>().FirstOrDefault();
+			return found == null && isPlaceholder ? GetComponent<T>() : found;
 		}
 
 		// The components of the active objects of this tree.

@@ -117,9 +117,13 @@ namespace UnityEngine
 			return FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 		}
 
+		// The array is of the type asked for, as Unity's is, so callers may cast it.
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return EngineLoop.AllObjects(type, false).ToArray();
+			Object[] found = EngineLoop.AllObjects(type, false).ToArray();
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+			Array.Copy(found, typed, found.Length);
+			return typed;
 		}
 	}
 
@@ -152,6 +156,7 @@ namespace UnityEngine
 			GameObject copy = new GameObject(source.name);
 			map[source] = copy;
 			copy.activeSelfFlag = source.activeSelf;
+			copy.isPlaceholder = source.isPlaceholder;
 			copy.layer = source.layer;
 			Transform t = copy.transform, s = source.transform;
 			map[s] = t;

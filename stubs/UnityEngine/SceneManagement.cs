@@ -10,16 +10,24 @@ namespace UnityEngine
 		public bool isDone { get; internal set; }
 	}
 
-	// No assets are built in: a load finds nothing, except a blank texture where a texture is asked for.
+	// No assets are built in: a load finds what the host put under that path (EngineLoop.AddResource), else
+	// nothing, except a blank texture where a texture is asked for.
 	public static class Resources
 	{
+		internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
 		public static Object Load(string path)
 		{
-			return null;
+			return Load(path, typeof(Object));
 		}
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
+			GameObject prefab;
+			if (prefabs.TryGetValue(path, out prefab))
+			{
+				return systemTypeInstance.IsInstanceOfType(prefab) ? prefab : prefab.GetComponent(systemTypeInstance);
+			}
 			return typeof(Texture2D).IsAssignableFrom(systemTypeInstance) ? new Texture2D(2, 2) { name = path } : null;
 		}
 

@@ -56,13 +56,8 @@ namespace TunerLife.Tests
 		}
 
 		[Fact]
-		public void CloneIsDeepAndTextThatIsNoObjectGivesNull()
+		public void TextThatIsNoObjectGivesNull()
 		{
-			ExpandoObject car = ExpandoObject.FromJSONString("{\"id\":7,\"items\":[{\"id\":1}]}");
-			ExpandoObject copy = car.Clone();
-			((ExpandoObject)((ArrayList)copy["items"])[0])["id"] = 2;
-
-			Assert.Equal(1, ((ExpandoObject)((ArrayList)car["items"])[0])["id"]);
 			Assert.Null(ExpandoObject.FromJSONString("[1,2]"));
 			Assert.Null(ExpandoObject.FromJSONString("not json"));
 		}
