@@ -162,6 +162,10 @@ public class Player : GameEvent
             case ClientEvent.FriendGarageEnter:
 
                 break;
+            case ClientEvent.UserDataChanged:
+                // The visited friend's info has come in after the screen switch: their car shows now.
+                if (args[0] == curFriend) SetCurrentCar();
+                break;
             case ClientEvent.FriendGarageExit:
                 // Clearing curFriend first makes SetCurrentCar fall back to the player's own cars.
                 curFriend = null;
@@ -223,6 +227,8 @@ public class Player : GameEvent
         // partial data.
         if (!ready) return;
         if (data == null || data.userInfo == null || data.userInfo.cars == null) return;
+        // A visited friend's car waits for their info.
+        if (curFriend != null && (curFriend.userInfo == null || curFriend.userInfo.cars == null)) return;
 
         // When a friend's garage is open, the friend's selected car is shown instead of the
         // player's own.

@@ -217,7 +217,7 @@ public class UIFriendList : GameEvent
         {
 			UIScrollViewPoolItem item = Lib.AddObject<UIScrollViewPoolItem>(scrollPoolItem, rootFriends);
             
-			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform);
+			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform, true);
 			btn.Init(appFriends[i]);
 			buttons.Add(btn);
 

@@ -119,7 +119,8 @@ namespace TunerLife.Host
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
-				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
+				typeof(UICamera) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
