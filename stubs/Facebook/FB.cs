@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK for Unity's FB class (Facebook.Unity).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
@@ -20,6 +21,7 @@ namespace Facebook.Unity
 	/// their friends' profiles, the friends who play the game (/me/friends) and those who could be
 	/// invited (/me/invitable_friends) from the friends setting (LocalPlayer.ReadFriends); an app request
 	/// goes to the friends among its recipients; posts get an error, as Facebook's servers are out of reach.
+	/// Graph calls are answered on the next frame.
 	/// </summary>
 	public static class FB
 	{
@@ -78,7 +80,8 @@ namespace Facebook.Unity
 					answer = users;
 				}
 			}
-			callback(answer != null ? new Result(JsonSerializer.Serialize(answer), null) : new Result(null, NOT_AVAILABLE));
+			Result result = (answer != null ? new Result(JsonSerializer.Serialize(answer), null) : new Result(null, NOT_AVAILABLE));
+			Network.Answer(() => callback(result));
 		}
 
 		/// <summary>
@@ -93,6 +96,30 @@ namespace Facebook.Unity
 		private static Dictionary<string, object> Profile(LocalPlayer user)
 		{
 			return new Dictionary<string, object> { { "id", user.id }, { "first_name", user.first_name }, { "last_name", user.last_name }, { "gender", user.gender } };
+		}
+
+		/// <summary>
+		/// Gives a Graph call its answer on the next frame, as over the network, from an object kept across scenes.
+		/// </summary>
+		private class Network : MonoBehaviour
+		{
+			private static Network sInstance;
+
+			public static void Answer(Action answer)
+			{
+				if (sInstance == null)
+				{
+					sInstance = new GameObject("Facebook").AddComponent<Network>();
+					DontDestroyOnLoad(sInstance.gameObject);
+				}
+				sInstance.StartCoroutine(Later(answer));
+			}
+
+			private static IEnumerator Later(Action answer)
+			{
+				yield return null;
+				answer();
+			}
 		}
 	}
 
