@@ -1,0 +1,164 @@
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using CyroNor;
+using CyroNor.Social;
+using CyroNor.TunerLife;
+using CyroNor.TunerLife.Net;
+using CyroNor.Utils;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace TunerLife.Tests
+{
+	/// <summary>
+	/// Ivan (the game, signed in through Facebook) and his friends: Anna plays and is online (a connection of her
+	/// own), Oleg has the game but no player here, Pavel doesn't play.
+	/// </summary>
+	public class FriendsTests : IDisposable
+	{
+		private readonly TestGame mGame;
+		private readonly Server mAnna;
+		private readonly BlockingCollection<ExpandoObject> mAnnaReplies = new BlockingCollection<ExpandoObject>();
+
+		public FriendsTests()
+		{
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1002;Anna;Smirnova;female;app,1003;Oleg;Sidorov;male;app,1004;Pavel;Orlov;male");
+			mGame = new TestGame("1001;Ivan;Petrov;male");
+			mAnna = Connect(mGame.Server, "1002");
+			mAnna.DataReceived += delegate(DataEventArgs e) { mAnnaReplies.Add(e.Data); };
+
+			Assert.True(mGame.RunUntil(() => UnityEngine.GameObject.Find("UILogin") != null && SocialNetwork.Initialized));
+			// The login screen takes the tap once its own sign-in is done.
+			Assert.True(mGame.RunUntil(() => { mGame.Tap("UILogin SetFB"); mGame.RunFrames(30); return SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK); }));
+			Assert.True(mGame.RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront && global::Player.instance != null && global::Player.instance.currentCar != null),
+				ListGUI.curScene + " " + (global::Player.instance != null) + " " + SocialNetwork.NetworkType);
+		}
+
+		public void Dispose()
+		{
+			mAnna.Disconnect();
+			mGame.Dispose();
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+		}
+
+		[Fact]
+		public void FriendListShowsWhoIsOnlineAndThePdaPagesInviteInactiveAndNewFriends()
+		{
+			Assert.True(mGame.RunUntil(() => FriendButton("1002") != null && FriendButton("1003") != null));
+			// A friend's button is named after their level, "off" in front while offline.
+			Assert.Equal("99", FriendButton("1002").name);
+			Assert.Equal("off99", FriendButton("1003").name);
+
+			// Oleg has never played here: inactive, and asked back.
+			mGame.Tap("UIPDAFriendInactive Show");
+			Assert.True(mGame.RunUntil(() => Object.FindObjectOfType<UIPDAFriendInactiveItem>() != null));
+			Assert.Equal(new[] { "1003" }, Object.FindObjectsOfType<UIPDAFriendInactiveItem>().Select(i => i.netID));
+			mGame.Tap("UIPDAFriendInactiveItem#1 Select");
+			mGame.Tap("UIPDAFriendInactive Send");
+			ExpandoObject args = new ExpandoObject();
+			args["networkid"] = "1001";
+			args["networktype"] = "FB";
+			Assert.True(mGame.RunUntil(() =>
+			{
+				mAnna.Request("user.info", args);
+				ExpandoObject ivan = Next("user.info");
+				return ivan["invited"] != null && ((IList)ivan["invited"]).Contains("1003");
+			}));
+
+			// Pavel doesn't play: a new friend, sent the game's request.
+			IList to = null;
+			SocialNetwork.SocNetEventHandler onSent = e => to = (IList)e.Data["to"];
+			SocialNetwork.UsersRequestSentEvent += onSent;
+			mGame.Tap("UIPDANewFriends Show");
+			Assert.True(mGame.RunUntil(() => Object.FindObjectOfType<UIPDANewFriendsItem>() != null));
+			mGame.Tap("UIPDANewFriendsItem#1 Select");
+			mGame.Tap("UIPDANewFriends Send");
+			SocialNetwork.UsersRequestSentEvent -= onSent;
+			Assert.Equal(new[] { "1004" }, to.Cast<string>());
+		}
+
+		[Fact]
+		public void InAFriendsGarageGiftsAndPranksChangeTheFriendAndAStealTakesTheCrowbar()
+		{
+			Assert.True(mGame.RunUntil(() => FriendButton("1002") != null));
+			mGame.Tap(FriendButton("1002").name + " SetPopUp");
+			mGame.Tap("UIPopUp FriendGarage");
+			Assert.True(mGame.RunUntil(() => Anna() != null && Anna().cars != null && global::Player.instance.currentCar.id == Anna().currentCarID));
+
+			mGame.Tap("UIUserActionPanel GiveMoney");
+			Assert.True(mGame.RunUntil(() => Anna().moneyRU == 5100 && global::Player.UserInfo.moneyRU == 4900));
+			mGame.Tap("UIUserActionPanel GiveBeer");
+			Assert.True(mGame.RunUntil(() => Anna().energy == 110));
+			mGame.Tap("UIUserActionPanel GiveBeer");
+			Assert.True(mGame.RunUntil(() => Message() == LocaleManager.GetString("GARAGE_OTHER_GIVE_BEER_LIMIT")));
+			mGame.Tap("UIUserActionPanel PunctureTire");
+			Assert.True(mGame.RunUntil(() => Anna().carItems.All(part => part.life == 70)));
+			mGame.Tap("UIUserActionPanel CallCops");
+			Assert.True(mGame.RunUntil(() => Anna().moneyRU == 4900));
+			Assert.Equal(new[] { 1, 2, 5, 10 }, Anna().garageDisabled.OrderBy(code => code));
+
+			// The worn engine: half its price from Anna, with the crowbar; then no crowbar is left.
+			mGame.Tap("SceneSet CarUnder");
+			mGame.Tap("UIUnderhood Group_Crash");
+			mGame.Tap("UIUnderhoodItem#1 OnItemClick");
+			Assert.True(mGame.RunUntil(() => global::Player.UserInfo.moneyRU == 4900 + 187));
+			Assert.Equal("You stole $187!", Message());
+			Assert.Equal(0, global::Player.UserInfo.GetCountGadget("gadget_crowbar"));
+			mGame.Tap("UIUnderhoodItem#1 OnItemClick");
+			Assert.Equal("Crowbar", Object.FindObjectOfType<UIGadgetWindow>().labelTitle.text);
+
+			mGame.Tap("UIUnderhood FriendGarageExit");
+			Assert.True(mGame.RunUntil(() => global::Player.curFriend == null && ListGUI.curScene == GarageSceneType.CarFront
+				&& global::Player.instance.currentCar.id == global::Player.UserInfo.currentCarID));
+		}
+
+		private static UIButtonFriend FriendButton(string network_id)
+		{
+			return Object.FindObjectsOfType<UIButtonFriend>().FirstOrDefault(b => b.user != null && b.user.networkInfo.id == network_id);
+		}
+
+		private static DC_UserInfo Anna()
+		{
+			return User.GetUser("1002", "FB").userInfo;
+		}
+
+		private static string Message()
+		{
+			return Object.FindObjectOfType<UIMessageWindow>().labelMessage.text;
+		}
+
+		private ExpandoObject Next(string type)
+		{
+			ExpandoObject reply;
+			while (mAnnaReplies.TryTake(out reply, 5000))
+			{
+				if ((string)reply["type"] == type)
+					return reply;
+			}
+			throw new TimeoutException("no " + type + " reply");
+		}
+
+		/// <summary>A friend on Facebook, registered and logged in on a connection of their own.</summary>
+		private static Server Connect(TunerLifeServer.Game game, string network_id)
+		{
+			ServerParameters parameters = new ServerParameters();
+			parameters.Host = "127.0.0.1";
+			parameters.Port = game.TcpPort;
+			parameters.Locale = "en";
+			parameters.NetworkType = SocialNetworkType.FACEBOOK;
+			MainApp.userProfile = new SocialUserProfile(network_id, new SocialNetworkType(SocialNetworkType.FACEBOOK));
+			Server server = new Server(parameters);
+			ManualResetEvent connected = new ManualResetEvent(false), logged_in = new ManualResetEvent(false);
+			server.ConnectionSucceeded += delegate { connected.Set(); };
+			server.LoginSucceeded += delegate { logged_in.Set(); };
+			server.Connect();
+			Assert.True(connected.WaitOne(5000));
+			server.RegisterUser("FB" + network_id, UILogin.GeneratePassword(network_id), false, network_id);
+			Assert.True(logged_in.WaitOne(5000));
+			return server;
+		}
+	}
+}
