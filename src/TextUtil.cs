@@ -116,11 +116,13 @@ public static class TextUtil
 	}
 
 	/// <summary>
-	/// Euro price of unlocking a rev limit, from the locale: BUY_MAX_RPM_PRICE_7000 for 7000 rpm.
+	/// Euro price of unlocking a rev limit, from the calendar's customize.buyRPM entry as UIRPM reads it:
+	/// price0 for 6000 rpm, price1 for 7000 and so on.
 	/// </summary>
 	public static string GetBuyRPM(int rpm)
 	{
-		return GetEUR(LocaleManager.GetInt("BUY_MAX_RPM_PRICE_" + rpm));
+		DC_GlobalInfoParams prices = Player.instance.calendar.GetInfo("customize.buyRPM").param;
+		return GetEUR(new[] { prices.price0, prices.price1, prices.price2, prices.price3, prices.price4, prices.price5 }[rpm / 1000 - 6]);
 	}
 
 	public static string GetCarSlotPrice(DC_UserInfo userInfo)

@@ -54,6 +54,17 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "shop.buy", ShopBuy },
+				{ "garage.install", Install },
+				{ "garage.upgrade", Upgrade },
+				{ "garage.repair", Repair },
+				{ "garage.repairAll", RepairAll },
+				{ "customize.setRPM", SetRPM },
+				{ "customize.buyRPM", BuyRPM },
+				{ "customize.setMaxSpeed", SetMaxSpeed },
+				{ "customize.buyMomentBonus", BuyMomentBonus },
+				{ "customize.resetMomentBonus", ResetMomentBonus },
+				{ "customize.setDisks", SetDisks },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -132,7 +143,7 @@ namespace TunerLifeServer
 			JsonObject start = mData["start"].AsObject();
 			JsonObject car = NewCar(ShopItem(Int(start["car"])));
 			foreach (JsonNode item_id in start["items"].AsArray())
-				car["items"].AsArray().Add(NewItem(ShopItem(Int(item_id))));
+				car["items"].AsArray().Add(Wear(NewItem(ShopItem(Int(item_id))), Int(start["itemLife"])));
 			player["cars"] = new JsonArray(car);
 			player["currentCarID"] = car["id"].DeepClone();
 
@@ -219,7 +230,8 @@ namespace TunerLifeServer
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
 			if (car != null)
 			{
-				// Installed parts add their power, moment and mass to the car's own.
+				// Installed parts add their power and moment to the car's own and take their mass off it.
+				CountDown(car);
 				JsonArray items = car["items"].AsArray();
 				double power = Num(car["enginePower"]) + items.Sum(i => Num(i["attrs"]["enginePower"]));
 				double moment = Num(car["engineMoment"]) + items.Sum(i => Num(i["attrs"]["engineMoment"]));
@@ -227,7 +239,7 @@ namespace TunerLifeServer
 				reply["carName"] = car["name"].DeepClone();
 				reply["carPower"] = Float(power);
 				reply["carMoment"] = Float(moment);
-				reply["carMass"] = Int(car["mass"]) + items.Sum(i => Int(i["attrs"]["mass"]));
+				reply["carMass"] = Int(car["mass"]) - items.Sum(i => Int(i["attrs"]["mass"]));
 				reply["carMaxSpeed"] = car["maxSpeed"].DeepClone();
 				reply["carColorID"] = car["colorID"].DeepClone();
 				reply["carDiskID"] = car["diskID"].DeepClone();
@@ -287,16 +299,19 @@ namespace TunerLifeServer
 				["name"] = shop_car["name"].DeepClone(), ["mass"] = shop_car["mass"].DeepClone(),
 				["enginePower"] = shop_car["enginePower"].DeepClone(), ["engineMoment"] = shop_car["engineMoment"].DeepClone(),
 				["maxSpeed"] = shop_car["maxSpeed"].DeepClone(), ["modelMaxSpeed"] = shop_car["maxSpeed"].DeepClone(),
+				["rpmMax"] = shop_car["rpmMax"].DeepClone(), ["rpmMaxModel"] = shop_car["rpmMax"].DeepClone(), ["rpmMaxMax"] = 0,
+				["momentBase"] = shop_car["engineMoment"].DeepClone(), ["momentModel"] = shop_car["engineMoment"].DeepClone(), ["momentBonus"] = Float(0),
+				["momentMax"] = shop_car["momentMax"].DeepClone(), ["momentAbsoluteMax"] = shop_car["momentAbsoluteMax"].DeepClone(),
 				["priceRU"] = attrs["priceRU"].DeepClone(), ["priceEU"] = attrs["priceEU"].DeepClone(),
 				["colorID"] = attrs["colorID"].DeepClone(), ["diskID"] = 0, ["vinylID"] = 0, ["hasVinyl"] = false, ["vinylSet"] = false,
 				["items"] = new JsonArray(),
 			};
 		}
 
-		/// <summary>A part installed on a player's car, made from a shop part: new, fully whole.</summary>
+		/// <summary>A part installed on a player's car, made from a shop part: new, fully whole; its id is the shop part's, as the client looks it up by either.</summary>
 		private JsonObject NewItem(JsonObject shop_part)
 		{
-			JsonObject item = new JsonObject { ["id"] = mNextID++, ["itemid"] = shop_part["id"].DeepClone() };
+			JsonObject item = new JsonObject { ["id"] = shop_part["id"].DeepClone(), ["itemid"] = shop_part["id"].DeepClone() };
 			foreach (string key in new[] { "name", "stringID", "typeID", "slotID", "groupID", "grade", "isBreakable", "attrs" })
 				item[key] = shop_part[key] == null ? null : shop_part[key].DeepClone();
 			item["life"] = 100;
