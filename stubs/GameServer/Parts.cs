@@ -107,12 +107,12 @@ namespace TunerLifeServer
 			return "ok";
 		}
 
-		/// <summary>The top speed the gears are set for, up to the model's.</summary>
+		/// <summary>The top speed the gears are set for, below or above the model's.</summary>
 		private string SetMaxSpeed(Session session, JsonObject request, JsonObject reply)
 		{
 			JsonObject car = CarOf(session.Player);
 			int speed = Int(request["speed"]);
-			if (car == null || speed <= 0 || speed > Int(car["modelMaxSpeed"]))
+			if (car == null || speed <= 0)
 				return "wrongItem";
 			car["maxSpeed"] = speed;
 			return "ok";
