@@ -114,7 +114,7 @@ public class UIPartsShop : GameEvent
 			part.carItem = player.userInfo.GetCarItemByType(part.typeID);
 			
             {
-                UIPartsShopItem obj = Lib.AddObject<UIPartsShopItem>(item, rootList);
+                UIPartsShopItem obj = Lib.AddObject<UIPartsShopItem>(item, rootList, true);
                 obj.SetData(part);
                 obj.name = part.stringID;
                 cnt++;

@@ -217,6 +217,8 @@ namespace TunerLife.Host
 			// The music, looked for by the two sound settings windows under these names.
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
+			// The UI camera, through which the garage's sliders are touched.
+			Create<Camera>("UICamera", null, true).gameObject.AddComponent<UICamera>();
 			if (mainApp != null)
 			{
 				return;
