@@ -50,7 +50,7 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do.
+		// does what the garage's menu buttons, wired in the scene, do; `Release` lets the pointer go.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -59,6 +59,12 @@ namespace TunerLife.Host
 			{
 				Console.WriteLine("> " + tap);
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
+				return;
+			}
+			if (tap == "Release")
+			{
+				Console.WriteLine("> " + tap);
+				EngineLoop.Release();
 				return;
 			}
 			GameObject target = words.Length < 2 ? null : Find(words[0]);
@@ -132,7 +138,7 @@ namespace TunerLife.Host
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
 			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
-			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
+			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
@@ -193,9 +199,9 @@ namespace TunerLife.Host
 				{
 					sGaragePrefabs.Add(AddResource(null, type));
 				}
-				// The speed slider's track: four segments from its start.
-				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
-					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The underhood's RPM, gear and ECU panels are its children; the speed slider's track: four segments, the model's top speed at 0.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIUnderhood))].GetComponent<UIUnderhood>().objGear.GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
+					.Select(i => new UIGear.Sector { x1 = 20 * i - 60, x2 = 20 * i - 40, y = 10 * i }).ToList();
 			}
 
 			Root root = Create<Root>("Root", null, false);

@@ -102,9 +102,11 @@ namespace UnityEngine
 		public TouchPhase phase { get; internal set; }
 	}
 
-	// No keyboard, mouse or touch screen here: nothing is pressed.
+	// No keyboard, mouse or touch screen here: nothing is pressed; the pointer is only let go (EngineLoop.Release).
 	public static class Input
 	{
+		internal static int releaseFrame = -1;
+
 		public static Vector3 mousePosition
 		{
 			get { return Vector3.zero; }
@@ -119,7 +121,7 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return Time.frameCount == releaseFrame; }
 	}
 
 	// The log goes to standard output, one line a message.

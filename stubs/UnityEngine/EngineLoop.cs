@@ -56,6 +56,12 @@ namespace UnityEngine
 			}
 		}
 
+		// The pointer let go in the next frame, as a lifted finger ends a swipe.
+		public static void Release()
+		{
+			Input.releaseFrame = Time.frameCount + 1;
+		}
+
 		// A prefab for the host to build: a tree outside the scene (its scripts get no messages, Find does not
 		// see it, a scene load keeps it) that Instantiate copies into the scene.
 		public static GameObject CreatePrefab(string name)
