@@ -214,7 +214,9 @@ namespace TunerLife.Host
 				screen.backName = type <= GarageSceneType.Styling ? type.ToString() : string.Empty;
 			}
 			root.gameObject.SetActive(true);
-			// The music, looked for by the two sound settings windows under these names.
+			// The UI camera, whose touches the garage's sliders and pop-ups read, and the music, looked for by the
+			// two sound settings windows under these names.
+			Create<UICamera>("UICamera", null, true);
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
 			if (mainApp != null)
