@@ -225,8 +225,6 @@ namespace TunerLife.Host
 			Create<UICamera>("UICamera", null, true);
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
-			// The UI camera, through which the garage's sliders are touched.
-			Create<Camera>("UICamera", null, true).gameObject.AddComponent<UICamera>();
 			if (mainApp != null)
 			{
 				return;
