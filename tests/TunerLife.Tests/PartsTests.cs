@@ -22,11 +22,11 @@ namespace TunerLife.Tests
 				Confirm(game, "injection_1 Select", "150 $", () => global::Player.UserInfo.GetCarItemByID(202) != null);
 				Assert.Equal(money - 150, global::Player.UserInfo.moneyRU);
 				Assert.True(global::Player.UserInfo.GetCarItemByID(202).timeLeft > 0);
-				Assert.Equal("MSG_ITEM_INSTALLING_HEADER", Label("UIPartTimerWindow(Clone)/labelTitle"));
+				Assert.Equal("MSG_ITEM_INSTALLING_HEADER", Label("Root/UIPartTimerWindow(Clone)/labelTitle"));
 
 				Confirm(game, "injection_1 Select", "1 gold", () => global::Player.UserInfo.GetCarItemByID(202).timeLeft == 0);
 				Assert.Equal(gold - 1, global::Player.UserInfo.moneyEU);
-				Assert.Equal("MSG_ITEM_DELIVERED_HEADER", Label("UIPartDeliveryWindow(Clone)/labelTitle"));
+				Assert.Equal("MSG_ITEM_DELIVERED_HEADER", Label("Root/UIPartDeliveryWindow(Clone)/labelTitle"));
 
 				Confirm(game, "injection_1 Select", "75 $", () => global::Player.UserInfo.GetCarItemByID(202).grade == 1);
 				Assert.Equal(money - 225, global::Player.UserInfo.moneyRU);
