@@ -50,7 +50,8 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do; `Release` lets the pointer go.
+		// does what the garage's menu buttons, wired in the scene, do; `Press <object>`, `Move <dx>` and `Release`
+		// touch, drag and let go with the pointer.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -61,20 +62,32 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
-			if (tap == "Release")
+			float dx = 0f;
+			if (tap == "Release" || words.Length == 2 && words[0] == "Move" && float.TryParse(words[1], out dx))
 			{
 				Console.WriteLine("> " + tap);
-				EngineLoop.Release();
+				if (tap == "Release")
+				{
+					EngineLoop.Release();
+				}
+				else
+				{
+					EngineLoop.Move(dx);
+				}
 				return;
 			}
-			GameObject target = words.Length < 2 ? null : Find(words[0]);
+			GameObject target = words.Length < 2 ? null : Find(words[words[0] == "Press" ? 1 : 0]);
 			if (target == null)
 			{
 				Console.WriteLine("> " + tap + ": no such object, or no method named");
 				return;
 			}
 			Console.WriteLine("> " + tap);
-			if (words.Length > 2)
+			if (words[0] == "Press")
+			{
+				EngineLoop.Press(target);
+			}
+			else if (words.Length > 2)
 			{
 				target.SendMessage(words[1], words[2]);
 			}

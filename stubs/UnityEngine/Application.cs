@@ -102,14 +102,16 @@ namespace UnityEngine
 		public TouchPhase phase { get; internal set; }
 	}
 
-	// No keyboard, mouse or touch screen here: nothing is pressed; the pointer is only let go (EngineLoop.Release).
+	// No keyboard or touch screen here; the pointer is what the host's taps make it (EngineLoop.Press, Move, Release).
 	public static class Input
 	{
-		internal static int releaseFrame = -1;
+		internal static Collider pressed;
+		internal static Vector3 position;
+		internal static int pressFrame = -1, releaseFrame = -1;
 
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return position; }
 		}
 
 		public static Touch[] touches
@@ -119,8 +121,8 @@ namespace UnityEngine
 
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButton(int button) { return pressed != null; }
+		public static bool GetMouseButtonDown(int button) { return Time.frameCount == pressFrame; }
 		public static bool GetMouseButtonUp(int button) { return Time.frameCount == releaseFrame; }
 	}
 

@@ -56,9 +56,23 @@ namespace UnityEngine
 			}
 		}
 
-		// The pointer let go in the next frame, as a lifted finger ends a swipe.
+		// The pointer put down on the object (its collider) in the next frame, as a finger touches it.
+		public static void Press(GameObject target)
+		{
+			Input.pressed = target.GetComponent<Collider>() ?? target.AddComponent<BoxCollider>();
+			Input.pressFrame = Time.frameCount + 1;
+		}
+
+		// The pointer moved along x, as a finger drags.
+		public static void Move(float dx)
+		{
+			Input.position.x += dx;
+		}
+
+		// The pointer let go in the next frame, as a lifted finger ends a touch or a swipe.
 		public static void Release()
 		{
+			Input.pressed = null;
 			Input.releaseFrame = Time.frameCount + 1;
 		}
 

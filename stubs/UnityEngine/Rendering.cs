@@ -101,7 +101,7 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
-	// No colliders are simulated: a ray hits nothing.
+	// No colliders are simulated: a ray hits nothing but the pressed object, when its layer is asked for.
 	public static class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
@@ -112,8 +112,8 @@ namespace UnityEngine
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			hitInfo = new RaycastHit { collider = Input.pressed };
+			return Input.pressed != null && (layerMask & 1 << Input.pressed.gameObject.layer) != 0;
 		}
 	}
 

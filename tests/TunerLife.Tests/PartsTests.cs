@@ -34,7 +34,7 @@ namespace TunerLife.Tests
 				// Repairs come back without a user.info: the reply's parts and money are the player's.
 				game.Tap("SceneSet CarUnder");
 				game.Tap("UIUnderhood Group_Crash");
-				Confirm(game, "engine_1 OnItemClick", "ITEM_REPAIR_WIN_PRICE", () => global::Player.UserInfo.GetCarItemByID(201).life == 100);
+				Confirm(game, "engine_1 OnItemClick", "187 $", () => global::Player.UserInfo.GetCarItemByID(201).life == 100);
 				Assert.Equal(money - 225 - 187, global::Player.UserInfo.moneyRU);
 				Confirm(game, "UIUnderhood RepairAll", "562 $", () => global::Player.UserInfo.carItems.TrueForAll(i => i.life == 100));
 				Assert.Equal(money - 225 - 187 - 562, global::Player.UserInfo.moneyRU);
@@ -50,6 +50,15 @@ namespace TunerLife.Tests
 				game.Tap("SceneSet CarUnder");
 				Confirm(game, "UIRPMItem#3 Buy", "2 gold", () => global::Player.instance.currentCar.rpmMaxMax == 7000);
 				Confirm(game, "UIRPMItem#3 Select", "SET_MAX_RPM_WIN_PRICE", () => global::Player.instance.currentCar.rpmMax == 7000);
+
+				// The gear handle dragged 20 to the left of the model's top speed, where 40 take off 10%: 150 becomes 143.
+				game.Tap("UIUnderhood ShowGear");
+				game.Tap("Press Root/UIUnderhood(Clone)/objGear/heandler");
+				game.Tap("Move -20");
+				game.Tap("Release");
+				Assert.Equal("SET_MAX_SPEED_WIN_PRICE", Label("UIDialogWindow/labelPrice"));
+				game.Tap("UIDialogWindow Yes");
+				Assert.True(game.RunUntil(() => global::Player.instance.currentCar.maxSpeed == 143));
 
 				game.Tap("UIUnderhood ShowECU");
 				Confirm(game, "objECU Chip", "2 gold", () => global::Player.instance.currentCar.momentBonus == 25f);
