@@ -54,6 +54,7 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "premium.buy", PremiumBuy },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -213,6 +214,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			reply["level"] = Level(Int(player["reputation"]));
 

@@ -36,10 +36,23 @@ public class UIWidget : UIRect
 	}
 }
 
-// Nothing is drawn: a label that shows a new text prints it, as the player would read it.
+// Nothing is drawn: a label that shows a new text, or comes into view with one, prints it, as the player would read it.
 public class UILabel : UIWidget
 {
 	string mText = "";
+
+	void OnEnable()
+	{
+		if (!string.IsNullOrEmpty(mText))
+		{
+			Print(mText);
+		}
+	}
+
+	void Print(string value)
+	{
+		Debug.Log("[UILabel] " + (transform.parent != null ? transform.parent.name + "/" : "") + name + ": " + value);
+	}
 
 	public string text
 	{
@@ -48,7 +61,7 @@ public class UILabel : UIWidget
 		{
 			if (value != mText && !string.IsNullOrEmpty(value) && gameObject.activeInHierarchy)
 			{
-				Debug.Log("[UILabel] " + (transform.parent != null ? transform.parent.name + "/" : "") + name + ": " + value);
+				Print(value);
 			}
 			mText = value;
 		}
