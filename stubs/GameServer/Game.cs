@@ -54,6 +54,11 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "user.setCurrentCar", SetCurrentCar },
+				{ "shop.sellCar", SellCar },
+				{ "shop.buyCarSlot", BuyCarSlot },
+				{ "shop.buy", ShopBuy },
+				{ "shop.unlock", ShopUnlock },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -269,6 +274,9 @@ namespace TunerLifeServer
 			reply["groupID"] = group;
 			reply["shopItems"] = new JsonArray(mData["items"].AsArray().Where(i => Int(i["groupID"]) == group)
 				.Skip(Int(request["offset"])).Select(i => i.DeepClone()).ToArray());
+			// A car's lock is the player's own.
+			foreach (JsonNode car in reply["shopItems"].AsArray().Where(i => session.Player != null && i["attrs"]["minReputationLevel"] != null))
+				car["isLocked"] = Locked(session.Player, car);
 			return "ok";
 		}
 
