@@ -36,6 +36,9 @@ public class UIUserCarsWindow : GameEvent
 		case ClientEvent.UserCarsWindowHide:
 			Hide();
 			break;
+		case ClientEvent.ErrorCodeTooManyCars:
+			BuySlot();
+			break;
 		}
 	}
 	
