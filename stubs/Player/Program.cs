@@ -131,7 +131,7 @@ namespace TunerLife.Host
 		{
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
-			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
 			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
