@@ -217,8 +217,6 @@ namespace TunerLife.Host
 			// The music, looked for by the two sound settings windows under these names.
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
-			// NGUI's camera, whose rays the speed slider casts.
-			Create<UICamera>("UICamera", null, true);
 			if (mainApp != null)
 			{
 				return;
