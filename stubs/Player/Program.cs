@@ -102,9 +102,11 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check; the next ones are built as they load.
+		// The first scene: the version check; the next ones are built as they load (the builder joined once, also
+		// when a test starts the game again).
 		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
