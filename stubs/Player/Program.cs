@@ -102,9 +102,11 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check; the next ones are built as they load.
+		// The first scene: the version check; the next ones are built as they load (the builder joined once, also
+		// when a test starts the game again).
 		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
@@ -131,7 +133,7 @@ namespace TunerLife.Host
 		{
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
-			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
 			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
