@@ -27,19 +27,29 @@ namespace TunerLife.Tests
 		}
 
 		[Fact]
-		public void VipBoughtForGoldMakesThePlayerPremiumForItsDays()
+		public void VipAndGadgetsAreBoughtForTheirPricesUpToTheGadgetsMaxAmount()
 		{
 			using (TestGame game = new TestGame("3102;Anna;Orlova;female"))
 			{
 				game.Play();
-				int gold = global::Player.UserInfo.moneyEU;
+				int gold = global::Player.UserInfo.moneyEU, money = global::Player.UserInfo.moneyRU;
 
 				game.Tap("UIGadgets Select_Vip");
 				game.Tap("UIVipWindow Buy");
-
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.isPremium));
 				Assert.Equal(gold - global::Player.instance.calendar.PremiumPrices[0], global::Player.UserInfo.moneyEU);
 				Assert.InRange(global::Player.UserInfo.premiumLeft, 86000, 86400);
+
+				// Coffee's maxAmount is 2: the third is refused, and only two are paid for.
+				for (int i = 0; i < 3; i++)
+				{
+					game.Tap("UIGadgets Select_Coffee");
+					game.Tap("UIGadgetWindow Buy");
+					game.RunFrames(20);
+				}
+				Request.GetUserInfo();
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.inventory.Exists(g => g.stringID == "gadget_coffee" && g.amount == 2)));
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == money - 2 * 300));
 			}
 		}
 	}
