@@ -3,6 +3,7 @@ using CyroNor;
 using CyroNor.TunerLife;
 using CyroNor.Snipe;
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using CyroNor.Utils;
 
@@ -227,5 +228,6 @@ public class UIGraffiti : GameEvent {
 		imageData.CopyTo(dataForServer, pos);
 		pos += imageData.Length;
 		formFooterData.CopyTo(dataForServer, pos);
+		new WWW(url, dataForServer, new Dictionary<string, string> { { "Content-Type", "multipart/form-data; boundary=" + formDataBoundary } });
 	}
 }

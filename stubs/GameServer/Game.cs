@@ -55,6 +55,8 @@ namespace TunerLifeServer
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
 				// The commands of the later jobs go here.
+				{ "customize.getKey", GetKey },
+				{ "shop.buy", ShopBuyStyling },
 			};
 		}
 

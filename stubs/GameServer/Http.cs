@@ -1,9 +1,11 @@
 // Stand-in for the web hosts the game loads from (CDN, resource and upload servers): plain HTTP/1.1, also as the http_proxy, so any host's URL is served by its path.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Web;
 
 namespace TunerLifeServer
 {
@@ -43,10 +45,26 @@ namespace TunerLifeServer
 				stream.ReadExactly(body, 0, length);
 
 				// Proxy form ("GET http://cdn.example/tl2/x.txt?v=1") and origin form ("GET /tl2/x.txt") give the same path.
-				string path = Uri.UnescapeDataString(new Uri(new Uri("http://localhost"), start[1]).AbsolutePath);
+				Uri uri = new Uri(new Uri("http://localhost"), start[1]);
+				string path = Uri.UnescapeDataString(uri.AbsolutePath);
 				int status = 200;
 				byte[] content;
-				if (start[0] == "POST")
+				// A graffiti upload or delete (upload.php, delete.php beside the upload folder) carries its player's key from customize.getKey.
+				if (path.EndsWith("/upload.php") || path.EndsWith("/delete.php"))
+				{
+					NameValueCollection query = HttpUtility.ParseQueryString(uri.Query);
+					string graffiti = path.Substring(0, path.LastIndexOf('/') + 1) + "upload/custom/" + int.Parse(query["target"]) / 10000 + "/" + query["target"] + "_" + query["slot"] + ".png";
+					status = mGame.KeyValid(query["uid"], query["key"]) ? 200 : 403;
+					content = Encoding.UTF8.GetBytes(status == 200 ? "ok" : "wrong key");
+					lock (mUploads)
+					{
+						if (status == 200 && path.EndsWith("/upload.php"))
+							mUploads[graffiti] = FilePart(body, content_type);
+						else if (status == 200)
+							mUploads.Remove(graffiti);
+					}
+				}
+				else if (start[0] == "POST")
 				{
 					lock (mUploads)
 						mUploads[path] = FilePart(body, content_type);
@@ -63,7 +81,7 @@ namespace TunerLifeServer
 				}
 				Console.WriteLine("http " + start[0] + " " + start[1] + " -> " + status);
 
-				string reply = "HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: " + ContentType(path) +
+				string reply = "HTTP/1.1 " + status + (status == 200 ? " OK" : status == 403 ? " Forbidden" : " Not Found") + "\r\nContent-Type: " + ContentType(path) +
 					"\r\nContent-Length: " + content.Length + "\r\n\r\n";
 				stream.Write(Encoding.ASCII.GetBytes(reply));
 				stream.Write(content);

@@ -58,10 +58,22 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
-			request = Load(form);
+			request = Load(form == null ? null : form.Content());
 		}
 
-		async Task Load(WWWForm form)
+		// Raw bytes are a POST with the given headers, the body's Content-Type among them.
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			ByteArrayContent content = new ByteArrayContent(postData);
+			foreach (KeyValuePair<string, string> header in headers)
+			{
+				content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+			}
+			request = Load(content);
+		}
+
+		async Task Load(HttpContent content)
 		{
 			try
 			{
@@ -72,7 +84,7 @@ namespace UnityEngine
 				}
 				// Each request takes the proxy in force when it starts, as each WWW is its own request.
 				using (HttpClient client = new HttpClient())
-				using (HttpResponseMessage response = form == null ? await client.GetAsync(url) : await client.PostAsync(url, form.Content()))
+				using (HttpResponseMessage response = content == null ? await client.GetAsync(url) : await client.PostAsync(url, content))
 				{
 					data = await response.Content.ReadAsByteArrayAsync();
 					if (!response.IsSuccessStatusCode)
