@@ -1,0 +1,52 @@
+using System.Net.Http;
+using System.Linq;
+using CyroNor.TunerLife;
+using CyroNor.Utils;
+using Xunit;
+
+namespace TunerLife.Tests
+{
+	public class StylingTests
+	{
+		[Fact]
+		public void PaintAndDisksAreBoughtUntilTheMoneyEndsAndTheGraffitiIsUploadedWithItsKeyThenDeleted()
+		{
+			using (TestGame game = new TestGame("4015;Anna;Smirnova;female"))
+			{
+				game.Play();
+				game.Tap("SceneSet Styling");
+				// Items are named 1000 + their price in euros: Black paint 1, Alloy disks 3, Chrome disks 10 of the 5 a new player has.
+				game.Tap("UIStyling Paints");
+				game.Tap("1001 Select");
+				game.Tap("UIStylingWindow Buy");
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.carColorID == 3 && global::Player.UserInfo.moneyEU == 4));
+				game.Tap("UIStyling Disks");
+				game.Tap("1003 Select");
+				game.Tap("UIStylingWindow Buy");
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.carDiskID == 2 && global::Player.UserInfo.carDisks.Contains(2) && global::Player.UserInfo.moneyEU == 1));
+				game.Tap("1010 Select");
+				game.Tap("UIStylingWindow Buy");
+				UILabel message = UnityEngine.Object.FindObjectOfType<UIMessageWindow>().labelMessage;
+				Assert.True(game.RunUntil(() => message.text == LocaleManager.GetString("NOT_ENOUGH_MONEY")));
+				Assert.Equal(1, global::Player.UserInfo.moneyEU);
+
+				int id = global::Player.UserInfo.infoUID;
+				string graffiti = AppConfig.UploadServerAddress + "upload/custom/0/" + id + "_0.png";
+				byte[] blank;
+				using (HttpClient http = new HttpClient())
+				{
+					blank = http.GetByteArrayAsync(graffiti).Result;
+					game.Tap("SceneSet CarFront");
+					game.Tap("GarageScene GraffitiEditShow");
+					game.Tap("UIGraffiti Save");
+					Assert.True(game.RunUntil(() => !http.GetByteArrayAsync(graffiti).Result.SequenceEqual(blank)));
+					// Without the key that customize.getKey gave, the upload is refused.
+					Assert.Equal(System.Net.HttpStatusCode.Forbidden, http.PostAsync(AppConfig.GetDrawingImageUploadPath(id, id, 0, "0", false), new ByteArrayContent(new byte[1])).Result.StatusCode);
+					game.Tap("GarageScene GraffitiEditShow");
+					game.Tap("UIGraffiti Delete");
+					Assert.True(game.RunUntil(() => http.GetByteArrayAsync(graffiti).Result.SequenceEqual(blank)));
+				}
+			}
+		}
+	}
+}
