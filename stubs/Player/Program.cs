@@ -217,6 +217,8 @@ namespace TunerLife.Host
 			// The music, looked for by the two sound settings windows under these names.
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
+			// NGUI's UI camera, which the scripts cast their pointer rays through.
+			Create<Camera>("UICamera", null, true).gameObject.AddComponent<UICamera>();
 			if (mainApp != null)
 			{
 				return;
