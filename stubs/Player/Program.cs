@@ -196,6 +196,11 @@ namespace TunerLife.Host
 				// The speed slider's track: four segments from its start.
 				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
 					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The graffiti editor's textures: the spray's colour strip and the blank drawing, shown once the editor opens.
+				UIGraffiti graffiti = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGraffiti))].GetComponent<UIGraffiti>();
+				graffiti.rainbow = new Texture2D(700, 1);
+				graffiti.graffitiClear = new Texture2D(512, 256);
+				graffiti.graffiti.gameObject.SetActive(false);
 			}
 
 			Root root = Create<Root>("Root", null, false);
@@ -251,7 +256,12 @@ namespace TunerLife.Host
 			{
 				if (type <= GarageSceneType.Styling)
 				{
-					AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>().sceneType = type;
+					GarageScene back = AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>();
+					back.sceneType = type;
+					// The graffiti layer has its own holder, which the backdrop hides until a graffiti loads.
+					Transform graffiti = EngineLoop.CreatePlaceholder("graffiti").transform;
+					graffiti.SetParent(back.transform, false);
+					back.textureGraffiti.transform.SetParent(graffiti, false);
 				}
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
