@@ -1,5 +1,6 @@
-using System.Net.Http;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using CyroNor.TunerLife;
 using CyroNor.Utils;
 using Xunit;
@@ -15,16 +16,17 @@ namespace TunerLife.Tests
 			{
 				game.Play();
 				game.Tap("SceneSet Styling");
-				// Items are named 1000 + their price in euros: Black paint 1, Alloy disks 3, Chrome disks 10 of the 5 a new player has.
+				Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Styling));
+				// The third paint is Black at 1 gold; the second and third disks cost 3 and 10 gold, of the 5 a new player has.
 				game.Tap("UIStyling Paints");
-				game.Tap("1001 Select");
+				game.Tap("UIStylingItem#3 Select");
 				game.Tap("UIStylingWindow Buy");
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.carColorID == 3 && global::Player.UserInfo.moneyEU == 4));
 				game.Tap("UIStyling Disks");
-				game.Tap("1003 Select");
+				game.Tap("UIStylingItem#2 Select");
 				game.Tap("UIStylingWindow Buy");
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.carDiskID == 2 && global::Player.UserInfo.carDisks.Contains(2) && global::Player.UserInfo.moneyEU == 1));
-				game.Tap("1010 Select");
+				game.Tap("UIStylingItem#3 Select");
 				game.Tap("UIStylingWindow Buy");
 				UILabel message = UnityEngine.Object.FindObjectOfType<UIMessageWindow>().labelMessage;
 				Assert.True(game.RunUntil(() => message.text == LocaleManager.GetString("NOT_ENOUGH_MONEY")));
@@ -32,17 +34,17 @@ namespace TunerLife.Tests
 
 				int id = global::Player.UserInfo.infoUID;
 				string graffiti = AppConfig.UploadServerAddress + "upload/custom/0/" + id + "_0.png";
-				byte[] blank;
 				using (HttpClient http = new HttpClient())
 				{
-					blank = http.GetByteArrayAsync(graffiti).Result;
+					byte[] blank = http.GetByteArrayAsync(graffiti).Result;
 					game.Tap("SceneSet CarFront");
-					game.Tap("GarageScene GraffitiEditShow");
+					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront));
+					game.Tap("CarFront GraffitiEditShow");
 					game.Tap("UIGraffiti Save");
 					Assert.True(game.RunUntil(() => !http.GetByteArrayAsync(graffiti).Result.SequenceEqual(blank)));
-					// Without the key that customize.getKey gave, the upload is refused.
-					Assert.Equal(System.Net.HttpStatusCode.Forbidden, http.PostAsync(AppConfig.GetDrawingImageUploadPath(id, id, 0, "0", false), new ByteArrayContent(new byte[1])).Result.StatusCode);
-					game.Tap("GarageScene GraffitiEditShow");
+					// Without the key that customize.getKey gave, an upload is refused.
+					Assert.Equal(HttpStatusCode.Forbidden, http.PostAsync(AppConfig.GetDrawingImageUploadPath(id, id, 0, "0", false), new ByteArrayContent(new byte[1])).Result.StatusCode);
+					game.Tap("CarFront GraffitiEditShow");
 					game.Tap("UIGraffiti Delete");
 					Assert.True(game.RunUntil(() => http.GetByteArrayAsync(graffiti).Result.SequenceEqual(blank)));
 				}
