@@ -224,8 +224,6 @@ namespace TunerLife.Host
 			Create<UICamera>("UICamera", null, true);
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
-			// NGUI's UI camera, which the scripts cast their pointer rays through.
-			Create<Camera>("UICamera", null, true).gameObject.AddComponent<UICamera>();
 			if (mainApp != null)
 			{
 				return;
