@@ -61,7 +61,6 @@ namespace TunerLifeServer
 				{ "shop.unlock", ShopUnlock },
 				// The commands of the later jobs go here.
 				{ "customize.getKey", GetKey },
-				{ "shop.buy", ShopBuyStyling },
 			};
 		}
 

@@ -61,12 +61,16 @@ namespace TunerLifeServer
 				return "notEnoughMoney";
 
 			// Each group's purchase: it checks its own rules and gives the item, returning the error code; the price
-			// is taken once it answers "ok". The parts, colours and disks, and gadgets branches go here.
+			// is taken once it answers "ok". The parts and gadgets branches go here.
 			string error;
 			switch (Str(mData["groups"].AsArray().FirstOrDefault(g => Int(g["id"]) == Int(item["groupID"]))?["name"]))
 			{
 				case "cars":
 					error = BuyCar(player, item);
+					break;
+				case "colors":
+				case "disks":
+					error = BuyStyling(session, player, item, reply);
 					break;
 				default:
 					error = "unknownItem";

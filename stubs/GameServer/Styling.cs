@@ -1,4 +1,4 @@
-// Stand-in for the game server's styling: colours and disks bought for the current car, and the key that graffiti uploads and deletes carry.
+// Stand-in for the game server's styling: colours and disks bought for the current car (shop.buy takes the price), and the key that graffiti uploads and deletes carry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,12 +11,10 @@ namespace TunerLifeServer
 		/// <summary>Each player's last key from customize.getKey, by player id.</summary>
 		private readonly Dictionary<int, string> mKeys = new Dictionary<int, string>();
 
-		/// <summary>A colour paints the current car; disks join the player's carDisks and go on the current car. The price is taken in both currencies.</summary>
+		/// <summary>shop.buy's colours and disks: a colour paints the current car; disks join the player's carDisks and go on the current car.</summary>
 		private string BuyStyling(Session session, JsonObject player, JsonObject shop_item, JsonObject reply)
 		{
 			JsonObject attrs = shop_item["attrs"].AsObject();
-			if (Int(player["moneyRU"]) < Int(attrs["priceRU"]) || Int(player["moneyEU"]) < Int(attrs["priceEU"]))
-				return "notEnoughMoney";
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).First(c => Int(c["id"]) == Int(player["currentCarID"]));
 			if (attrs["colorID"] != null)
 				car["colorID"] = attrs["colorID"].DeepClone();
@@ -26,20 +24,7 @@ namespace TunerLifeServer
 				if (!player["carDisks"].AsArray().Any(d => Int(d) == Int(attrs["diskID"])))
 					player["carDisks"].AsArray().Add(Int(attrs["diskID"]));
 			}
-			player["moneyRU"] = Int(player["moneyRU"]) - Int(attrs["priceRU"]);
-			player["moneyEU"] = Int(player["moneyEU"]) - Int(attrs["priceEU"]);
 			return "ok";
-		}
-
-		// Until shop.buy's own command joins: colours and disks only.
-		private string ShopBuyStyling(Session session, JsonObject request, JsonObject reply)
-		{
-			if (session.Player == null)
-				return "notLoggedIn";
-			JsonObject shop_item = mData["items"].AsArray().Select(i => i.AsObject()).FirstOrDefault(i => Int(i["id"]) == Int(request["itemID"]));
-			if (shop_item == null || Int(shop_item["groupID"]) != 4 && Int(shop_item["groupID"]) != 5)
-				return "wrongItem";
-			return BuyStyling(session, session.Player, shop_item, reply);
 		}
 
 		private string GetKey(Session session, JsonObject request, JsonObject reply)

@@ -133,7 +133,6 @@ namespace UnityEngine.SceneManagement
 		internal static void Reset()
 		{
 			pending.Clear();
-			sceneLoaded = null;
 			active = new Scene { name = buildScenes[0], buildIndex = 0 };
 		}
 	}
