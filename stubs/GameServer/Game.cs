@@ -54,7 +54,12 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "user.setCurrentCar", SetCurrentCar },
+				{ "shop.sellCar", SellCar },
+				{ "shop.buyCarSlot", BuyCarSlot },
 				{ "shop.buy", ShopBuy },
+				{ "shop.unlock", ShopUnlock },
+				{ "premium.buy", PremiumBuy },
 				{ "garage.install", Install },
 				{ "garage.upgrade", Upgrade },
 				{ "garage.repair", Repair },
@@ -66,6 +71,7 @@ namespace TunerLifeServer
 				{ "customize.resetMomentBonus", ResetMomentBonus },
 				{ "customize.setDisks", SetDisks },
 				// The commands of the later jobs go here.
+				{ "customize.getKey", GetKey },
 			};
 		}
 
@@ -224,6 +230,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			reply["level"] = Level(Int(player["reputation"]));
 
@@ -282,6 +291,9 @@ namespace TunerLifeServer
 			reply["groupID"] = group;
 			reply["shopItems"] = new JsonArray(mData["items"].AsArray().Where(i => Int(i["groupID"]) == group)
 				.Skip(Int(request["offset"])).Select(i => i.DeepClone()).ToArray());
+			// A car's lock is the player's own.
+			foreach (JsonNode car in reply["shopItems"].AsArray().Where(i => session.Player != null && i["attrs"]["minReputationLevel"] != null))
+				car["isLocked"] = Locked(session.Player, car);
 			return "ok";
 		}
 

@@ -10,24 +10,13 @@ namespace TunerLifeServer
 		/// <summary>Share of a part's price reached at each grade, in floats as the client (TextUtil) works out the price of a grade.</summary>
 		private static readonly float[] GRADE_RATE = { 0.2f, 0.3f, 0.5f, 1f, 1.1f };
 
-		/// <summary>Until shop.buy joins every group's branch: a part.</summary>
-		private string ShopBuy(Session session, JsonObject request, JsonObject reply)
-		{
-			JsonObject item = mData["items"].AsArray().Select(i => i.AsObject()).FirstOrDefault(i => Int(i["id"]) == Int(request["itemID"]));
-			if (session.Player == null || item == null || Int(item["groupID"]) != 2)
-				return "wrongItem";
-			return BuyPart(session, session.Player, item, reply);
-		}
-
-		/// <summary>A part for the current car at the shop's price of grade 0 (a one-step part's whole price), with its reputation; it comes after partDeliverySeconds.</summary>
+		/// <summary>shop.buy's part for the current car (its price is PartPrice's of grade 0), with its reputation; it comes after partDeliverySeconds.</summary>
 		private string BuyPart(Session session, JsonObject player, JsonObject shop_item, JsonObject reply)
 		{
 			JsonObject car = CarOf(player);
 			JsonNode attrs = shop_item["attrs"];
 			if (Int(attrs["carID"]) != Int(car["modelID"]) || car["items"].AsArray().Any(i => Int(i["typeID"]) == Int(shop_item["typeID"])))
 				return "wrongItem";
-			if (!Charge(player, Currency(attrs), PartPrice(attrs, 0)))
-				return "notEnoughMoney";
 			player["reputation"] = Int(player["reputation"]) + Int(attrs["reputation"]);
 			car["items"].AsArray().Add(Deliver(NewItem(shop_item)));
 			return "ok";

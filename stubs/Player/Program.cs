@@ -121,9 +121,11 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check; the next ones are built as they load.
+		// The first scene: the version check; the next ones are built as they load (the builder joined once, also
+		// when a test starts the game again).
 		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
@@ -150,7 +152,7 @@ namespace TunerLife.Host
 		{
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
-			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
 			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
@@ -215,6 +217,11 @@ namespace TunerLife.Host
 				// The underhood's RPM, gear and ECU panels are its children; the speed slider's track: four segments, the model's top speed at 0.
 				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIUnderhood))].GetComponent<UIUnderhood>().objGear.GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
 					.Select(i => new UIGear.Sector { x1 = 20 * i - 60, x2 = 20 * i - 40, y = 10 * i }).ToList();
+				// The graffiti editor's textures: the spray's colour strip and the blank drawing, shown once the editor opens.
+				UIGraffiti graffiti = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGraffiti))].GetComponent<UIGraffiti>();
+				graffiti.rainbow = new Texture2D(700, 1);
+				graffiti.graffitiClear = new Texture2D(512, 256);
+				graffiti.graffiti.gameObject.SetActive(false);
 			}
 
 			Root root = Create<Root>("Root", null, false);
@@ -270,7 +277,12 @@ namespace TunerLife.Host
 			{
 				if (type <= GarageSceneType.Styling)
 				{
-					AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>().sceneType = type;
+					GarageScene back = AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>();
+					back.sceneType = type;
+					// The graffiti layer has its own holder, which the backdrop hides until a graffiti loads.
+					Transform graffiti = EngineLoop.CreatePlaceholder("graffiti").transform;
+					graffiti.SetParent(back.transform, false);
+					back.textureGraffiti.transform.SetParent(graffiti, false);
 				}
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
