@@ -54,6 +54,9 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "gamble.get", GambleGet },
+				{ "gamble.roll", GambleRoll },
+				{ "user.rating", Rating },
 				// The commands of the later jobs go here.
 			};
 		}

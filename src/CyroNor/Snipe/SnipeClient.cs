@@ -75,7 +75,7 @@ namespace CyroNor.Snipe
 			SendRequest(cmd, null);
 		}
 
-		/// <summary>Sends args (left as they are) with "type" set to cmd; dropped when not connected.</summary>
+		/// <summary>Sends args (left as they are) with "type" set to cmd, an arg of their own named "type" as "_type"; dropped when not connected.</summary>
 		public void SendRequest(string cmd, ExpandoObject args)
 		{
 			ExpandoObject message = new ExpandoObject();
@@ -83,7 +83,7 @@ namespace CyroNor.Snipe
 			{
 				foreach (string name in args.GetDynamicMemberNames())
 				{
-					message[name] = args[name];
+					message[name == "type" ? "_type" : name] = args[name];
 				}
 			}
 			message["type"] = cmd;
