@@ -10,7 +10,8 @@ namespace TunerLifeServer
 	{
 		/// <summary>The latest winners first.</summary>
 		private readonly List<JsonObject> mWinners = new List<JsonObject>();
-		private readonly Random mRandom = new Random();
+		/// <summary>Seeded from the data, so that a fresh server draws the same prizes in turn.</summary>
+		private Random mRandom;
 
 		/// <summary>Seconds until the player's next free roll, the winners and the latest super prize's winner.</summary>
 		private string GambleGet(Session session, JsonObject request, JsonObject reply)
@@ -48,6 +49,8 @@ namespace TunerLifeServer
 				player[money] = Int(player[money]) - price;
 			}
 
+			if (mRandom == null)
+				mRandom = new Random(Int(gamble["seed"]));
 			JsonArray prizes = gamble["prizes"].AsArray();
 			JsonObject prize = prizes[mRandom.Next(prizes.Count)].DeepClone().AsObject();
 			string kind = Str(prize["type"]);
