@@ -1,5 +1,4 @@
 // Stand-in for the game server's ratings: the party screen's groups ranked from the players' stored state.
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -16,24 +15,27 @@ namespace TunerLifeServer
 			JsonObject player = session.Player;
 			if (player == null)
 				return "notLoggedIn";
-			JsonArray ratings = Ranked("reputation", true);
+			JsonArray ratings = Ranked(player, "reputation", true);
 			reply["king"] = ratings[0].DeepClone();
-			reply["eloRatings"] = Ranked("eloRating", true);
-			reply["euroRatings"] = Ranked("reputationGainedToday", true);
+			reply["eloRatings"] = Ranked(player, "eloRating", true);
+			reply["euroRatings"] = Ranked(player, "reputationGainedToday", true);
 			reply["ratings"] = ratings;
-			reply["races0"] = Ranked("bestRaceResult0", false);
-			reply["races1"] = Ranked("bestRaceResult1", false);
+			reply["races0"] = Ranked(player, "bestRaceResult0", false);
+			reply["races1"] = Ranked(player, "bestRaceResult1", false);
 			foreach (string key in new[] { "eloRating", "reputationGainedToday", "bestRaceResult0", "bestRaceResult1" })
 				reply[key] = Int(player[key]);
 			return "ok";
 		}
 
-		/// <summary>The players with the highest figure first, or for race times (ms) the lowest of those who have one.</summary>
-		private JsonArray Ranked(string key, bool highest)
+		/// <summary>
+		/// The players with the highest figure first, or for race times (ms) the lowest of those who have one; the asking
+		/// player before others with the same figure, as the screen puts the player in the first row not above them.
+		/// </summary>
+		private JsonArray Ranked(JsonObject player, string key, bool highest)
 		{
-			IEnumerable<JsonObject> ranked = highest ? mPlayers.OrderByDescending(p => Num(p[key]))
+			IOrderedEnumerable<JsonObject> ranked = highest ? mPlayers.OrderByDescending(p => Num(p[key]))
 				: mPlayers.Where(p => Num(p[key]) > 0).OrderBy(p => Num(p[key]));
-			return new JsonArray(ranked.Take(RATING_ROWS).Select(p => (JsonNode)new JsonObject
+			return new JsonArray(ranked.ThenBy(p => p != player).Take(RATING_ROWS).Select(p => (JsonNode)new JsonObject
 			{
 				["name"] = Str(p["name"]), ["networkid"] = Str(p["networkid"]), ["rating"] = Int(p[key]), ["userid"] = Int(p["id"]),
 				["networkinfo"] = NetworkInfoOf(p),
