@@ -37,6 +37,8 @@ public class UIPartyItem : MonoBehaviour
         if (rating.name != null && rating.name.Length > 1) { tNetwork = rating.name.Substring(0, 2); }
         // When rating has no networkinfo, the previous networkInfo of this row is kept and reused.
         if (rating != null && rating.networkinfo != null) { networkInfo = rating.networkinfo; }
+        // A row that pads a short list and has shown no one yet has no one to show and no avatar to wait for.
+        if (string.IsNullOrEmpty(networkInfo.id)) { loaded = true; return; }
            
         user = User.SetNetworkInfo(networkInfo);
 

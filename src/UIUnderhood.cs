@@ -50,7 +50,7 @@ public class UIUnderhood : GameEvent
 			case ClientEvent.CarCurrentUpdated:	car = (DC_CarData)args[0]; UpdateList(mCurrentPage); break;
 			case ClientEvent.PlayerDataChanged: if (Player.curFriend == null) UpdateList(mCurrentPage); break;
 			// Only reacts when the changed user is the friend being viewed.
-			case ClientEvent.UserDataChanged: if (Player.curFriend.userInfo.infoUID == ((DC_User)args[0]).userInfo.infoUID) UpdateList(mCurrentPage); break;
+			case ClientEvent.UserDataChanged: if (Player.curFriend != null && Player.curFriend.userInfo.infoUID == ((DC_User)args[0]).userInfo.infoUID) UpdateList(mCurrentPage); break;
 			
 			case ClientEvent.SceneSetted: 
 				type = (GarageSceneType)(int)args[0]; 

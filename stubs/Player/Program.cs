@@ -118,7 +118,7 @@ namespace TunerLife.Host
 		static readonly Dictionary<string, Type[]> sScenes = new Dictionary<string, Type[]>
 		{
 			{ "Main", new[] {
-				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
+				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow), typeof(UICamera),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
@@ -196,6 +196,22 @@ namespace TunerLife.Host
 				// The speed slider's track: four segments from its start.
 				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
 					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The slot machine's last reel stops the roll; the party has five groups of six rows, a label each rating.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UILottery))].GetComponent<UILottery>().tweenSlots[2].onFinished
+					.Add(new EventDelegate(() => Object.FindObjectOfType<UILottery>().EndRoll()));
+				UIParty party = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIParty))].GetComponent<UIParty>();
+				party.groupItems = null;
+				EngineLoop.SetReferences(party, 5);
+				foreach (UIPartyGroup group in party.groupItems)
+				{
+					group.partyItems = null;
+					EngineLoop.SetReferences(group, 6);
+					foreach (UIPartyItem item in group.partyItems)
+					{
+						item.labelTypes = null;
+						EngineLoop.SetReferences(item, 5);
+					}
+				}
 			}
 
 			Root root = Create<Root>("Root", null, false);
