@@ -200,14 +200,17 @@ namespace TunerLife.Host
 				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UILottery))].GetComponent<UILottery>().tweenSlots[2].onFinished
 					.Add(new EventDelegate(() => Object.FindObjectOfType<UILottery>().EndRoll()));
 				UIParty party = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIParty))].GetComponent<UIParty>();
+				Array.ForEach(party.groupItems, old => Object.DestroyImmediate(old.gameObject));
 				party.groupItems = null;
 				EngineLoop.SetReferences(party, 5);
 				foreach (UIPartyGroup group in party.groupItems)
 				{
+					Array.ForEach(group.partyItems, old => Object.DestroyImmediate(old.gameObject));
 					group.partyItems = null;
 					EngineLoop.SetReferences(group, 6);
 					foreach (UIPartyItem item in group.partyItems)
 					{
+						item.labelTypes.ForEach(old => Object.DestroyImmediate(old));
 						item.labelTypes = null;
 						EngineLoop.SetReferences(item, 5);
 					}
