@@ -59,6 +59,7 @@ namespace TunerLifeServer
 				{ "shop.buyCarSlot", BuyCarSlot },
 				{ "shop.buy", ShopBuy },
 				{ "shop.unlock", ShopUnlock },
+				{ "premium.buy", PremiumBuy },
 				{ "gamble.get", GambleGet },
 				{ "gamble.roll", GambleRoll },
 				{ "user.rating", Rating },
@@ -221,6 +222,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			reply["level"] = Level(Int(player["reputation"]));
 

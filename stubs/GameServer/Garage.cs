@@ -68,6 +68,9 @@ namespace TunerLifeServer
 				case "cars":
 					error = BuyCar(player, item);
 					break;
+				case "gadgets":
+					error = BuyGadget(player, item);
+					break;
 				default:
 					error = "unknownItem";
 					break;
