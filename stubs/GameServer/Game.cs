@@ -60,6 +60,9 @@ namespace TunerLifeServer
 				{ "shop.buy", ShopBuy },
 				{ "shop.unlock", ShopUnlock },
 				{ "premium.buy", PremiumBuy },
+				{ "gamble.get", GambleGet },
+				{ "gamble.roll", GambleRoll },
+				{ "user.rating", Rating },
 				// The commands of the later jobs go here.
 				{ "customize.getKey", GetKey },
 			};
