@@ -54,6 +54,11 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "chat.getChannels", ChatGetChannels },
+				{ "chat.setChannel", ChatSetChannel },
+				{ "chat.say", ChatSay },
+				{ "chat.getNetworkInfo", ChatGetNetworkInfo },
+				{ "chat.mute", ChatMute },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -127,6 +132,7 @@ namespace TunerLifeServer
 			player["gender"] = Int(request["gender"]);
 			player["networktype"] = network_type;
 			player["networkid"] = network_id;
+			player["isModerator"] = mData["chat"]["moderators"].AsArray().Any(m => Str(m) == network_id);
 			player["loginCount"] = 0;
 
 			JsonObject start = mData["start"].AsObject();
