@@ -192,7 +192,11 @@ public class User : GameEvent
 	
 	public static DC_User SetUserProfile(SocialUserProfile profile) { return null; }
 	public static DC_NetworkInfo SetUserProfile(string data) { return null; }
-	public static DC_NetworkInfo SetUserNetInfo(DC_NetworkInfo networkInfo) { return null; }
+	public static DC_NetworkInfo SetUserNetInfo(DC_NetworkInfo networkInfo)
+	{
+		GetUser(networkInfo.id, networkInfo.networktype).SetNetworkInfo(networkInfo);
+		return networkInfo;
+	}
 	public static DC_NetworkInfo GetUserNetInfo(string id) { return null; }
 
 	public static void SetAvatar(SocialUserProfile profile, UITexture uiAvatar, AvatarType type) {}

@@ -113,7 +113,11 @@ namespace CyroNor.TunerLife.Net
 				}
 				else
 				{
-					// Not come from Connect, so the client's events are not joined yet.
+					// Not come from Connect: the client's events are joined here, once, also on a reconnect.
+					mClient.ConnectionSucceeded -= new SnipeClient.SnipeServerEventHandler(OnConnection);
+					mClient.ConnectionFailed -= new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+					mClient.ConnectionLost -= new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+					mClient.DataReceived -= new SnipeClient.SnipeServerEventHandler(OnServerData);
 					mClient.ConnectionSucceeded += new SnipeClient.SnipeServerEventHandler(OnConnection);
 					mClient.ConnectionFailed += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
 					mClient.ConnectionLost += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
