@@ -10,7 +10,8 @@ using CyroNor.TunerLife;
 /// </summary>
 public class UIChat : GameEvent
 {
-	public UIPopupList channels;
+	public UILabel labelChannels;
+	public UILabel labelChannel;
 	public Transform rootMessages;
 	public UIChatMessageItem item;
 	public UILabel labelMuted;
@@ -30,6 +31,7 @@ public class UIChat : GameEvent
 
 	void Start()
 	{
+		item.gameObject.SetActive(false);
 		Global.Server.ChatChannelList += OnChannelList;
 		Global.Server.ChatInitialMessagesReceived += OnInitialMessages;
 	}
@@ -87,7 +89,7 @@ public class UIChat : GameEvent
 	/// </summary>
 	public void SetChannel(string name)
 	{
-		channels.value = name;
+		labelChannel.text = name;
 		Global.Server.Chat.Channel = mChannelIDs[name];
 	}
 
@@ -113,15 +115,12 @@ public class UIChat : GameEvent
 	/// </summary>
 	private void ShowChannels(ArrayList list)
 	{
-		channels.items.Clear();
 		mChannelIDs.Clear();
 		foreach(ExpandoObject channel in list)
-		{
-			channels.items.Add((string)channel["name"]);
 			mChannelIDs[(string)channel["name"]] = (int)channel["id"];
-		}
+		labelChannels.text = string.Join(", ", mChannelIDs.Keys);
 		if(Global.Server.Chat.Channel < 0)
-			SetChannel(channels.items[0]);
+			SetChannel((string)((ExpandoObject)list[0])["name"]);
 	}
 
 	private void ShowMessages(ArrayList list)
@@ -140,7 +139,6 @@ public class UIChat : GameEvent
 	private void AddRow(DC_ChatMessage msg)
 	{
 		UIChatMessageItem row = Lib.AddObject<UIChatMessageItem>(item, rootMessages, true);
-		row.name = "chat_" + msg.nid;
 		mRows.Add(row);
 		SetRow(row, msg);
 		rootMessages.GetComponent<UIGrid>().Reposition();
