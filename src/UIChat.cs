@@ -29,11 +29,16 @@ public class UIChat : GameEvent
 		get { return Player.instance != null && Player.instance.data != null && Player.instance.data.userInfo != null && Player.instance.data.userInfo.isModerator; }
 	}
 
+	protected override void Awake()
+	{
+		base.Awake();
+		Global.Server.ChatChannelList += OnChannelList;
+		Global.Server.ChatInitialMessagesReceived += OnInitialMessages;
+	}
+
 	void Start()
 	{
 		item.gameObject.SetActive(false);
-		Global.Server.ChatChannelList += OnChannelList;
-		Global.Server.ChatInitialMessagesReceived += OnInitialMessages;
 	}
 
 	void OnDestroy()

@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using CyroNor;
 using CyroNor.TunerLife.Net;
@@ -13,28 +13,45 @@ namespace TunerLife.Tests
 		private const int WAIT = 5000;
 
 		[Fact]
-		public void ScratchServer()
+		public void TwoPlayersSeeBothPlayersLinesInOrderAndAModeratorsMuteRefusesTheOthersNextLine()
 		{
-			TunerLifeServer.Game game = TunerLifeServer.Program.Start(0, 0, 0, GameServerTests.DataFolder());
-			RawPlayer mod = new RawPlayer(game, "1001", "Ivan", "Petrov");
-			RawPlayer other = new RawPlayer(game, "1002", "Anna", "Smirnova");
-			Assert.Equal(3, ((ArrayList)mod.Chat("chat.getChannels", null)["channels"]).Count);
-			mod.Chat("chat.setChannel", Args("id", 0));
-			other.Chat("chat.setChannel", Args("id", 0));
-			mod.Chat("chat.say", Args("text", "one"));
-			other.Chat("chat.say", Args("text", "two"));
-			Assert.Equal("one", mod.Next("chat.add")["text"]);
-			Assert.Equal("two", mod.Next("chat.add")["text"]);
-			Assert.Equal("one", other.Next("chat.add")["text"]);
-			Assert.Equal("two", other.Next("chat.add")["text"]);
-			ExpandoObject info = mod.Chat("chat.getNetworkInfo", Args("id", "1002", "networktype", "AN"));
-			Assert.Equal("Anna", ((ExpandoObject)info["networkInfo"])["first_name"]);
-			Assert.Equal("notModerator", other.Common("chat.mute", Args("name", "1001", "networktype", "AN", "msg", ""))["errorCode"]);
-			mod.Common("chat.mute", Args("name", "1002", "networktype", "AN", "msg", ""));
-			Assert.Equal("Muted by a moderator for flooding.", other.Next("chat.muted")["msg"]);
-			Assert.Equal("userMuted", other.Chat("chat.say", Args("text", "three"))["errorCode"]);
-			ArrayList messages = (ArrayList)mod.Chat("chat.setChannel", Args("id", 0))["messages"];
-			Assert.Equal(2, messages.Count);
+			using (TestGame game = new TestGame("1002;Anna;Smirnova;female"))
+			{
+				game.Play();
+				RawPlayer moderator = new RawPlayer(game.Server, "1001", "Ivan", "Petrov");
+				game.Tap("SceneSet Chat");
+				UIChat chat = UnityEngine.Object.FindObjectOfType<UIChat>();
+				Assert.True(game.RunUntil(() => chat.labelChannel.text == "Street"));
+				Assert.Equal("Street, Garage talk, Trade", chat.labelChannels.text);
+				moderator.Chat("chat.setChannel", Args("id", 0));
+				// Only a moderator mutes: this player's try leaves the moderator's lines coming.
+				Request.ChatMute("1001", "AN", "");
+
+				foreach (string line in new[] { "one", "two", "three", "four" })
+				{
+					if (line == "one" || line == "three")
+						game.Tap("UIChat Say " + line);
+					else
+						moderator.Chat("chat.say", Args("text", line));
+					Assert.Equal(line, moderator.Next("chat.add")["text"]);
+				}
+				Assert.True(game.RunUntil(() => Rows() == "Anna Smirnova: one|Ivan Petrov: two|Anna Smirnova: three|Ivan Petrov: four"), Rows());
+
+				moderator.Common("chat.mute", Args("name", "1002", "networktype", "AN", "msg", "Flooding"));
+				Assert.True(game.RunUntil(() => chat.labelMuted.text == "Flooding"));
+				chat.labelMuted.text = string.Empty;
+				game.Tap("UIChat Say five");
+				Assert.True(game.RunUntil(() => chat.labelMuted.text == "Flooding"));
+				moderator.Chat("chat.say", Args("text", "six"));
+				Assert.Equal("six", moderator.Next("chat.add")["text"]);
+				Assert.True(game.RunUntil(() => Rows().EndsWith("four|Ivan Petrov: six")), Rows());
+			}
+		}
+
+		/// <summary>The chat window's rows as `name: text`, in order.</summary>
+		private static string Rows()
+		{
+			return string.Join("|", UnityEngine.Object.FindObjectsOfType<UIChatMessageItem>().Select(r => r.labelName.text + ": " + r.labelMessage.text));
 		}
 
 		private static ExpandoObject Args(params object[] pairs)
