@@ -18,7 +18,7 @@ public class UIChat : GameEvent
 
 	private List<UIChatMessageItem> mRows = new List<UIChatMessageItem>();
 	private Dictionary<string, int> mChannelIDs = new Dictionary<string, int>();
-	// The chat module raises its events on the socket thread; they are handled in Update.
+	// The chat module raises its events on the socket thread; they are handled in Update, in the order they came.
 	private Queue<System.Action> mServerEvents = new Queue<System.Action>();
 
 	/// <summary>
@@ -34,6 +34,7 @@ public class UIChat : GameEvent
 		base.Awake();
 		Global.Server.ChatChannelList += OnChannelList;
 		Global.Server.ChatInitialMessagesReceived += OnInitialMessages;
+		Global.Server.ChatMessageReceived += OnMessage;
 	}
 
 	void Start()
@@ -45,6 +46,7 @@ public class UIChat : GameEvent
 	{
 		Global.Server.ChatChannelList -= OnChannelList;
 		Global.Server.ChatInitialMessagesReceived -= OnInitialMessages;
+		Global.Server.ChatMessageReceived -= OnMessage;
 	}
 
 	void Update()
@@ -63,9 +65,6 @@ public class UIChat : GameEvent
 		case ClientEvent.SceneSetted:
 			if((GarageSceneType)(int)args[0] == GarageSceneType.Chat)
 				Global.Server.Chat.RequestChannelList();
-			break;
-		case ClientEvent.ResponseChatAdd:
-			AddRow(DataClass.Parse<DC_ChatMessage>((ExpandoObject)args[0]));
 			break;
 		case ClientEvent.ResponseChatGetNetworkInfo:
 			// The rows of that player get their name now.
@@ -113,6 +112,12 @@ public class UIChat : GameEvent
 	{
 		lock(mServerEvents)
 			mServerEvents.Enqueue(() => ShowMessages((ArrayList)e.Data["messages"]));
+	}
+
+	private void OnMessage(DataEventArgs e)
+	{
+		lock(mServerEvents)
+			mServerEvents.Enqueue(() => AddRow(DataClass.Parse<DC_ChatMessage>(e.Data)));
 	}
 
 	/// <summary>
