@@ -45,6 +45,7 @@ namespace TunerLife.Tests
 				moderator.Chat("chat.say", Args("text", "six"));
 				Assert.Equal("six", moderator.Next("chat.add")["text"]);
 				Assert.True(game.RunUntil(() => Rows().EndsWith("four|Ivan Petrov: six")), Rows());
+				moderator.Disconnect();
 			}
 		}
 
@@ -90,6 +91,12 @@ namespace TunerLife.Tests
 			{
 				mChat.Request(type, args);
 				return Next(type);
+			}
+
+			public void Disconnect()
+			{
+				mChat.Disconnect();
+				mCommon.Disconnect();
 			}
 
 			/// <summary>The next message of this type from either connection.</summary>
