@@ -64,7 +64,9 @@ namespace TunerLifeServer
 				{ "shop.buyCarSlot", BuyCarSlot },
 				{ "shop.buy", ShopBuy },
 				{ "shop.unlock", ShopUnlock },
+				{ "premium.buy", PremiumBuy },
 				// The commands of the later jobs go here.
+				{ "customize.getKey", GetKey },
 			};
 		}
 
@@ -224,6 +226,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			reply["level"] = Level(Int(player["reputation"]));
 
