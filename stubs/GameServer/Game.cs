@@ -54,6 +54,11 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "chat.getChannels", ChatGetChannels },
+				{ "chat.setChannel", ChatSetChannel },
+				{ "chat.say", ChatSay },
+				{ "chat.getNetworkInfo", ChatGetNetworkInfo },
+				{ "chat.mute", ChatMute },
 				{ "user.setCurrentCar", SetCurrentCar },
 				{ "shop.sellCar", SellCar },
 				{ "shop.buyCarSlot", BuyCarSlot },
@@ -137,6 +142,7 @@ namespace TunerLifeServer
 			player["gender"] = Int(request["gender"]);
 			player["networktype"] = network_type;
 			player["networkid"] = network_id;
+			player["isModerator"] = mData["chat"]["moderators"].AsArray().Any(m => Str(m) == network_id);
 			player["loginCount"] = 0;
 
 			JsonObject start = mData["start"].AsObject();
