@@ -50,7 +50,8 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do.
+		// does what the garage's menu buttons, wired in the scene, do; `Press <object>`, `Move <dx>` and `Release`
+		// touch, drag and let go with the pointer.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -61,14 +62,32 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
-			GameObject target = words.Length < 2 ? null : Find(words[0]);
+			float dx = 0f;
+			if (tap == "Release" || words.Length == 2 && words[0] == "Move" && float.TryParse(words[1], out dx))
+			{
+				Console.WriteLine("> " + tap);
+				if (tap == "Release")
+				{
+					EngineLoop.Release();
+				}
+				else
+				{
+					EngineLoop.Move(dx);
+				}
+				return;
+			}
+			GameObject target = words.Length < 2 ? null : Find(words[words[0] == "Press" ? 1 : 0]);
 			if (target == null)
 			{
 				Console.WriteLine("> " + tap + ": no such object, or no method named");
 				return;
 			}
 			Console.WriteLine("> " + tap);
-			if (words.Length > 2)
+			if (words[0] == "Press")
+			{
+				EngineLoop.Press(target);
+			}
+			else if (words.Length > 2)
 			{
 				target.SendMessage(words[1], words[2]);
 			}
@@ -134,7 +153,7 @@ namespace TunerLife.Host
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
 			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
-			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
+			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
@@ -195,9 +214,9 @@ namespace TunerLife.Host
 				{
 					sGaragePrefabs.Add(AddResource(null, type));
 				}
-				// The speed slider's track: four segments from its start.
-				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
-					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The underhood's RPM, gear and ECU panels are its children; the speed slider's track: four segments, the model's top speed at 0.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIUnderhood))].GetComponent<UIUnderhood>().objGear.GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
+					.Select(i => new UIGear.Sector { x1 = 20 * i - 60, x2 = 20 * i - 40, y = 10 * i }).ToList();
 				// The graffiti editor's textures: the spray's colour strip and the blank drawing, shown once the editor opens.
 				UIGraffiti graffiti = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGraffiti))].GetComponent<UIGraffiti>();
 				graffiti.rainbow = new Texture2D(700, 1);
