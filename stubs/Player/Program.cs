@@ -298,6 +298,8 @@ namespace TunerLife.Host
 				{
 					GarageScene back = AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>();
 					back.sceneType = type;
+					// The hood's tween ends in the shown backdrop's EndMoving.
+					back.GetComponent<TweenScale>().onFinished.Add(new EventDelegate(() => Object.FindObjectOfType<GarageScene>().EndMoving()));
 					// The graffiti layer has its own holder, which the backdrop hides until a graffiti loads.
 					Transform graffiti = EngineLoop.CreatePlaceholder("graffiti").transform;
 					graffiti.SetParent(back.transform, false);
