@@ -54,7 +54,32 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "chat.getChannels", ChatGetChannels },
+				{ "chat.setChannel", ChatSetChannel },
+				{ "chat.say", ChatSay },
+				{ "chat.getNetworkInfo", ChatGetNetworkInfo },
+				{ "chat.mute", ChatMute },
+				{ "user.setCurrentCar", SetCurrentCar },
+				{ "shop.sellCar", SellCar },
+				{ "shop.buyCarSlot", BuyCarSlot },
+				{ "shop.buy", ShopBuy },
+				{ "shop.unlock", ShopUnlock },
+				{ "premium.buy", PremiumBuy },
+				{ "gamble.get", GambleGet },
+				{ "gamble.roll", GambleRoll },
+				{ "user.rating", Rating },
+				{ "garage.install", Install },
+				{ "garage.upgrade", Upgrade },
+				{ "garage.repair", Repair },
+				{ "garage.repairAll", RepairAll },
+				{ "customize.setRPM", SetRPM },
+				{ "customize.buyRPM", BuyRPM },
+				{ "customize.setMaxSpeed", SetMaxSpeed },
+				{ "customize.buyMomentBonus", BuyMomentBonus },
+				{ "customize.resetMomentBonus", ResetMomentBonus },
+				{ "customize.setDisks", SetDisks },
 				// The commands of the later jobs go here.
+				{ "customize.getKey", GetKey },
 				{ "user.checkOnline", CheckOnline },
 				{ "user.checkInactive", CheckInactive },
 				{ "user.invite", Invite },
@@ -137,12 +162,13 @@ namespace TunerLifeServer
 			player["gender"] = Int(request["gender"]);
 			player["networktype"] = network_type;
 			player["networkid"] = network_id;
+			player["isModerator"] = mData["chat"]["moderators"].AsArray().Any(m => Str(m) == network_id);
 			player["loginCount"] = 0;
 
 			JsonObject start = mData["start"].AsObject();
 			JsonObject car = NewCar(ShopItem(Int(start["car"])));
 			foreach (JsonNode item_id in start["items"].AsArray())
-				car["items"].AsArray().Add(NewItem(ShopItem(Int(item_id))));
+				car["items"].AsArray().Add(Wear(NewItem(ShopItem(Int(item_id))), Int(start["itemLife"])));
 			player["cars"] = new JsonArray(car);
 			player["currentCarID"] = car["id"].DeepClone();
 
@@ -224,6 +250,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			if (session.Player != null && player != session.Player)
 				reply["garageDisabled"] = GarageDisabled(session.Player, player);
@@ -232,7 +261,8 @@ namespace TunerLifeServer
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
 			if (car != null)
 			{
-				// Installed parts add their power, moment and mass to the car's own.
+				// Installed parts add their power and moment to the car's own and take their mass off it.
+				CountDown(car);
 				JsonArray items = car["items"].AsArray();
 				double power = Num(car["enginePower"]) + items.Sum(i => Num(i["attrs"]["enginePower"]));
 				double moment = Num(car["engineMoment"]) + items.Sum(i => Num(i["attrs"]["engineMoment"]));
@@ -240,7 +270,7 @@ namespace TunerLifeServer
 				reply["carName"] = car["name"].DeepClone();
 				reply["carPower"] = Float(power);
 				reply["carMoment"] = Float(moment);
-				reply["carMass"] = Int(car["mass"]) + items.Sum(i => Int(i["attrs"]["mass"]));
+				reply["carMass"] = Int(car["mass"]) - items.Sum(i => Int(i["attrs"]["mass"]));
 				reply["carMaxSpeed"] = car["maxSpeed"].DeepClone();
 				reply["carColorID"] = car["colorID"].DeepClone();
 				reply["carDiskID"] = car["diskID"].DeepClone();
@@ -283,6 +313,9 @@ namespace TunerLifeServer
 			reply["groupID"] = group;
 			reply["shopItems"] = new JsonArray(mData["items"].AsArray().Where(i => Int(i["groupID"]) == group)
 				.Skip(Int(request["offset"])).Select(i => i.DeepClone()).ToArray());
+			// A car's lock is the player's own.
+			foreach (JsonNode car in reply["shopItems"].AsArray().Where(i => session.Player != null && i["attrs"]["minReputationLevel"] != null))
+				car["isLocked"] = Locked(session.Player, car);
 			return "ok";
 		}
 
@@ -301,16 +334,19 @@ namespace TunerLifeServer
 				["name"] = shop_car["name"].DeepClone(), ["mass"] = shop_car["mass"].DeepClone(),
 				["enginePower"] = shop_car["enginePower"].DeepClone(), ["engineMoment"] = shop_car["engineMoment"].DeepClone(),
 				["maxSpeed"] = shop_car["maxSpeed"].DeepClone(), ["modelMaxSpeed"] = shop_car["maxSpeed"].DeepClone(),
+				["rpmMax"] = shop_car["rpmMax"].DeepClone(), ["rpmMaxModel"] = shop_car["rpmMax"].DeepClone(), ["rpmMaxMax"] = 0,
+				["momentBase"] = shop_car["engineMoment"].DeepClone(), ["momentModel"] = shop_car["engineMoment"].DeepClone(), ["momentBonus"] = Float(0),
+				["momentMax"] = shop_car["momentMax"].DeepClone(), ["momentAbsoluteMax"] = shop_car["momentAbsoluteMax"].DeepClone(),
 				["priceRU"] = attrs["priceRU"].DeepClone(), ["priceEU"] = attrs["priceEU"].DeepClone(),
 				["colorID"] = attrs["colorID"].DeepClone(), ["diskID"] = 0, ["vinylID"] = 0, ["hasVinyl"] = false, ["vinylSet"] = false,
 				["items"] = new JsonArray(),
 			};
 		}
 
-		/// <summary>A part installed on a player's car, made from a shop part: new, fully whole.</summary>
+		/// <summary>A part installed on a player's car, made from a shop part: new, fully whole; its id is the shop part's, as the client looks it up by either.</summary>
 		private JsonObject NewItem(JsonObject shop_part)
 		{
-			JsonObject item = new JsonObject { ["id"] = mNextID++, ["itemid"] = shop_part["id"].DeepClone() };
+			JsonObject item = new JsonObject { ["id"] = shop_part["id"].DeepClone(), ["itemid"] = shop_part["id"].DeepClone() };
 			foreach (string key in new[] { "name", "stringID", "typeID", "slotID", "groupID", "grade", "isBreakable", "attrs" })
 				item[key] = shop_part[key] == null ? null : shop_part[key].DeepClone();
 			item["life"] = 100;

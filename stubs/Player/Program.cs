@@ -50,7 +50,8 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do.
+		// does what the garage's menu buttons, wired in the scene, do; `Press <object>`, `Move <dx>` and `Release`
+		// touch, drag and let go with the pointer.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -61,14 +62,32 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
-			GameObject target = words.Length < 2 ? null : Find(words[0]);
+			float dx = 0f;
+			if (tap == "Release" || words.Length == 2 && words[0] == "Move" && float.TryParse(words[1], out dx))
+			{
+				Console.WriteLine("> " + tap);
+				if (tap == "Release")
+				{
+					EngineLoop.Release();
+				}
+				else
+				{
+					EngineLoop.Move(dx);
+				}
+				return;
+			}
+			GameObject target = words.Length < 2 ? null : Find(words[words[0] == "Press" ? 1 : 0]);
 			if (target == null)
 			{
 				Console.WriteLine("> " + tap + ": no such object, or no method named");
 				return;
 			}
 			Console.WriteLine("> " + tap);
-			if (words.Length > 2)
+			if (words[0] == "Press")
+			{
+				EngineLoop.Press(target);
+			}
+			else if (words.Length > 2)
 			{
 				target.SendMessage(words[1], words[2]);
 			}
@@ -102,9 +121,11 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check; the next ones are built as they load.
+		// The first scene: the version check; the next ones are built as they load (the builder joined once, also
+		// when a test starts the game again).
 		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
@@ -132,8 +153,8 @@ namespace TunerLife.Host
 		{
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
-			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
-			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
+			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
@@ -194,9 +215,33 @@ namespace TunerLife.Host
 				{
 					sGaragePrefabs.Add(AddResource(null, type));
 				}
-				// The speed slider's track: four segments from its start.
-				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
-					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The underhood's RPM, gear and ECU panels are its children; the speed slider's track: four segments, the model's top speed at 0.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIUnderhood))].GetComponent<UIUnderhood>().objGear.GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
+					.Select(i => new UIGear.Sector { x1 = 20 * i - 60, x2 = 20 * i - 40, y = 10 * i }).ToList();
+				// The graffiti editor's textures: the spray's colour strip and the blank drawing, shown once the editor opens.
+				UIGraffiti graffiti = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGraffiti))].GetComponent<UIGraffiti>();
+				graffiti.rainbow = new Texture2D(700, 1);
+				graffiti.graffitiClear = new Texture2D(512, 256);
+				graffiti.graffiti.gameObject.SetActive(false);
+				// The slot machine's last reel stops the roll; the party has five groups of six rows, a label each rating.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UILottery))].GetComponent<UILottery>().tweenSlots[2].onFinished
+					.Add(new EventDelegate(() => Object.FindObjectOfType<UILottery>().EndRoll()));
+				UIParty party = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIParty))].GetComponent<UIParty>();
+				Array.ForEach(party.groupItems, old => Object.DestroyImmediate(old.gameObject));
+				party.groupItems = null;
+				EngineLoop.SetReferences(party, 5);
+				foreach (UIPartyGroup group in party.groupItems)
+				{
+					Array.ForEach(group.partyItems, old => Object.DestroyImmediate(old.gameObject));
+					group.partyItems = null;
+					EngineLoop.SetReferences(group, 6);
+					foreach (UIPartyItem item in group.partyItems)
+					{
+						item.labelTypes.ForEach(old => Object.DestroyImmediate(old));
+						item.labelTypes = null;
+						EngineLoop.SetReferences(item, 5);
+					}
+				}
 			}
 
 			Root root = Create<Root>("Root", null, false);
@@ -215,7 +260,9 @@ namespace TunerLife.Host
 				screen.backName = type <= GarageSceneType.Styling ? type.ToString() : string.Empty;
 			}
 			root.gameObject.SetActive(true);
-			// The music, looked for by the two sound settings windows under these names.
+			// The UI camera, whose touches the garage's sliders and pop-ups read, and the music, looked for by the
+			// two sound settings windows under these names.
+			Create<UICamera>("UICamera", null, true);
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
 			if (mainApp != null)
@@ -250,7 +297,14 @@ namespace TunerLife.Host
 			{
 				if (type <= GarageSceneType.Styling)
 				{
-					AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>().sceneType = type;
+					GarageScene back = AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>();
+					back.sceneType = type;
+					// The hood's tween ends in the shown backdrop's EndMoving.
+					back.GetComponent<TweenScale>().onFinished.Add(new EventDelegate(() => Object.FindObjectOfType<GarageScene>().EndMoving()));
+					// The graffiti layer has its own holder, which the backdrop hides until a graffiti loads.
+					Transform graffiti = EngineLoop.CreatePlaceholder("graffiti").transform;
+					graffiti.SetParent(back.transform, false);
+					back.textureGraffiti.transform.SetParent(graffiti, false);
 				}
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
