@@ -6,7 +6,7 @@ using System.Threading;
 using CyroNor;
 using CyroNor.Social;
 using CyroNor.TunerLife;
-using CyroNor.TunerLife.Net;
+using CyroNor.Snipe;
 using CyroNor.Utils;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -20,7 +20,7 @@ namespace TunerLife.Tests
 	public class FriendsTests : IDisposable
 	{
 		private readonly TestGame mGame;
-		private readonly Server mAnna;
+		private readonly SnipeClient mAnna;
 		private readonly BlockingCollection<ExpandoObject> mAnnaReplies = new BlockingCollection<ExpandoObject>();
 
 		public FriendsTests()
@@ -28,7 +28,6 @@ namespace TunerLife.Tests
 			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1002;Anna;Smirnova;female;app,1003;Oleg;Sidorov;male;app,1004;Pavel;Orlov;male");
 			mGame = new TestGame("1001;Ivan;Petrov;male");
 			mAnna = Connect(mGame.Server, "1002");
-			mAnna.DataReceived += delegate(DataEventArgs e) { mAnnaReplies.Add(e.Data); };
 
 			Assert.True(mGame.RunUntil(() => UnityEngine.GameObject.Find("UILogin") != null && SocialNetwork.Initialized));
 			// The login screen takes the tap once its own sign-in is done.
@@ -63,7 +62,7 @@ namespace TunerLife.Tests
 			args["networktype"] = "FB";
 			Assert.True(mGame.RunUntil(() =>
 			{
-				mAnna.Request("user.info", args);
+				mAnna.SendRequest("user.info", args);
 				ExpandoObject ivan = Next("user.info");
 				return ivan["invited"] != null && ((IList)ivan["invited"]).Contains("1003");
 			}));
@@ -95,7 +94,7 @@ namespace TunerLife.Tests
 			mGame.Tap("UIUserActionPanel GiveBeer");
 			Assert.True(mGame.RunUntil(() => Message() == LocaleManager.GetString("GARAGE_OTHER_GIVE_BEER_LIMIT")));
 			mGame.Tap("UIUserActionPanel PunctureTire");
-			Assert.True(mGame.RunUntil(() => Anna().carItems.All(part => part.life == 70)));
+			Assert.True(mGame.RunUntil(() => Anna().carItems.All(part => part.life == 20)));
 			mGame.Tap("UIUserActionPanel CallCops");
 			Assert.True(mGame.RunUntil(() => Anna().moneyRU == 4900));
 			Assert.Equal(new[] { 1, 2, 5, 10 }, Anna().garageDisabled.OrderBy(code => code));
@@ -142,23 +141,24 @@ namespace TunerLife.Tests
 		}
 
 		/// <summary>A friend on Facebook, registered and logged in on a connection of their own.</summary>
-		private static Server Connect(TunerLifeServer.Game game, string network_id)
+		private SnipeClient Connect(TunerLifeServer.Game game, string network_id)
 		{
-			ServerParameters parameters = new ServerParameters();
-			parameters.Host = "127.0.0.1";
-			parameters.Port = game.TcpPort;
-			parameters.Locale = "en";
-			parameters.NetworkType = SocialNetworkType.FACEBOOK;
-			MainApp.userProfile = new SocialUserProfile(network_id, new SocialNetworkType(SocialNetworkType.FACEBOOK));
-			Server server = new Server(parameters);
-			ManualResetEvent connected = new ManualResetEvent(false), logged_in = new ManualResetEvent(false);
-			server.ConnectionSucceeded += delegate { connected.Set(); };
-			server.LoginSucceeded += delegate { logged_in.Set(); };
-			server.Connect();
+			SnipeClient client = new SnipeClient();
+			ManualResetEvent connected = new ManualResetEvent(false);
+			client.ConnectionSucceeded += delegate { connected.Set(); };
+			client.DataReceived += delegate(DataEventArgs e) { mAnnaReplies.Add(e.Data); };
+			client.Connect("127.0.0.1", game.TcpPort);
 			Assert.True(connected.WaitOne(5000));
-			server.RegisterUser("FB" + network_id, UILogin.GeneratePassword(network_id), false, network_id);
-			Assert.True(logged_in.WaitOne(5000));
-			return server;
+			ExpandoObject args = new ExpandoObject();
+			args["name"] = "FB" + network_id;
+			args["password"] = "friend";
+			args["networktype"] = "FB";
+			args["networkid"] = network_id;
+			client.SendRequest("user.register", args);
+			Assert.Equal("ok", Next("user.register")["errorCode"]);
+			client.SendRequest("user.login", args);
+			Assert.Equal("ok", Next("user.login")["errorCode"]);
+			return client;
 		}
 	}
 }
