@@ -25,9 +25,9 @@ namespace TunerLife.Tests
 
 		public FriendsTests()
 		{
-			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1002;Anna;Smirnova;female;app,1003;Oleg;Sidorov;male;app,1004;Pavel;Orlov;male");
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1702;Anna;Smirnova;female;app,1703;Oleg;Sidorov;male;app,1704;Pavel;Orlov;male");
 			mGame = new TestGame("1001;Ivan;Petrov;male");
-			mAnna = Connect(mGame.Server, "1002");
+			mAnna = Connect(mGame.Server, "1702");
 
 			Assert.True(mGame.RunUntil(() => UnityEngine.GameObject.Find("UILogin") != null && SocialNetwork.Initialized));
 			// The login screen takes the tap once its own sign-in is done.
@@ -46,15 +46,15 @@ namespace TunerLife.Tests
 		[Fact]
 		public void FriendListShowsWhoIsOnlineAndThePdaPagesInviteInactiveAndNewFriends()
 		{
-			Assert.True(mGame.RunUntil(() => FriendButton("1002") != null && FriendButton("1003") != null));
+			Assert.True(mGame.RunUntil(() => FriendButton("1702") != null && FriendButton("1703") != null));
 			// A friend's button is named after their level, "off" in front while offline.
-			Assert.Equal("99", FriendButton("1002").name);
-			Assert.Equal("off99", FriendButton("1003").name);
+			Assert.Equal("99", FriendButton("1702").name);
+			Assert.Equal("off99", FriendButton("1703").name);
 
 			// Oleg has never played here: inactive, and asked back.
 			mGame.Tap("UIPDAFriendInactive Show");
 			Assert.True(mGame.RunUntil(() => Object.FindObjectOfType<UIPDAFriendInactiveItem>() != null));
-			Assert.Equal(new[] { "1003" }, Object.FindObjectsOfType<UIPDAFriendInactiveItem>().Select(i => i.netID));
+			Assert.Equal(new[] { "1703" }, Object.FindObjectsOfType<UIPDAFriendInactiveItem>().Select(i => i.netID));
 			mGame.Tap("UIPDAFriendInactiveItem#1 Select");
 			mGame.Tap("UIPDAFriendInactive Send");
 			ExpandoObject args = new ExpandoObject();
@@ -64,7 +64,7 @@ namespace TunerLife.Tests
 			{
 				mAnna.SendRequest("user.info", args);
 				ExpandoObject ivan = Next("user.info");
-				return ivan["invited"] != null && ((IList)ivan["invited"]).Contains("1003");
+				return ivan["invited"] != null && ((IList)ivan["invited"]).Contains("1703");
 			}));
 
 			// Pavel doesn't play: a new friend, sent the game's request.
@@ -76,14 +76,14 @@ namespace TunerLife.Tests
 			mGame.Tap("UIPDANewFriendsItem#1 Select");
 			mGame.Tap("UIPDANewFriends Send");
 			SocialNetwork.UsersRequestSentEvent -= onSent;
-			Assert.Equal(new[] { "1004" }, to.Cast<string>());
+			Assert.Equal(new[] { "1704" }, to.Cast<string>());
 		}
 
 		[Fact]
 		public void InAFriendsGarageGiftsAndPranksChangeTheFriendAndAStealTakesTheCrowbar()
 		{
-			Assert.True(mGame.RunUntil(() => FriendButton("1002") != null));
-			mGame.Tap(FriendButton("1002").name + " SetPopUp");
+			Assert.True(mGame.RunUntil(() => FriendButton("1702") != null));
+			mGame.Tap(FriendButton("1702").name + " SetPopUp");
 			mGame.Tap("UIPopUp FriendGarage");
 			Assert.True(mGame.RunUntil(() => Anna() != null && Anna().cars != null && global::Player.instance.currentCar.id == Anna().currentCarID));
 
@@ -121,7 +121,7 @@ namespace TunerLife.Tests
 
 		private static DC_UserInfo Anna()
 		{
-			return User.GetUser("1002", "FB").userInfo;
+			return User.GetUser("1702", "FB").userInfo;
 		}
 
 		private static string Message()
