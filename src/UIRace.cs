@@ -123,7 +123,7 @@ public class UIRaceBetListItem : GameEvent
 
 	public DC_BetItem data;
 	
-	Hashtable list;
+	ExpandoObject list;
 	
 	public override void OnGameEvent(ClientEvent eName, params object[] args)
 	{
@@ -135,7 +135,7 @@ public class UIRaceBetListItem : GameEvent
 			if (data == null)
 				break;
 			ExpandoObject res = (ExpandoObject)args[0];
-			list = (Hashtable)res["list"];
+			list = (ExpandoObject)res["list"];
 			int count = GetRate(data.bet.ToString());
 			// The count maps onto the slider with 5 as full, e.g. 2 gives 0.4; values above 5 are
 			// left to the slider.
@@ -147,7 +147,7 @@ public class UIRaceBetListItem : GameEvent
 	int GetRate(string bet)
 	{
 		// A bet without an entry in the response counts as zero.
-		if (list == null || !list.ContainsKey(bet))
+		if (list == null || !list.HasMember(bet))
 			return 0;
 		
 		return (int)list[bet];

@@ -55,6 +55,9 @@ namespace TunerLifeServer
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
 				// The commands of the later jobs go here.
+				{ "race.start", RaceStart }, { "race.check", RaceCheck }, { "race.challenge", RaceChallenge }, { "race.accept", RaceAccept },
+				{ "race.refuse", RaceRefuse }, { "race.ready", RaceReady }, { "race.report", RaceReport }, { "race.finish", RaceFinish },
+				{ "race.stop", RaceStop }, { "race.getCount", RaceGetCount }, { "race.setBotID", RaceSetBotID }, { "race.logout", Logout },
 			};
 		}
 
@@ -78,7 +81,9 @@ namespace TunerLifeServer
 				reply["_clientTime"] = request["_clientTime"].DeepClone();
 
 			Console.WriteLine("snipe " + type + " -> " + reply["errorCode"]);
-			session.Send(reply.ToJsonString());
+			// A command that returns no errorCode sends no reply.
+			if (reply["errorCode"] != null)
+				session.Send(reply.ToJsonString());
 			foreach (KeyValuePair<Session, string> push in pushes)
 				push.Key.Send(push.Value);
 		}

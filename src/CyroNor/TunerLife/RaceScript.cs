@@ -124,6 +124,8 @@ namespace CyroNor.TunerLife
 				Global.Server.RaceInitialized += CreateQueuedListener(OnRaceInitialized);
 				Global.Server.RaceInPool += CreateQueuedListener(OnRaceInPool);
 				Global.Server.RaceInitFailed += CreateQueuedListener(OnRaceInitFailed);
+				Global.Server.RaceChallengeRefused += CreateQueuedListener(OnRaceInitFailed);
+				Global.Server.RaceNotEnoughReputation += CreateQueuedListener(OnRaceInitFailed);
 				Global.Server.RaceStarted += CreateQueuedListener(OnRaceReady);
 				Global.Server.RaceBroken += CreateQueuedListener(OnRaceBroken);
 				Global.Server.RaceCanceled += CreateQueuedListener(OnRaceCanceled);
@@ -687,6 +689,7 @@ namespace CyroNor.TunerLife
 		private void OnRaceCanceled(DataEventArgs obj)
 		{
 			Debug.Log("[RaceScript] OnRaceCanceled");
+			QuitRace();
 		}
 		
 		private void OnRaceFinished(DataEventArgs obj)
