@@ -98,7 +98,7 @@ namespace TunerLife.Tests
 			server.Disconnect();
 		}
 
-		private static Server Connect(TunerLifeServer.Game game)
+		internal static Server Connect(TunerLifeServer.Game game)
 		{
 			ServerParameters parameters = new ServerParameters();
 			parameters.Host = "127.0.0.1";

@@ -493,10 +493,6 @@ namespace CyroNor.TunerLife.Net
 					this.OnRegister (data);
 					break;
 
-				case "race.start":
-					this.OnRaceStart (data);
-					break;
-
 				case "race.broken":
 					case "race.finished":
 					DestroyRaceCommunicator ();
@@ -519,6 +515,9 @@ namespace CyroNor.TunerLife.Net
 				if (messageType != "server.notify") {
 					this.DispatchEvent (this.DataReceived, data);
 				}
+				// The race connection opens after the Race module has taken the race, so its login finds it initialized.
+				if (messageType == "race.start")
+					this.OnRaceStart (data);
 			}
 		}
 

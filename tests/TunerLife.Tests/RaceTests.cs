@@ -1,0 +1,137 @@
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+using System.Threading;
+using CyroNor;
+using CyroNor.Snipe;
+using CyroNor.Social;
+using CyroNor.TunerLife;
+using CyroNor.TunerLife.Net;
+using Xunit;
+
+namespace TunerLife.Tests
+{
+	public class RaceTests
+	{
+		private const int WAIT = 5000;
+
+		[Fact]
+		public void ChallengeToAnOfflinePlayerOrRefusedFailsAnAcceptedOneRacesOverTheRaceConnectionAndMovesTheBet()
+		{
+			TunerLifeServer.Game game = TunerLifeServer.Program.Start(0, 0, 0, GameServerTests.DataFolder());
+			// The challenged player, on raw connections: there is one Server a process.
+			Raw b = new Raw(game);
+			b.Send("user.register", "name", "AN4002", "password", "pw", "networktype", "AN", "networkid", "4002");
+			b.Next("user.register");
+			b.Send("user.login", "name", "AN4002", "password", "pw");
+			int b_id = (int)b.Next("user.login")["id"];
+			MainApp.userProfile = new SocialUserProfile("4001", new SocialNetworkType(SocialNetworkType.UNITY_SOCIAL_API));
+			Server a = GameServerTests.Connect(game);
+			ManualResetEvent logged_in = Wait(ref a.LoginSucceeded), offline = Wait(ref a.RaceChallengeOffline), refused = Wait(ref a.RaceChallengeRefused);
+			a.RegisterUser("AN4001", UILogin.GeneratePassword("4001"), true, "4001");
+			Assert.True(logged_in.WaitOne(WAIT));
+			Info(a, "moneyRU");
+
+			a.Race.Challenge(false, 100, false, "4999", "AN");
+			Assert.True(offline.WaitOne(WAIT));
+			a.Race.Challenge(false, 100, false, "4002", "AN");
+			b.Send("race.refuse", "challengerID", b.Next("race.challenged")["challengerID"]);
+			Assert.True(refused.WaitOne(WAIT));
+
+			ManualResetEvent initialized = Wait(ref a.RaceInitialized), go = Wait(ref a.RaceStarted), a_report = Wait(ref a.RaceReport);
+			DataEventArgs result = null;
+			a.RaceFinished += delegate(DataEventArgs e) { result = e; };
+			a.Race.Challenge(false, 100, false, "4002", "AN");
+			b.Send("race.accept", "challengerID", b.Next("race.challenged")["challengerID"]);
+			ExpandoObject start = b.Next("race.start");
+			Assert.Equal("4001", ((ExpandoObject)start["otherNetworkInfo"])["id"]);
+			Raw b_race = new Raw(game);
+			b_race.Send("user.login", "id", b_id, "password", "pw", "raceID", start["raceID"]);
+			b_race.Next("user.login");
+			Assert.True(initialized.WaitOne(WAIT) && a.RaceConnected);
+			a.Race.Ready();
+			b_race.Send("race.ready");
+			b_race.Next("race.go");
+			Assert.True(go.WaitOne(WAIT));
+
+			a.Race.Report(1.5f, 12.34f, 10.5f, 3.25f, 5000, false);
+			Assert.Equal(1234, b_race.Next("race.report")["distance"]);
+			b_race.Send("race.report", "time", 1500, "distance", 1200, "speed", 1000, "accel", 300);
+			Assert.True(a_report.WaitOne(WAIT));
+			Assert.Equal(12f, Convert.ToSingle(a.Race.CarOpponent["distance"]));
+			a.Race.Finish(new ArrayList(), 20.5f, 30f, 9.5f);
+			b_race.Send("race.finish", "time", 21250, "speed", 28.0f, "timeTo100kph", 10.0f, "log", new ArrayList());
+			ExpandoObject b_result = b_race.Next("race.finished");
+			Assert.True(SpinWait.SpinUntil(() => result != null, WAIT));
+
+			Assert.True((bool)result.Data["isWinner"]);
+			Assert.False((bool)b_result["isWinner"]);
+			Assert.Equal(new object[] { 21250, 20500 }, ((ArrayList)b_result["resultTime"]).ToArray());
+			Assert.IsType<float>(((ArrayList)result.Data["timeTo100kph"])[1]);
+			JsonObject data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(GameServerTests.DataFolder(), "game.json"))).AsObject();
+			int money = (int)data["newPlayer"]["moneyRU"];
+			Assert.Equal(money + 100, Info(a, "moneyRU"));
+			b.Send("user.info");
+			Assert.Equal(money - 100, b.Next("user.info")["moneyRU"]);
+			Assert.Equal((int)data["race"]["reputationWin"], Info(a, "reputation"));
+			a.Disconnect();
+		}
+
+		private static int Info(Server server, string key)
+		{
+			ManualResetEvent info = new ManualResetEvent(false);
+			int value = 0;
+			server.DataReceived += delegate(DataEventArgs e) { if ((string)e.Data["type"] == "user.info") { value = (int)e.Data[key]; info.Set(); } };
+			server.Pers.Update();
+			Assert.True(info.WaitOne(WAIT));
+			return value;
+		}
+
+		private static ManualResetEvent Wait(ref Server.ServerEventHandler handler)
+		{
+			ManualResetEvent raised = new ManualResetEvent(false);
+			handler += delegate { raised.Set(); };
+			return raised;
+		}
+
+		/// <summary>A connection with the game's own SnipeClient, its messages kept in order.</summary>
+		private class Raw
+		{
+			private readonly SnipeClient mClient = new SnipeClient();
+			private readonly BlockingCollection<ExpandoObject> mMessages = new BlockingCollection<ExpandoObject>();
+
+			public Raw(TunerLifeServer.Game game)
+			{
+				ManualResetEvent connected = new ManualResetEvent(false);
+				mClient.ConnectionSucceeded += delegate { connected.Set(); };
+				mClient.DataReceived += delegate(DataEventArgs e) { mMessages.Add(e.Data); };
+				mClient.Connect("127.0.0.1", game.TcpPort);
+				Assert.True(connected.WaitOne(WAIT));
+			}
+
+			public void Send(string type, params object[] args)
+			{
+				ExpandoObject data = new ExpandoObject();
+				for (int i = 0; i < args.Length; i += 2)
+					data[(string)args[i]] = args[i + 1];
+				mClient.SendRequest(type, data);
+			}
+
+			/// <summary>The next message of this type, which must be ok.</summary>
+			public ExpandoObject Next(string type)
+			{
+				ExpandoObject message;
+				while (mMessages.TryTake(out message, WAIT))
+				{
+					if ((string)message["type"] == type)
+					{
+						Assert.Equal("ok", message["errorCode"]);
+						return message;
+					}
+				}
+				throw new TimeoutException("no " + type);
+			}
+		}
+	}
+}
