@@ -121,7 +121,7 @@ namespace TunerLife.Host
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(RaceScript) } },
+			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
@@ -165,9 +165,29 @@ namespace TunerLife.Host
 			{
 				EngineLoop.SetReferences(script);
 			}
+			if (scene.name == "Race")
+			{
+				BuildRace((RaceScript)created[0]);
+			}
 			foreach (Component script in created)
 			{
 				script.gameObject.SetActive(true);
+			}
+		}
+
+		// The race's objects that its scripts look for by name: the player's car (the pedal's), the countdown, the
+		// avatars and the road's themes.
+		static void BuildRace(RaceScript race)
+		{
+			race.car_player_go.name = "CarPlayer";
+			foreach (string name in new[] { "StartText", "WaitScreenLeftAvatarBack", "WaitScreenRightAvatarBack", "ResultLeftAvatarBack", "ResultRightAvatarBack" })
+			{
+				EngineLoop.CreatePlaceholder(name);
+			}
+			for (int i = 0; i < 5; i++)
+			{
+				EngineLoop.CreatePlaceholder("BackgroundTopContainer" + i);
+				EngineLoop.CreatePlaceholder("BackgroundBottomContainer" + i);
 			}
 		}
 

@@ -73,13 +73,20 @@ namespace UnityEngine
 			return Find(path);
 		}
 
-		// A child by name or by path ("a/b"), inactive ones included.
+		// A child by name or by path ("a/b"), inactive ones included; a placeholder makes a missing one, as it
+		// stands for whatever the scene's object holds.
 		public Transform Find(string path)
 		{
 			Transform t = this;
 			foreach (string part in path.Split('/'))
 			{
+				Transform parent = t;
 				t = t.children.Find(c => c.name == part);
+				if (t == null && parent.gameObject.isPlaceholder)
+				{
+					t = EngineLoop.CreatePlaceholder(part).transform;
+					t.SetParent(parent, false);
+				}
 				if (t == null)
 				{
 					return null;

@@ -140,10 +140,11 @@ namespace UnityEngine
 			return WebUtility.UrlDecode(s);
 		}
 
-		// A Unity asset bundle cannot be read without the engine: there is none.
+		// A Unity asset bundle cannot be read without the engine: a loaded one holds a placeholder prefab that
+		// stands for its main asset.
 		public AssetBundle assetBundle
 		{
-			get { return null; }
+			get { return isDone && failure == null ? new AssetBundle { mainAsset = EngineLoop.CreatePlaceholder(url.Substring(url.LastIndexOf('/') + 1), true) } : null; }
 		}
 
 		public void Dispose()
@@ -153,7 +154,7 @@ namespace UnityEngine
 
 	public class AssetBundle : Object
 	{
-		public Object mainAsset { get; private set; }
+		public Object mainAsset { get; internal set; }
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{
