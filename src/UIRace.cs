@@ -88,7 +88,7 @@ public class UIRaceBetList : GameEvent
 		Lib.RemoveObjects(rootItems);
 		foreach(DC_BetItem item in list)
 		{
-			UIRaceBetListItem obj = Lib.AddObject<UIRaceBetListItem>(prefItem, rootItems);
+			UIRaceBetListItem obj = Lib.AddObject<UIRaceBetListItem>(prefItem, rootItems, true);
 			obj.SetData(item);
 		}
 		rootItems.GetComponent<UIGrid>().Reposition();

@@ -220,6 +220,8 @@ namespace TunerLife.Host
 
 			Root root = Create<Root>("Root", null, false);
 			root.mainApp = sMainApp.GetComponent<MainApp>();
+			// A serialized list is never null: empty, as the scene file holds it.
+			root.listGUI = new List<GameObject>();
 			root.rootCenter = root.rootTop = root.rootBottom = root.rootLeft = root.rootRight = root.transform;
 			root.rootTopLeft = root.rootTopRight = root.rootBottomLeft = root.rootBottomRight = root.transform;
 			root.rootBackGUI = new GameObject("rootBackGUI").transform;
