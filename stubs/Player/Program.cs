@@ -61,6 +61,13 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
+			// `PopUpShow <network id>` does what a player's row in a list does: the pop-up for that player of the local network.
+			if (words.Length == 2 && words[0] == "PopUpShow")
+			{
+				Console.WriteLine("> " + tap);
+				GameEventDispatcher.GameEvent(ClientEvent.PopUpShow, User.GetUser(words[1], CyroNor.Social.SocialNetwork.NetworkType.StringID));
+				return;
+			}
 			GameObject target = words.Length < 2 ? null : Find(words[0]);
 			if (target == null)
 			{
@@ -121,7 +128,7 @@ namespace TunerLife.Host
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal) } },
+			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
@@ -341,10 +348,11 @@ namespace TunerLife.Host
 				mOut.Write(value);
 			}
 
-			// A label's new text (a running timer, say) is the screen, not the game going on.
+			// A label's new text (a running timer, say) is the screen, not the game going on; so are a live race's
+			// reports of the cars' positions.
 			public override void WriteLine(string value)
 			{
-				if (value == null || !value.StartsWith("[UILabel]"))
+				if (value == null || !value.StartsWith("[UILabel]") && !value.Contains("race.report"))
 				{
 					sLastOutput = DateTime.Now;
 				}

@@ -17,6 +17,45 @@ namespace TunerLife.Tests
 		private const int WAIT = 5000;
 
 		[Fact]
+		public void AnOpenRaceWithNoOneWaitingIsRacedAgainstTheBotByFramesAndItsResultMovesTheBet()
+		{
+			using (TestGame game = new TestGame("5001;Anna;Smirnova;female"))
+			{
+				game.Play();
+				game.RunFrames(10);
+				int money = global::Player.UserInfo.moneyRU, reputation = global::Player.UserInfo.reputation;
+				game.Tap("UIRaceSelector Show");
+				game.Tap("UIRaceSelector ClickList");
+				game.Tap("UIRaceBetListItem#3 Select");
+				game.Tap("UIRaceSelector Race402");
+				Assert.True(game.RunUntil(() => RaceState.mRaceStarted && Global.Server.Race.OpponentIsBot, 30));
+				game.Tap("ThrottlePedal OnButtonDown");
+				CarPlayerController car = UnityEngine.GameObject.Find("CarPlayer").GetComponent<CarPlayerController>();
+				// The pedal is let up for each shift, at the gear's shift point, as the shift lamp shows it.
+				Assert.True(game.RunUntil(() =>
+				{
+					RaceCarParameters p = car.CarParams;
+					if (RaceState.mRaceStarted && p.Gear < p.NumGears && p.RPM >= p.ShiftRPMs[p.Gear - 1])
+					{
+						game.Tap("ThrottlePedal OnButtonUp");
+						game.Tap("CarPlayer GearUp");
+						game.Tap("ThrottlePedal OnButtonDown");
+					}
+					return RaceState.mRaceFullyEnded;
+				}, 90));
+
+				ResultWindow result = UnityEngine.Object.FindObjectOfType<ResultWindow>();
+				Assert.True(result.IsShown);
+				bool won = Global.RepetiteveRaceWinsCount > 0;
+				Assert.Equal(won ? "+100" : "-100", UnityEngine.GameObject.Find("ResultsLeftRurValueLabel").GetComponent<UILabel>().text);
+				game.Tap("RaceScript OnButtonExit");
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU != money));
+				Assert.Equal(money + (won ? 100 : -100), global::Player.UserInfo.moneyRU);
+				Assert.True(global::Player.UserInfo.reputation > reputation);
+			}
+		}
+
+		[Fact]
 		public void ChallengeToAnOfflinePlayerOrRefusedFailsAnAcceptedOneRacesOverTheRaceConnectionAndMovesTheBet()
 		{
 			TunerLifeServer.Game game = TunerLifeServer.Program.Start(0, 0, 0, GameServerTests.DataFolder());
