@@ -112,6 +112,8 @@ namespace TunerLife.Host
 		// The first scene: the version check; the next ones are built as they load.
 		public static void LoadStartScene()
 		{
+			// Once, also when a test starts the game again.
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");

@@ -24,6 +24,8 @@ namespace TunerLife.Tests
 			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", local_player);
 			EngineLoop.Reset();
 			SocialNetwork.Provider = null;
+			// The scene that SceneLoader loaded last is the game's own static: a new game has loaded none.
+			typeof(SceneLoader).GetProperty("loadedSceneName").SetValue(null, null);
 			TunerLife.Host.Program.LoadStartScene();
 		}
 
@@ -64,6 +66,9 @@ namespace TunerLife.Tests
 		{
 			EngineLoop.Quit();
 			HttpClient.DefaultProxy = mProxy;
+			// The game's connection goes with it, so a later test's scenes find no server (RaceScript starts a race with one).
+			CyroNor.TunerLife.Global.Server.Disconnect();
+			CyroNor.TunerLife.Global.Server = null;
 		}
 
 		private static void Assert(bool condition, string what)
