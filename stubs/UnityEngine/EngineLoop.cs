@@ -56,6 +56,26 @@ namespace UnityEngine
 			}
 		}
 
+		// The pointer put down on the object (its collider) in the next frame, as a finger touches it.
+		public static void Press(GameObject target)
+		{
+			Input.pressed = target.GetComponent<Collider>() ?? target.AddComponent<BoxCollider>();
+			Input.pressFrame = Time.frameCount + 1;
+		}
+
+		// The pointer moved along x, as a finger drags.
+		public static void Move(float dx)
+		{
+			Input.position.x += dx;
+		}
+
+		// The pointer let go in the next frame, as a lifted finger ends a touch or a swipe.
+		public static void Release()
+		{
+			Input.pressed = null;
+			Input.releaseFrame = Time.frameCount + 1;
+		}
+
 		// A prefab for the host to build: a tree outside the scene (its scripts get no messages, Find does not
 		// see it, a scene load keeps it) that Instantiate copies into the scene.
 		public static GameObject CreatePrefab(string name)
