@@ -330,6 +330,7 @@ public class Response : ServerEventQueueMonoBehaviour
 				// reply.
 				if(!Global.Server.RaceConnected && data.HasMember("loginCount"))		//с сервисом тайминга коннекта не будет
 				{
+					GameEventDispatcher.GameEvent(ClientEvent.ResponseUserLogin, data);
 					RunCommandFromBuffer("user.dailyMoney", false);
 					server.Request("shop.get");				
 					RunCommandFromBuffer("shop.get");
@@ -408,6 +409,8 @@ public class Response : ServerEventQueueMonoBehaviour
 					UIDailyBonus.userDailyMoney = DataClass.Parse<DC_UserDailyMoney>(data);
 					GameEventDispatcher.GameEvent(ClientEvent.ResponseDailyMoney);
 				}
+				// A merge's own login skips only its own bonus.
+				Global.ignore_daily_bonus = false;
 				break;
 				
 			// good
@@ -637,7 +640,6 @@ public class Response : ServerEventQueueMonoBehaviour
 				else
 				{
 					GameEventDispatcher.GameEvent(ClientEvent.ResponseQuestCompleted, data);
-					QuestCompleteWindow.Show(data);
 				}
 				// Quest state and rewards both change, so both are requested again.
 				Request.QuestGet();

@@ -24,6 +24,14 @@ public class UINewsItem : MonoBehaviour
 	}
 
 	/// <summary>
+	/// A tap on the page turns the window to it.
+	/// </summary>
+	void OnClick()
+	{
+		GameEventDispatcher.GameEvent(ClientEvent.WindowNewsItemSet, this);
+	}
+
+	/// <summary>
 	/// %price% in the text is the entry's sale price.
 	/// </summary>
 	public void SetData(DC_GlobalInfo info)

@@ -54,6 +54,9 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "quest.get", QuestGet },
+				{ "quest.snsGroupJoined", QuestGroupJoined },
+				{ "user.setTutorialStage", SetTutorialStage },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -168,6 +171,7 @@ namespace TunerLifeServer
 				return "ok";
 
 			player["loginCount"] = Int(player["loginCount"]) + 1;
+			LoginDay(player);
 			if (request["info"] != null)
 				player["info"] = request["info"].DeepClone();
 			foreach (string key in new[] { "id", "name", "loginCount", "tutorialStage", "settingsVideo", "settingsSound", "settingsMusic", "isMuted", "hasPayed" })

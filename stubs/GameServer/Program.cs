@@ -8,12 +8,13 @@ namespace TunerLifeServer
 {
 	public static class Program
 	{
-		private const string USAGE = "usage: GameServer [--http PORT] [--tcp PORT] [--ws PORT] [--data DIR]";
+		private const string USAGE = "usage: GameServer [--http PORT] [--tcp PORT] [--ws PORT] [--data DIR] [--day SECONDS]";
 
 		public static int Main(string[] args)
 		{
 			int http = 8080, tcp = 8001, ws = 8002;
 			string data = "stubs/GameServer/data";
+			double day = 86400;
 			for (int i = 0; i < args.Length; i += 2)
 			{
 				string value = i + 1 < args.Length ? args[i + 1] : null;
@@ -23,11 +24,13 @@ namespace TunerLifeServer
 					case "--tcp": tcp = int.Parse(value); break;
 					case "--ws": ws = int.Parse(value); break;
 					case "--data": data = value; break;
+					case "--day": day = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
 					default: Console.Error.WriteLine(USAGE); return 2;
 				}
 			}
 
 			Game game = Start(http, tcp, ws, data);
+			game.DaySeconds = day;
 			Console.WriteLine("GameServer listening on 127.0.0.1: http " + game.HttpPort + ", tcp " + game.TcpPort + ", ws " + game.WsPort + ", data " + data);
 			Thread.Sleep(Timeout.Infinite);
 			return 0;

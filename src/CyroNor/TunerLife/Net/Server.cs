@@ -501,6 +501,10 @@ namespace CyroNor.TunerLife.Net
 					case "race.finished":
 					DestroyRaceCommunicator ();
 					break;
+
+				case "quest.completed":
+					this.DispatchEvent (this.QuestCompleted, data);
+					break;
 				}
 
 				if (responseCode == "notEnoughMoney")
