@@ -81,8 +81,8 @@ namespace TunerLifeServer
 		}
 
 		/// <summary>
-		/// At a login on a new day: the day's bonus (by the player's consecutive days) and, after the
-		/// data's absence, the comeback money, each added to the player's money and pushed.
+		/// At a login on a new day after the first: the day's bonus (by the player's consecutive days)
+		/// and, after the data's absence, the comeback money, each added to the player's money and pushed.
 		/// </summary>
 		private void LoginDay(JsonObject player)
 		{
@@ -92,6 +92,9 @@ namespace TunerLifeServer
 				return;
 			player["loginDay"] = today;
 			player["loginDays"] = last == today - 1 ? Int(player["loginDays"]) + 1 : 1;
+			// The first login only starts the count.
+			if (last == today)
+				return;
 
 			JsonObject daily = mData["dailyMoney"].AsObject();
 			JsonArray rewards_ru = daily["rewardsRU"].AsArray();
