@@ -9,6 +9,8 @@ namespace TunerLifeServer
 	{
 		/// <summary>The length of a day for the daily bonus and the comeback (--day on the command line).</summary>
 		public double DaySeconds = 86400;
+		/// <summary>Added to the clock, to move the players' days on.</summary>
+		public double ClockShift;
 
 		/// <summary>The player's quests: the data's, with their progress, until each is done.</summary>
 		private string QuestGet(Session session, JsonObject request, JsonObject reply)
@@ -143,9 +145,9 @@ namespace TunerLifeServer
 			return player["userQuests"].AsArray();
 		}
 
-		private static double Seconds()
+		private double Seconds()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 + ClockShift;
 		}
 	}
 }

@@ -98,7 +98,7 @@ namespace TunerLife.Tests
 			server.Disconnect();
 		}
 
-		private static Server Connect(TunerLifeServer.Game game)
+		internal static Server Connect(TunerLifeServer.Game game)
 		{
 			ServerParameters parameters = new ServerParameters();
 			parameters.Host = "127.0.0.1";
@@ -113,7 +113,7 @@ namespace TunerLife.Tests
 			return server;
 		}
 
-		private static BlockingCollection<ExpandoObject> Collect(Server server)
+		internal static BlockingCollection<ExpandoObject> Collect(Server server)
 		{
 			BlockingCollection<ExpandoObject> replies = new BlockingCollection<ExpandoObject>();
 			server.DataReceived += delegate(DataEventArgs e) { replies.Add(e.Data); };
