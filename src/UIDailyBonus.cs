@@ -62,7 +62,9 @@ public class UIDailyBonus : GameEvent
 		if(mPerformed || userDailyMoney == null || CyroNor.TunerLife.Global.Server.Pers.JustRegistered)
 		{
 			userDailyMoney = null;
-			Hide();
+			// A bonus shown at this login stays open until it is closed.
+			if(!mPerformed)
+				Hide();
 			return;
 		}		
 		

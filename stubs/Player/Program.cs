@@ -50,7 +50,7 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do.
+		// does what the garage's menu buttons, wired in the scene, do; `Click` taps the screen anywhere.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -59,6 +59,12 @@ namespace TunerLife.Host
 			{
 				Console.WriteLine("> " + tap);
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
+				return;
+			}
+			if (tap == "Click")
+			{
+				Console.WriteLine("> " + tap);
+				Input.Click();
 				return;
 			}
 			GameObject target = words.Length < 2 ? null : Find(words[0]);
@@ -138,7 +144,7 @@ namespace TunerLife.Host
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
-			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow),
+			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
 			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
@@ -256,13 +262,19 @@ namespace TunerLife.Host
 			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
 			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
-			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
+			// The labels that the quest and tutorial windows find by name; the quest window's dialog has no localized ones.
+			CyroNor.UIDialogWindow questWindow = AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow)).GetComponent<CyroNor.UIDialogWindow>();
+			questWindow.labels = new LabelTextPair[0];
+			foreach (string label in new[] { "Label QuestName", "Label Reward", "Label Reward Value" })
+			{
+				Create<UILabel>(label, questWindow.panel.transform, true);
+			}
 			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));
 			AddResource("UI/_Panels/ReloginWindow", typeof(SocialAuthNeededWindow));
 			AddResource("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", typeof(VKCreatePhotoAlbumConfirmWindow));
 			AddResource("UI/_Panels/TutorialArrow", null);
-			AddResource("UI/_Panels/TutorialLeft", null);
-			AddResource("UI/_Panels/TutorialRight", null);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialLeft", null).transform, true);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialRight", null).transform, true);
 			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
 			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
 			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
@@ -274,7 +286,12 @@ namespace TunerLife.Host
 			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
 			if (script != null)
 			{
-				EngineLoop.SetReferences(prefab.AddComponent(script));
+				// With the components that the script requires.
+				prefab.AddComponent(script);
+				foreach (MonoBehaviour component in prefab.GetComponents<MonoBehaviour>())
+				{
+					EngineLoop.SetReferences(component);
+				}
 			}
 			if (path != null)
 			{

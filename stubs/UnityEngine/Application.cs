@@ -102,9 +102,11 @@ namespace UnityEngine
 		public TouchPhase phase { get; internal set; }
 	}
 
-	// No keyboard, mouse or touch screen here: nothing is pressed.
+	// No keyboard or touch screen here: nothing is pressed but the mouse button at a click that the host makes.
 	public static class Input
 	{
+		static int sClickFrame = -1;
+
 		public static Vector3 mousePosition
 		{
 			get { return Vector3.zero; }
@@ -118,8 +120,11 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == sClickFrame; }
 		public static bool GetMouseButtonUp(int button) { return false; }
+
+		// A tap on the screen: the button goes down in the next frame.
+		public static void Click() { sClickFrame = Time.frameCount + 1; }
 	}
 
 	// The log goes to standard output, one line a message.

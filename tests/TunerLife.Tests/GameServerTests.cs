@@ -121,7 +121,7 @@ namespace TunerLife.Tests
 		}
 
 		/// <summary>The next reply of this type; the chat connection's replies come in between.</summary>
-		private static ExpandoObject Next(BlockingCollection<ExpandoObject> replies, string type)
+		internal static ExpandoObject Next(BlockingCollection<ExpandoObject> replies, string type)
 		{
 			ExpandoObject reply;
 			while (replies.TryTake(out reply, WAIT))

@@ -6,12 +6,45 @@ using CyroNor;
 using CyroNor.Social;
 using CyroNor.TunerLife;
 using CyroNor.TunerLife.Net;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace TunerLife.Tests
 {
 	public class QuestsTests
 	{
+		[Fact]
+		public void TheQuestPageShowsTheProgressAndTheSecondTutorialTipCompletesTheQuestWithItsMoneyAndKeepsTheStage()
+		{
+			using (TestGame game = new TestGame("1911;Pavel;Orlov;male"))
+			{
+				// The garage's first tip is the first of the two.
+				game.Play();
+				game.Tap("UIPDAQuests Show");
+				Assert.True(game.RunUntil(() => Labels<UIPDAQuestTask>().Contains("Take tips from the tutorial 1/2")));
+
+				// The tip's panel takes a tap after two seconds; the parts shop's tip is the second.
+				Assert.True(game.RunUntil(() => { Input.Click(); return Object.FindObjectOfType<UITutorialPanel>() == null; }));
+				game.Tap("SceneSet PartsShop");
+				Assert.True(game.RunUntil(() => GameObject.Find("Label QuestName") != null));
+				Assert.Equal("First steps", GameObject.Find("Label QuestName").GetComponent<UILabel>().text);
+				Assert.Equal("1000 $", GameObject.Find("Label Reward Value").GetComponent<UILabel>().text);
+				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 6000));
+				Assert.True(game.RunUntil(() => !Labels<UIPDAQuestTask>().Contains("Take tips from the tutorial 1/2")));
+				Assert.Contains("Tutorial tips 2/4", Labels<UIPDAQuestTask>());
+
+				// The next login has the stages the tips reached.
+				Server server = GameServerTests.Connect(game.Server);
+				BlockingCollection<ExpandoObject> replies = GameServerTests.Collect(server);
+				server.LoginMD5("$AN$", UILogin.GeneratePassword("1911"), "1911");
+				ExpandoObject stages = (ExpandoObject)GameServerTests.Next(replies, "user.login")["tutorialStage"];
+				Assert.Equal(2, stages["garage"]);
+				Assert.Equal(1, stages["shop"]);
+				server.Disconnect();
+			}
+		}
+
 		[Fact]
 		public void TheDailyBonusComesOnceADayByTheConsecutiveDaysAndTheComebackAfterTheAbsence()
 		{
@@ -33,6 +66,11 @@ namespace TunerLife.Tests
 			Assert.Equal(1, pushes[0]["day"]);
 			Assert.Equal(5000, pushes[1]["amountRU"]);
 			Assert.Equal(6000 + 500 + 5000, pushes[1]["moneyRU"]);
+		}
+
+		private static string[] Labels<T>() where T : Component
+		{
+			return Object.FindObjectsOfType<T>().SelectMany(c => c.GetComponentsInChildren<UILabel>()).Select(l => l.text).ToArray();
 		}
 
 		/// <summary>A login (the first one registers) and its daily and comeback money pushes.</summary>
