@@ -171,6 +171,11 @@ namespace TunerLife.Host
 			{
 				EngineLoop.SetReferences(script);
 			}
+			// The daily bonus's days, from the first on.
+			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
+			{
+				bonus.days.ForEach(day => day.dayID = bonus.days.IndexOf(day) + 1);
+			}
 			foreach (Component script in created)
 			{
 				script.gameObject.SetActive(true);

@@ -133,6 +133,7 @@ namespace UnityEngine.SceneManagement
 		internal static void Reset()
 		{
 			pending.Clear();
+			sceneLoaded = null;
 			active = new Scene { name = buildScenes[0], buildIndex = 0 };
 		}
 	}

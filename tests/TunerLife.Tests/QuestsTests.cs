@@ -15,7 +15,7 @@ namespace TunerLife.Tests
 	public class QuestsTests
 	{
 		[Fact]
-		public void TheQuestPageShowsTheProgressAndTheSecondTutorialTipCompletesTheQuestWithItsMoneyAndKeepsTheStage()
+		public void TheQuestPageShowsTheProgressAndTheSecondTutorialTipCompletesTheQuestWithItsRewardAndANewLevelAndKeepsTheStage()
 		{
 			using (TestGame game = new TestGame("1911;Pavel;Orlov;male"))
 			{
@@ -31,6 +31,9 @@ namespace TunerLife.Tests
 				Assert.Equal("First steps", GameObject.Find("Label QuestName").GetComponent<UILabel>().text);
 				Assert.Equal("1000 $", GameObject.Find("Label Reward Value").GetComponent<UILabel>().text);
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 6000));
+				// Its reputation passes level 2's limit: the new level with its energy.
+				Assert.Equal("2", Object.FindObjectOfType<UINewLevelWindow>().labelLevel.text);
+				Assert.Equal(110, global::Player.UserInfo.energy);
 				Assert.True(game.RunUntil(() => !Labels<UIPDAQuestTask>().Contains("Take tips from the tutorial 1/2")));
 				Assert.Contains("Tutorial tips 2/4", Labels<UIPDAQuestTask>());
 
@@ -38,10 +41,53 @@ namespace TunerLife.Tests
 				Server server = GameServerTests.Connect(game.Server);
 				BlockingCollection<ExpandoObject> replies = GameServerTests.Collect(server);
 				server.LoginMD5("$AN$", UILogin.GeneratePassword("1911"), "1911");
-				ExpandoObject stages = (ExpandoObject)GameServerTests.Next(replies, "user.login")["tutorialStage"];
+				ExpandoObject login = GameServerTests.Next(replies, "user.login");
+				// The chat connection's login comes too.
+				while (!login.HasMember("tutorialStage"))
+					login = GameServerTests.Next(replies, "user.login");
+				ExpandoObject stages = (ExpandoObject)login["tutorialStage"];
 				Assert.Equal(2, stages["garage"]);
 				Assert.Equal(1, stages["shop"]);
 				server.Disconnect();
+			}
+		}
+
+		[Fact]
+		public void ALoginAfterTheAbsenceShowsTheDailyBonusAndTheComebackMoneyAndTheNewsPageByPage()
+		{
+			using (TestGame game = new TestGame("1912;Olga;Sokolova;female"))
+			{
+				MainApp.userProfile = new SocialUserProfile("1912", new SocialNetworkType(SocialNetworkType.UNITY_SOCIAL_API));
+				Server server = GameServerTests.Connect(game.Server);
+				ManualResetEvent registered = new ManualResetEvent(false);
+				server.LoginSucceeded += delegate { registered.Set(); };
+				server.RegisterUser("AN1912", UILogin.GeneratePassword("1912"), false, "1912");
+				Assert.True(registered.WaitOne(5000));
+				server.Disconnect();
+				game.Server.ClockShift = 3 * game.Server.DaySeconds;
+
+				game.Play();
+				UIDailyBonus bonus = Object.FindObjectOfType<UIDailyBonus>();
+				Assert.Equal("500 $", bonus.labelBonus.text);
+				Assert.Equal(1f, bonus.panel.alpha);
+				Assert.Equal(new[] { true, false, false }, bonus.days.Select(day => day.gameObject.activeSelf));
+				UIComebackWindow comeback = Object.FindObjectOfType<UIComebackWindow>();
+				Assert.Equal("5 000 $", comeback.labelBonusRUR.text);
+				Assert.Equal("2 gold", comeback.labelBonusEUR.text);
+				Assert.Equal(1f, comeback.panel.alpha);
+				Assert.Equal(5000 + 500 + 5000, global::Player.UserInfo.moneyRU);
+
+				// The calendar's three news entries, a page each.
+				game.RunFrames(3);
+				game.Tap("UINews Show");
+				UINews news = Object.FindObjectOfType<UINews>();
+				Assert.Equal(new[] { "Car sale", "More gold", "VIP for less" }, news.rootList.GetComponentsInChildren<UINewsItem>().Select(item => item.labelTitle.text).OrderBy(title => title));
+				game.Tap("UINews Next");
+				game.Tap("UINews Next");
+				Assert.False(news.buttonNext.enabled);
+				game.Tap("UINewsItem#1 OnClick");
+				Assert.False(news.buttonPrev.enabled);
+				Assert.True(news.buttonNext.enabled);
 			}
 		}
 
