@@ -108,9 +108,11 @@ namespace TunerLife.Host
 			sTaps.Add("quit");
 		}
 
-		// The first scene: the version check; the next ones are built as they load.
+		// The first scene: the version check; the next ones are built as they load (the builder joined once, also
+		// when a test starts the game again).
 		public static void LoadStartScene()
 		{
+			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
@@ -137,7 +139,7 @@ namespace TunerLife.Host
 		{
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
-			typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
+			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
 			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
@@ -225,7 +227,9 @@ namespace TunerLife.Host
 				screen.backName = type <= GarageSceneType.Styling ? type.ToString() : string.Empty;
 			}
 			root.gameObject.SetActive(true);
-			// The music, looked for by the two sound settings windows under these names.
+			// The UI camera, whose touches the garage's sliders and pop-ups read, and the music, looked for by the
+			// two sound settings windows under these names.
+			Create<UICamera>("UICamera", null, true);
 			Create<AudioSource>("Music", null, true);
 			Create<AudioSource>("AmbientSound", null, true);
 			if (mainApp != null)
