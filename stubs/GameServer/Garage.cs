@@ -76,7 +76,10 @@ namespace TunerLifeServer
 					break;
 			}
 			if (error == "ok")
+			{
 				player["money" + currency] = Int(player["money" + currency]) - price;
+				Progress(player, "shop.buy");
+			}
 			return error;
 		}
 

@@ -11,6 +11,8 @@ namespace TunerLifeServer
 		public double DaySeconds = 86400;
 		/// <summary>Added to the clock, to move the players' days on.</summary>
 		public double ClockShift;
+		/// <summary>The first day starts with the server, which keeps its players only while it runs.</summary>
+		private readonly DateTime mStarted = DateTime.UtcNow;
 
 		/// <summary>The player's quests: the data's, with their progress, until each is done.</summary>
 		private string QuestGet(Session session, JsonObject request, JsonObject reply)
@@ -35,7 +37,7 @@ namespace TunerLifeServer
 			if (session.Player == null)
 				return "notLoggedIn";
 			session.Player["tutorialStage"] = request["stage"] == null ? null : request["stage"].DeepClone();
-			Progress(session.Player, "tutorial");
+			Progress(session.Player, "user.setTutorialStage");
 			return "ok";
 		}
 
@@ -147,7 +149,7 @@ namespace TunerLifeServer
 
 		private double Seconds()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 + ClockShift;
+			return (DateTime.UtcNow - mStarted).TotalSeconds + ClockShift;
 		}
 	}
 }
