@@ -102,14 +102,16 @@ namespace UnityEngine
 		public TouchPhase phase { get; internal set; }
 	}
 
-	// No keyboard or touch screen here: nothing is pressed but the mouse button at a click that the host makes.
+	// No keyboard or touch screen here; the pointer is what the host's taps make it (EngineLoop.Press, Move, Release).
 	public static class Input
 	{
-		static int sClickFrame = -1;
+		internal static Collider pressed;
+		internal static Vector3 position;
+		internal static int pressFrame = -1, releaseFrame = -1;
 
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return position; }
 		}
 
 		public static Touch[] touches
@@ -119,12 +121,9 @@ namespace UnityEngine
 
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && Time.frameCount == sClickFrame; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-
-		// A tap on the screen: the button goes down in the next frame.
-		public static void Click() { sClickFrame = Time.frameCount + 1; }
+		public static bool GetMouseButton(int button) { return pressed != null; }
+		public static bool GetMouseButtonDown(int button) { return Time.frameCount == pressFrame; }
+		public static bool GetMouseButtonUp(int button) { return Time.frameCount == releaseFrame; }
 	}
 
 	// The log goes to standard output, one line a message.

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CyroNor;
 using CyroNor.Social;
@@ -19,13 +20,17 @@ namespace TunerLife.Tests
 		{
 			using (TestGame game = new TestGame("1911;Pavel;Orlov;male"))
 			{
+				// The tutorial's per-run state, as a new run has it: no panel open, no step shown.
+				typeof(UITutorialPanel).GetField("shown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+				typeof(Tutorial).GetField("mShownState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ExpandoObject());
 				// The garage's first tip is the first of the two.
 				game.Play();
 				game.Tap("UIPDAQuests Show");
 				Assert.True(game.RunUntil(() => Labels<UIPDAQuestTask>().Contains("Take tips from the tutorial 1/2")));
 
 				// The tip's panel takes a tap after two seconds; the parts shop's tip is the second.
-				Assert.True(game.RunUntil(() => { Input.Click(); return Object.FindObjectOfType<UITutorialPanel>() == null; }));
+				Assert.True(game.RunUntil(() => { game.Tap("Press TutorialLeft"); return Object.FindObjectOfType<UITutorialPanel>() == null; }));
+				game.Tap("Release");
 				game.Tap("SceneSet PartsShop");
 				Assert.True(game.RunUntil(() => GameObject.Find("Label QuestName") != null));
 				Assert.Equal("First steps", GameObject.Find("Label QuestName").GetComponent<UILabel>().text);
