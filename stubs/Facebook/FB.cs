@@ -17,12 +17,15 @@ namespace Facebook.Unity
 
 	/// <summary>
 	/// Signs in the local player. Of the Graph API it answers what it knows: the local player's
-	/// profile and empty friend lists; posts, app requests and other users' profiles get an error,
+	/// profile and empty friend lists; it keeps posts (answering their id); app requests and other users' profiles get an error,
 	/// as Facebook's servers are out of reach.
 	/// </summary>
 	public static class FB
 	{
 		private const string NOT_AVAILABLE = "Facebook is not available";
+
+		/// <summary>What was posted (feed, photos, Open Graph actions): each edge with its form.</summary>
+		public static readonly List<KeyValuePair<string, WWWForm>> Posts = new List<KeyValuePair<string, WWWForm>>();
 
 		public static bool IsLoggedIn
 		{
@@ -74,6 +77,11 @@ namespace Facebook.Unity
 					}
 					answer = users;
 				}
+			}
+			else if (method == HttpMethod.POST && IsLoggedIn)
+			{
+				Posts.Add(new KeyValuePair<string, WWWForm>(query, formData));
+				answer = new Dictionary<string, object> { { "id", AccessToken.CurrentAccessToken.UserId + "_" + Posts.Count } };
 			}
 			callback(answer != null ? new Result(JsonSerializer.Serialize(answer), null) : new Result(null, NOT_AVAILABLE));
 		}

@@ -61,6 +61,7 @@ namespace TunerLifeServer
 				{ "shop.unlock", ShopUnlock },
 				{ "premium.buy", PremiumBuy },
 				// The commands of the later jobs go here.
+				{ "user.postWall", PostWall },
 				{ "customize.getKey", GetKey },
 			};
 		}

@@ -68,7 +68,9 @@ namespace TunerLifeServer
 				{
 					lock (mUploads)
 						mUploads[path] = FilePart(body, content_type);
-					content = Encoding.UTF8.GetBytes("ok");
+					// A VK album's upload server (photos.getUploadServer's upload_url) answers what photos.save takes.
+					string aid = HttpUtility.ParseQueryString(uri.Query)["aid"];
+					content = Encoding.UTF8.GetBytes(aid == null ? "ok" : "{\"server\":1,\"aid\":" + aid + ",\"hash\":\"stand-in\",\"photos_list\":\"[{\\\"photo\\\":\\\"" + path + "\\\"}]\"}");
 				}
 				else
 				{

@@ -98,6 +98,12 @@ public class UIToggle : MonoBehaviour
 		mIsActive = !startsActive;
 		value = startsActive;
 	}
+
+	// A tap on the checkbox switches it.
+	void OnClick()
+	{
+		value = !value;
+	}
 }
 
 public class UIProgressBar : MonoBehaviour

@@ -5,12 +5,16 @@ using System.Collections.Generic;
 namespace Odnoklassniki
 {
 	/// <summary>
-	/// Signs in the local player. A request to OK's servers gets an empty list, and the dialogs
-	/// (publish, invite, suggest) cannot open: they answer with an error and close at once.
+	/// Signs in the local player. A request to OK's servers gets an empty list; the publish dialog
+	/// keeps the post and closes; the invite and suggest dialogs cannot open: they answer with an
+	/// error and close at once.
 	/// </summary>
 	public static class OK
 	{
 		private static string sUserId; // the signed-in user, null while signed out
+
+		/// <summary>The posts published, each its media.</summary>
+		public static readonly List<List<OKMedia>> Posts = new List<List<OKMedia>>();
 
 		public static bool IsLoggedIn
 		{
@@ -60,7 +64,9 @@ namespace Odnoklassniki
 
 		public static void OpenPublishDialog(Action<HTTP.Response> callback, Action onClosed, List<OKMedia> media)
 		{
-			DialogNotAvailable(callback, onClosed);
+			Posts.Add(media);
+			callback(new HTTP.Response());
+			if (onClosed != null) onClosed();
 		}
 
 		public static void OpenInviteDialog(Action<HTTP.Response> callback, Action onClosed, string text, params string[] uids)

@@ -121,7 +121,8 @@ namespace TunerLife.Host
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
-				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
+				typeof(PhotoMagazineRoot) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -277,9 +278,13 @@ namespace TunerLife.Host
 			AddResource("UI/_Panels/TutorialArrow", null);
 			AddResource("UI/_Panels/TutorialLeft", null);
 			AddResource("UI/_Panels/TutorialRight", null);
-			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
+			foreach (PhotoMagazineCar.CarView view in Enum.GetValues(typeof(PhotoMagazineCar.CarView)))
+			{
+				// The magazine's car views, each with its backdrop, whose size the photo takes.
+				PhotoMagazineCar car = AddResource("PhotoMagazine/PhotoMagazineCar " + view, typeof(PhotoMagazineCar)).GetComponent<PhotoMagazineCar>();
+				car.view = view;
+				car.textureBack.mainTexture = new Texture2D(64, 32);
+			}
 		}
 
 		// A placeholder prefab holding the script (named after it), put under the path if there is one.
@@ -288,7 +293,12 @@ namespace TunerLife.Host
 			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
 			if (script != null)
 			{
-				EngineLoop.SetReferences(prefab.AddComponent(script));
+				prefab.AddComponent(script);
+				// The script and the scripts it requires (a window's UIDialogWindow).
+				foreach (MonoBehaviour c in prefab.GetComponents<MonoBehaviour>())
+				{
+					EngineLoop.SetReferences(c);
+				}
 			}
 			if (path != null)
 			{

@@ -84,8 +84,8 @@ namespace UnityEngine
 		// Component type that is still empty points at the scene's script of that type where the script's own
 		// parents hold one or a root object of the scene named after it does, else at a new child named after the field, a
 		// placeholder holding a component of that type whose references are set the same way; an empty
-		// array or list of them gets `count` such children. A null string becomes "", as the serializer
-		// leaves it.
+		// array or list of them gets `count` such children. A null string becomes "" and a null array of
+		// other items an empty one, as the serializer leaves them.
 		public static void SetReferences(Component script, int count = 3)
 		{
 			for (Type type = script.GetType(); type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
@@ -123,6 +123,10 @@ namespace UnityEngine
 							}
 						}
 						f.SetValue(script, list);
+					}
+					else if (f.FieldType.IsArray && value == null)
+					{
+						f.SetValue(script, Array.CreateInstance(element, 0));
 					}
 				}
 			}

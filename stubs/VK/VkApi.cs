@@ -8,12 +8,18 @@ namespace com.playGenesis.VkUnityPlugin
 {
 	/// <summary>
 	/// Signs in the local player and answers VK API calls through the request's own callback:
-	/// users.get gives the local player's profile, the friend lists come back empty, and any other
-	/// method (wall posts, photos, requests) gets VK's error answer, as VK's servers are out of reach.
+	/// users.get gives the local player's profile, the friend lists come back empty, wall posts, albums
+	/// and saved photos are kept here (the upload server is the stand-in web host), and any other
+	/// method (requests) gets VK's error answer, as VK's servers are out of reach.
 	/// </summary>
 	public class VkApi : MonoBehaviour
 	{
 		public static VKToken CurrentToken = new VKToken();
+
+		/// <summary>What VK keeps: the wall posts' and saved photos' arguments, the albums' titles (id = place + 1).</summary>
+		public static readonly List<Dictionary<string, string>> WallPosts = new List<Dictionary<string, string>>();
+		public static readonly List<Dictionary<string, string>> Photos = new List<Dictionary<string, string>>();
+		public static readonly List<string> Albums = new List<string>();
 
 		public event Action LoggedIn;
 		public event EventHandler<Error> AccessDenied;
@@ -78,6 +84,27 @@ namespace com.playGenesis.VkUnityPlugin
 				case "friends.getAppUsers":
 				case "friends.getOnline":
 					answer = new object[0];
+					break;
+				case "wall.post":
+					WallPosts.Add(args);
+					answer = new Dictionary<string, object> { { "post_id", WallPosts.Count } };
+					break;
+				case "photos.getAlbums":
+					List<object> albums = new List<object>();
+					for (int i = 0; i < Albums.Count; i++)
+						albums.Add(new Dictionary<string, object> { { "id", i + 1 }, { "title", Albums[i] } });
+					answer = new Dictionary<string, object> { { "count", albums.Count }, { "items", albums } };
+					break;
+				case "photos.createAlbum":
+					Albums.Add(args["title"]);
+					answer = new Dictionary<string, object> { { "id", Albums.Count }, { "title", args["title"] } };
+					break;
+				case "photos.getUploadServer":
+					answer = new Dictionary<string, object> { { "album_id", args["album_id"] }, { "upload_url", "http://pu.vk.example/upload?aid=" + args["album_id"] } };
+					break;
+				case "photos.save":
+					Photos.Add(args);
+					answer = new object[] { new Dictionary<string, object> { { "id", Photos.Count }, { "owner_id", CurrentToken.user_id }, { "album_id", args["album_id"] } } };
 					break;
 				}
 			}
