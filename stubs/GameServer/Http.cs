@@ -90,7 +90,7 @@ namespace TunerLifeServer
 			}
 		}
 
-		/// <summary>An upload made here, else the data folder's file (ports filled into text), else the blank image for an image path.</summary>
+		/// <summary>An upload made here, else the data folder's file (ports filled into text), else the blank image for an image path, the silent sound for a sound path.</summary>
 		private byte[] Get(string path)
 		{
 			lock (mUploads)
@@ -103,13 +103,15 @@ namespace TunerLifeServer
 			string ext = Path.GetExtension(path).ToLowerInvariant();
 			if (File.Exists(file))
 			{
-				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
+				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".mp3")
 					return File.ReadAllBytes(file);
 				string text = File.ReadAllText(file).Replace("%HTTP_PORT%", mGame.HttpPort.ToString()).Replace("%TCP_PORT%", mGame.TcpPort.ToString());
 				return Encoding.UTF8.GetBytes(text);
 			}
 			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
 				return File.ReadAllBytes(Path.Combine(mRoot, "blank.png"));
+			if (ext == ".mp3")
+				return File.ReadAllBytes(Path.Combine(mRoot, "silent.mp3"));
 			return null;
 		}
 
@@ -120,6 +122,8 @@ namespace TunerLifeServer
 				return "image/png";
 			if (ext == ".jpg" || ext == ".jpeg")
 				return "image/jpeg";
+			if (ext == ".mp3")
+				return "audio/mpeg";
 			return "text/plain; charset=utf-8";
 		}
 

@@ -108,6 +108,11 @@ namespace TunerLife.Host
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
+			BuildStart();
+		}
+
+		static void BuildStart()
+		{
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
 			check.panelNewVersion = new GameObject("panelNewVersion");
@@ -122,7 +127,7 @@ namespace TunerLife.Host
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
-				typeof(PhotoMagazineRoot) } },
+				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -151,6 +156,11 @@ namespace TunerLife.Host
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 		{
 			Type[] scripts;
+			// Logging out loads the first scene again: the version check, then the login screen.
+			if (scene.name == "Login")
+			{
+				BuildStart();
+			}
 			if (!sScenes.TryGetValue(scene.name, out scripts))
 			{
 				return;
@@ -269,7 +279,9 @@ namespace TunerLife.Host
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
 			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
-			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
+			// The magazine's page, whose corners its camera crops the page's photo to.
+			PhotoMagazineWindow magazine = AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow)).GetComponent<PhotoMagazineWindow>();
+			magazine.content.mCamera.GetComponent<PhotoMagazineCameraSize>().corner2.position = new Vector3(4f, 5f, 0f);
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
 			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
 			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));

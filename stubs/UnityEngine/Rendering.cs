@@ -215,6 +215,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip)
 		{
+			isPlaying = clip != null;
 		}
 	}
 }
