@@ -55,16 +55,21 @@ namespace TunerLifeServer
 			JsonObject item = ShopItemByItemID(Int(request["itemID"]));
 			if (item == null)
 				return "unknownItem";
+			string group = Str(mData["groups"].AsArray().FirstOrDefault(g => Int(g["id"]) == Int(item["groupID"]))?["name"]);
 			string currency = Int(item["attrs"]["priceEU"]) > 0 ? "EU" : "RU";
-			int price = Int(item["attrs"]["price" + currency]);
+			// A part costs the price of its grade 0, as the shop shows it.
+			int price = group == "parts" ? PartPrice(item["attrs"], 0) : Int(item["attrs"]["price" + currency]);
 			if (Int(player["money" + currency]) < price)
 				return "notEnoughMoney";
 
 			// Each group's purchase: it checks its own rules and gives the item, returning the error code; the price
-			// is taken once it answers "ok". The parts branch goes here.
+			// is taken once it answers "ok".
 			string error;
-			switch (Str(mData["groups"].AsArray().FirstOrDefault(g => Int(g["id"]) == Int(item["groupID"]))?["name"]))
+			switch (group)
 			{
+				case "parts":
+					error = BuyPart(session, player, item, reply);
+					break;
 				case "cars":
 					error = BuyCar(player, item);
 					break;
