@@ -79,6 +79,7 @@ namespace TunerLifeServer
 				{ "customize.resetMomentBonus", ResetMomentBonus },
 				{ "customize.setDisks", SetDisks },
 				// The commands of the later jobs go here.
+				{ "user.postWall", PostWall },
 				{ "customize.getKey", GetKey },
 			};
 		}
