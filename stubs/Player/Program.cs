@@ -127,6 +127,11 @@ namespace TunerLife.Host
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
+			BuildStart();
+		}
+
+		static void BuildStart()
+		{
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
 			check.panelNewVersion = new GameObject("panelNewVersion");
@@ -140,7 +145,8 @@ namespace TunerLife.Host
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
-				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
+				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -169,6 +175,11 @@ namespace TunerLife.Host
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 		{
 			Type[] scripts;
+			// Logging out loads the first scene again: the version check, then the login screen.
+			if (scene.name == "Login")
+			{
+				BuildStart();
+			}
 			if (!sScenes.TryGetValue(scene.name, out scripts))
 			{
 				return;
@@ -313,7 +324,9 @@ namespace TunerLife.Host
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
 			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
-			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
+			// The magazine's page, whose corners its camera crops the page's photo to.
+			PhotoMagazineWindow magazine = AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow)).GetComponent<PhotoMagazineWindow>();
+			magazine.content.mCamera.GetComponent<PhotoMagazineCameraSize>().corner2.position = new Vector3(4f, 5f, 0f);
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
 			// The labels that the quest and tutorial windows find by name; the quest window's dialog has no localized ones.
 			CyroNor.UIDialogWindow questWindow = AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow)).GetComponent<CyroNor.UIDialogWindow>();
@@ -328,9 +341,13 @@ namespace TunerLife.Host
 			AddResource("UI/_Panels/TutorialArrow", null);
 			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialLeft", null).transform, true);
 			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialRight", null).transform, true);
-			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
+			foreach (PhotoMagazineCar.CarView view in Enum.GetValues(typeof(PhotoMagazineCar.CarView)))
+			{
+				// The magazine's car views, each with its backdrop, whose size the photo takes.
+				PhotoMagazineCar car = AddResource("PhotoMagazine/PhotoMagazineCar " + view, typeof(PhotoMagazineCar)).GetComponent<PhotoMagazineCar>();
+				car.view = view;
+				car.textureBack.mainTexture = new Texture2D(64, 32);
+			}
 		}
 
 		// A placeholder prefab holding the script (named after it), put under the path if there is one.
@@ -339,11 +356,11 @@ namespace TunerLife.Host
 			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
 			if (script != null)
 			{
-				// With the components that the script requires.
 				prefab.AddComponent(script);
-				foreach (MonoBehaviour component in prefab.GetComponents<MonoBehaviour>())
+				// The script and the scripts it requires (a window's UIDialogWindow).
+				foreach (MonoBehaviour c in prefab.GetComponents<MonoBehaviour>())
 				{
-					EngineLoop.SetReferences(component);
+					EngineLoop.SetReferences(c);
 				}
 			}
 			if (path != null)
