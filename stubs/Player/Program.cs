@@ -165,7 +165,7 @@ namespace TunerLife.Host
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
-			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow),
+			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
 			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
@@ -196,6 +196,11 @@ namespace TunerLife.Host
 			foreach (Component script in created)
 			{
 				EngineLoop.SetReferences(script);
+			}
+			// The daily bonus's days, from the first on.
+			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
+			{
+				bonus.days.ForEach(day => day.dayID = bonus.days.IndexOf(day) + 1);
 			}
 			foreach (Component script in created)
 			{
@@ -323,13 +328,19 @@ namespace TunerLife.Host
 			PhotoMagazineWindow magazine = AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow)).GetComponent<PhotoMagazineWindow>();
 			magazine.content.mCamera.GetComponent<PhotoMagazineCameraSize>().corner2.position = new Vector3(4f, 5f, 0f);
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
-			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
+			// The labels that the quest and tutorial windows find by name; the quest window's dialog has no localized ones.
+			CyroNor.UIDialogWindow questWindow = AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow)).GetComponent<CyroNor.UIDialogWindow>();
+			questWindow.labels = new LabelTextPair[0];
+			foreach (string label in new[] { "Label QuestName", "Label Reward", "Label Reward Value" })
+			{
+				Create<UILabel>(label, questWindow.panel.transform, true);
+			}
 			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));
 			AddResource("UI/_Panels/ReloginWindow", typeof(SocialAuthNeededWindow));
 			AddResource("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", typeof(VKCreatePhotoAlbumConfirmWindow));
 			AddResource("UI/_Panels/TutorialArrow", null);
-			AddResource("UI/_Panels/TutorialLeft", null);
-			AddResource("UI/_Panels/TutorialRight", null);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialLeft", null).transform, true);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialRight", null).transform, true);
 			foreach (PhotoMagazineCar.CarView view in Enum.GetValues(typeof(PhotoMagazineCar.CarView)))
 			{
 				// The magazine's car views, each with its backdrop, whose size the photo takes.
