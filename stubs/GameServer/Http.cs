@@ -68,7 +68,9 @@ namespace TunerLifeServer
 				{
 					lock (mUploads)
 						mUploads[path] = FilePart(body, content_type);
-					content = Encoding.UTF8.GetBytes("ok");
+					// A VK album's upload server (photos.getUploadServer's upload_url) answers what photos.save takes.
+					string aid = HttpUtility.ParseQueryString(uri.Query)["aid"];
+					content = Encoding.UTF8.GetBytes(aid == null ? "ok" : "{\"server\":1,\"aid\":" + aid + ",\"hash\":\"stand-in\",\"photos_list\":\"[{\\\"photo\\\":\\\"" + path + "\\\"}]\"}");
 				}
 				else
 				{
@@ -88,7 +90,7 @@ namespace TunerLifeServer
 			}
 		}
 
-		/// <summary>An upload made here, else the data folder's file (ports filled into text), else the blank image for an image path.</summary>
+		/// <summary>An upload made here, else the data folder's file (ports filled into text), else the blank image for an image path, the silent sound for a sound path.</summary>
 		private byte[] Get(string path)
 		{
 			lock (mUploads)
@@ -101,13 +103,15 @@ namespace TunerLifeServer
 			string ext = Path.GetExtension(path).ToLowerInvariant();
 			if (File.Exists(file))
 			{
-				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
+				if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".mp3")
 					return File.ReadAllBytes(file);
 				string text = File.ReadAllText(file).Replace("%HTTP_PORT%", mGame.HttpPort.ToString()).Replace("%TCP_PORT%", mGame.TcpPort.ToString());
 				return Encoding.UTF8.GetBytes(text);
 			}
 			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
 				return File.ReadAllBytes(Path.Combine(mRoot, "blank.png"));
+			if (ext == ".mp3")
+				return File.ReadAllBytes(Path.Combine(mRoot, "silent.mp3"));
 			return null;
 		}
 
@@ -118,6 +122,8 @@ namespace TunerLifeServer
 				return "image/png";
 			if (ext == ".jpg" || ext == ".jpeg")
 				return "image/jpeg";
+			if (ext == ".mp3")
+				return "audio/mpeg";
 			return "text/plain; charset=utf-8";
 		}
 

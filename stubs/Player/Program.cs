@@ -134,6 +134,11 @@ namespace TunerLife.Host
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
+			BuildStart();
+		}
+
+		static void BuildStart()
+		{
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
 			check.panelNewVersion = new GameObject("panelNewVersion");
@@ -147,7 +152,8 @@ namespace TunerLife.Host
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
-				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
+				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -166,7 +172,7 @@ namespace TunerLife.Host
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
-			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow),
+			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
 			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
@@ -176,6 +182,11 @@ namespace TunerLife.Host
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 		{
 			Type[] scripts;
+			// Logging out loads the first scene again: the version check, then the login screen.
+			if (scene.name == "Login")
+			{
+				BuildStart();
+			}
 			if (!sScenes.TryGetValue(scene.name, out scripts))
 			{
 				return;
@@ -196,6 +207,11 @@ namespace TunerLife.Host
 			if (scene.name == "Race")
 			{
 				BuildRace((RaceScript)created[0]);
+			}
+			// The daily bonus's days, from the first on.
+			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
+			{
+				bonus.days.ForEach(day => day.dayID = bonus.days.IndexOf(day) + 1);
 			}
 			foreach (Component script in created)
 			{
@@ -337,18 +353,30 @@ namespace TunerLife.Host
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
 			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
-			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
+			// The magazine's page, whose corners its camera crops the page's photo to.
+			PhotoMagazineWindow magazine = AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow)).GetComponent<PhotoMagazineWindow>();
+			magazine.content.mCamera.GetComponent<PhotoMagazineCameraSize>().corner2.position = new Vector3(4f, 5f, 0f);
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
-			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
+			// The labels that the quest and tutorial windows find by name; the quest window's dialog has no localized ones.
+			CyroNor.UIDialogWindow questWindow = AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow)).GetComponent<CyroNor.UIDialogWindow>();
+			questWindow.labels = new LabelTextPair[0];
+			foreach (string label in new[] { "Label QuestName", "Label Reward", "Label Reward Value" })
+			{
+				Create<UILabel>(label, questWindow.panel.transform, true);
+			}
 			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));
 			AddResource("UI/_Panels/ReloginWindow", typeof(SocialAuthNeededWindow));
 			AddResource("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", typeof(VKCreatePhotoAlbumConfirmWindow));
 			AddResource("UI/_Panels/TutorialArrow", null);
-			AddResource("UI/_Panels/TutorialLeft", null);
-			AddResource("UI/_Panels/TutorialRight", null);
-			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialLeft", null).transform, true);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialRight", null).transform, true);
+			foreach (PhotoMagazineCar.CarView view in Enum.GetValues(typeof(PhotoMagazineCar.CarView)))
+			{
+				// The magazine's car views, each with its backdrop, whose size the photo takes.
+				PhotoMagazineCar car = AddResource("PhotoMagazine/PhotoMagazineCar " + view, typeof(PhotoMagazineCar)).GetComponent<PhotoMagazineCar>();
+				car.view = view;
+				car.textureBack.mainTexture = new Texture2D(64, 32);
+			}
 		}
 
 		// A placeholder prefab holding the script (named after it), put under the path if there is one.
@@ -357,7 +385,12 @@ namespace TunerLife.Host
 			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
 			if (script != null)
 			{
-				EngineLoop.SetReferences(prefab.AddComponent(script));
+				prefab.AddComponent(script);
+				// The script and the scripts it requires (a window's UIDialogWindow).
+				foreach (MonoBehaviour c in prefab.GetComponents<MonoBehaviour>())
+				{
+					EngineLoop.SetReferences(c);
+				}
 			}
 			if (path != null)
 			{
