@@ -62,6 +62,13 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
+			// `PopUpShow <network id>` does what a player's row in a list does: the pop-up for that player of the local network.
+			if (words.Length == 2 && words[0] == "PopUpShow")
+			{
+				Console.WriteLine("> " + tap);
+				GameEventDispatcher.GameEvent(ClientEvent.PopUpShow, User.GetUser(words[1], CyroNor.Social.SocialNetwork.NetworkType.StringID));
+				return;
+			}
 			float dx = 0f;
 			if (tap == "Release" || words.Length == 2 && words[0] == "Move" && float.TryParse(words[1], out dx))
 			{
@@ -148,7 +155,7 @@ namespace TunerLife.Host
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
 				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(RaceScript) } },
+			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
@@ -197,6 +204,10 @@ namespace TunerLife.Host
 			{
 				EngineLoop.SetReferences(script);
 			}
+			if (scene.name == "Race")
+			{
+				BuildRace((RaceScript)created[0]);
+			}
 			// The daily bonus's days, from the first on.
 			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
 			{
@@ -205,6 +216,22 @@ namespace TunerLife.Host
 			foreach (Component script in created)
 			{
 				script.gameObject.SetActive(true);
+			}
+		}
+
+		// The race's objects that its scripts look for by name: the player's car (the pedal's), the countdown, the
+		// avatars and the road's themes.
+		static void BuildRace(RaceScript race)
+		{
+			race.car_player_go.name = "CarPlayer";
+			foreach (string name in new[] { "StartText", "WaitScreenLeftAvatarBack", "WaitScreenRightAvatarBack", "ResultLeftAvatarBack", "ResultRightAvatarBack" })
+			{
+				EngineLoop.CreatePlaceholder(name);
+			}
+			for (int i = 0; i < 5; i++)
+			{
+				EngineLoop.CreatePlaceholder("BackgroundTopContainer" + i);
+				EngineLoop.CreatePlaceholder("BackgroundBottomContainer" + i);
 			}
 		}
 
@@ -261,6 +288,8 @@ namespace TunerLife.Host
 
 			Root root = Create<Root>("Root", null, false);
 			root.mainApp = sMainApp.GetComponent<MainApp>();
+			// A serialized list is never null: empty, as the scene file holds it.
+			root.listGUI = new List<GameObject>();
 			root.rootCenter = root.rootTop = root.rootBottom = root.rootLeft = root.rootRight = root.transform;
 			root.rootTopLeft = root.rootTopRight = root.rootBottomLeft = root.rootBottomRight = root.transform;
 			root.rootBackGUI = new GameObject("rootBackGUI").transform;
@@ -404,10 +433,11 @@ namespace TunerLife.Host
 				mOut.Write(value);
 			}
 
-			// A label's new text (a running timer, say) is the screen, not the game going on.
+			// A label's new text (a running timer, say) is the screen, not the game going on; so are a live race's
+			// reports of the cars' positions.
 			public override void WriteLine(string value)
 			{
-				if (value == null || !value.StartsWith("[UILabel]"))
+				if (value == null || !value.StartsWith("[UILabel]") && !value.Contains("race.report"))
 				{
 					sLastOutput = DateTime.Now;
 				}
