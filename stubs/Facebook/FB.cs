@@ -19,13 +19,16 @@ namespace Facebook.Unity
 	/// <summary>
 	/// Signs in the local player. Of the Graph API it answers what it knows: the local player's and
 	/// their friends' profiles, the friends who play the game (/me/friends) and those who could be
-	/// invited (/me/invitable_friends) from the friends setting (LocalPlayer.ReadFriends); an app request
-	/// goes to the friends among its recipients; posts get an error, as Facebook's servers are out of reach.
-	/// Graph calls are answered on the next frame.
+	/// invited (/me/invitable_friends) from the friends setting (LocalPlayer.ReadFriends); it keeps posts
+	/// (answering their id); an app request goes to the friends among its recipients; other users' profiles
+	/// get an error, as Facebook's servers are out of reach. Graph calls are answered on the next frame.
 	/// </summary>
 	public static class FB
 	{
 		private const string NOT_AVAILABLE = "Facebook is not available";
+
+		/// <summary>What was posted (feed, photos, Open Graph actions): each edge with its form.</summary>
+		public static readonly List<KeyValuePair<string, WWWForm>> Posts = new List<KeyValuePair<string, WWWForm>>();
 
 		public static bool IsLoggedIn
 		{
@@ -79,6 +82,11 @@ namespace Facebook.Unity
 					}
 					answer = users;
 				}
+			}
+			else if (method == HttpMethod.POST && IsLoggedIn)
+			{
+				Posts.Add(new KeyValuePair<string, WWWForm>(query, formData));
+				answer = new Dictionary<string, object> { { "id", AccessToken.CurrentAccessToken.UserId + "_" + Posts.Count } };
 			}
 			Result result = (answer != null ? new Result(JsonSerializer.Serialize(answer), null) : new Result(null, NOT_AVAILABLE));
 			Network.Answer(() => callback(result));

@@ -54,6 +54,9 @@ namespace TunerLifeServer
 				{ "user.info", Info },
 				{ "user.setInfo", SetInfo },
 				{ "shop.get", ShopGet },
+				{ "quest.get", QuestGet },
+				{ "quest.snsGroupJoined", QuestGroupJoined },
+				{ "user.setTutorialStage", SetTutorialStage },
 				{ "chat.getChannels", ChatGetChannels },
 				{ "chat.setChannel", ChatSetChannel },
 				{ "chat.say", ChatSay },
@@ -79,7 +82,20 @@ namespace TunerLifeServer
 				{ "customize.resetMomentBonus", ResetMomentBonus },
 				{ "customize.setDisks", SetDisks },
 				// The commands of the later jobs go here.
+				{ "user.postWall", PostWall },
 				{ "customize.getKey", GetKey },
+				{ "race.start", RaceStart },
+				{ "race.check", RaceCheck },
+				{ "race.challenge", RaceChallenge },
+				{ "race.accept", RaceAccept },
+				{ "race.refuse", RaceRefuse },
+				{ "race.ready", RaceReady },
+				{ "race.report", RaceReport },
+				{ "race.finish", RaceFinish },
+				{ "race.stop", RaceStop },
+				{ "race.getCount", RaceGetCount },
+				{ "race.setBotID", RaceSetBotID },
+				{ "race.logout", Logout },
 				{ "user.checkOnline", CheckOnline },
 				{ "user.checkInactive", CheckInactive },
 				{ "user.invite", Invite },
@@ -113,7 +129,9 @@ namespace TunerLifeServer
 				reply["_clientTime"] = request["_clientTime"].DeepClone();
 
 			Console.WriteLine("snipe " + type + " -> " + reply["errorCode"]);
-			session.Send(reply.ToJsonString());
+			// A command that returns no errorCode sends no reply.
+			if (reply["errorCode"] != null)
+				session.Send(reply.ToJsonString());
 			foreach (KeyValuePair<Session, string> push in pushes)
 				push.Key.Send(push.Value);
 		}
@@ -204,6 +222,7 @@ namespace TunerLifeServer
 				return "ok";
 
 			player["loginCount"] = Int(player["loginCount"]) + 1;
+			LoginDay(player);
 			player["lastLogin"] = DateTime.UtcNow.ToString("o");
 			if (request["info"] != null)
 				player["info"] = request["info"].DeepClone();

@@ -113,7 +113,7 @@ namespace TunerLife.Tests
 			return server;
 		}
 
-		private static BlockingCollection<ExpandoObject> Collect(Server server)
+		internal static BlockingCollection<ExpandoObject> Collect(Server server)
 		{
 			BlockingCollection<ExpandoObject> replies = new BlockingCollection<ExpandoObject>();
 			server.DataReceived += delegate(DataEventArgs e) { replies.Add(e.Data); };
@@ -121,7 +121,7 @@ namespace TunerLife.Tests
 		}
 
 		/// <summary>The next reply of this type; the chat connection's replies come in between.</summary>
-		private static ExpandoObject Next(BlockingCollection<ExpandoObject> replies, string type)
+		internal static ExpandoObject Next(BlockingCollection<ExpandoObject> replies, string type)
 		{
 			ExpandoObject reply;
 			while (replies.TryTake(out reply, WAIT))
