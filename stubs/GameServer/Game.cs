@@ -96,6 +96,16 @@ namespace TunerLifeServer
 				{ "race.getCount", RaceGetCount },
 				{ "race.setBotID", RaceSetBotID },
 				{ "race.logout", Logout },
+				{ "user.checkOnline", CheckOnline },
+				{ "user.checkInactive", CheckInactive },
+				{ "user.invite", Invite },
+				{ "friend.inviteEnergy", InviteEnergy },
+				{ "friend.getEnergyInvites", GetEnergyInvites },
+				{ "garage.giveMoney", GiveMoney },
+				{ "garage.giveBeer", GiveBeer },
+				{ "garage.punctureTire", PunctureTire },
+				{ "garage.callCops", CallCops },
+				{ "garage.steal", Steal },
 			};
 		}
 
@@ -213,6 +223,7 @@ namespace TunerLifeServer
 
 			player["loginCount"] = Int(player["loginCount"]) + 1;
 			LoginDay(player);
+			player["lastLogin"] = DateTime.UtcNow.ToString("o");
 			if (request["info"] != null)
 				player["info"] = request["info"].DeepClone();
 			foreach (string key in new[] { "id", "name", "loginCount", "tutorialStage", "settingsVideo", "settingsSound", "settingsMusic", "isMuted", "hasPayed" })
@@ -262,6 +273,8 @@ namespace TunerLifeServer
 			reply["isPremium"] = player["isPremium"].DeepClone();
 			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
+			if (session.Player != null && player != session.Player)
+				reply["garageDisabled"] = GarageDisabled(session.Player, player);
 			reply["level"] = Level(Int(player["reputation"]));
 
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
