@@ -153,7 +153,7 @@ namespace TunerLife.Host
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
-				typeof(UICamera), typeof(PhotoMagazineRoot), typeof(RadioStream) } },
+				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
