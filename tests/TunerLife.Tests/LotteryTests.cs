@@ -11,6 +11,7 @@ namespace TunerLife.Tests
 			using (TestGame game = new TestGame("2013;Lena;Orlova;female"))
 			{
 				game.Play();
+				game.SkipTutorial();
 				game.Tap("SceneSet Lottery");
 				UILottery lottery = Object.FindObjectOfType<UILottery>();
 				Assert.True(game.RunUntil(() => lottery.labelLever2.text == "Free"));

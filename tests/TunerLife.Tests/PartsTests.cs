@@ -13,6 +13,7 @@ namespace TunerLife.Tests
 			using (TestGame game = new TestGame("4004;Petr;Sidorov;male"))
 			{
 				game.Play();
+				game.SkipTutorial();
 				int money = global::Player.UserInfo.moneyRU, gold = global::Player.UserInfo.moneyEU;
 				game.Tap("SceneSet CarUnder");
 				game.Tap("UIUnderhood GoToShop");
@@ -47,6 +48,7 @@ namespace TunerLife.Tests
 			using (TestGame game = new TestGame("5005;Anna;Orlova;female"))
 			{
 				game.Play();
+				game.SkipTutorial();
 				game.Tap("SceneSet CarUnder");
 				Confirm(game, "UIRPMItem#3 Buy", "2 gold", () => global::Player.instance.currentCar.rpmMaxMax == 7000);
 				Confirm(game, "UIRPMItem#3 Select", "SET_MAX_RPM_WIN_PRICE", () => global::Player.instance.currentCar.rpmMax == 7000);

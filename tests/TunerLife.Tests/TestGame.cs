@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Net.Http;
 using CyroNor.Social;
 using UnityEngine;
@@ -23,9 +27,7 @@ namespace TunerLife.Tests
 			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.HttpPort);
 			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", local_player);
 			EngineLoop.Reset();
-			SocialNetwork.Provider = null;
-			// The scene that SceneLoader loaded last is the game's own static: a new game has loaded none.
-			typeof(SceneLoader).GetProperty("loadedSceneName").SetValue(null, null);
+			ResetStatics();
 			TunerLife.Host.Program.LoadStartScene();
 		}
 
@@ -35,6 +37,17 @@ namespace TunerLife.Tests
 			Assert(RunUntil(() => GameObject.Find("UILogin") != null && SocialNetwork.Initialized), "login screen");
 			Tap("UILogin Play");
 			Assert(RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront && global::Player.instance != null && global::Player.instance.currentCar != null), "garage");
+		}
+
+		/// <summary>
+		/// The player's tutorial stages stored as disabled (a negative index), as a player who has put it by:
+		/// its quests then give no money in the middle of a test that counts the player's money.
+		/// </summary>
+		public void SkipTutorial()
+		{
+			CyroNor.ExpandoObject stages = CyroNor.TunerLife.Global.Server.Pers.Info["tutorialStage"] as CyroNor.ExpandoObject;
+			foreach (string stage in stages.GetDynamicMemberNames().ToList())
+				stages[stage] = -1;
 		}
 
 		/// <summary>A tap as typed into ./start.sh: `<object name> <method> [argument]` or `SceneSet <screen>`.</summary>
@@ -69,6 +82,42 @@ namespace TunerLife.Tests
 			// The game's connection goes with it, so a later test's scenes find no server (RaceScript starts a race with one).
 			CyroNor.TunerLife.Global.Server.Disconnect();
 			CyroNor.TunerLife.Global.Server = null;
+		}
+
+		private static List<KeyValuePair<FieldInfo, object>> sStatics;
+
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void TakeStatics() => ResetStatics();
+
+		/// <summary>
+		/// The game's statics (its scripts and the stand-ins compiled with them) as a fresh process has them:
+		/// taken as the tests load, every class initialised, and put back for each game after; the
+		/// collections they held empty then are emptied again.
+		/// </summary>
+		private static void ResetStatics()
+		{
+			if (sStatics == null)
+			{
+				Type[] types = typeof(SceneLoader).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToArray();
+				foreach (Type type in types)
+					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				sStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					.Where(f => !f.IsLiteral).Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
+				return;
+			}
+			foreach (KeyValuePair<FieldInfo, object> field in sStatics)
+			{
+				object value = field.Value;
+				bool empty = !(value is Array) && (value is ICollection collection && collection.Count == 0
+					|| value is CyroNor.ExpandoObject expando && !expando.GetDynamicMemberNames().Any());
+				if (!field.Key.IsInitOnly)
+					field.Key.SetValue(null, empty ? Activator.CreateInstance(value.GetType()) : value);
+				else if (empty)
+				{
+					(value as IList)?.Clear();
+					(value as IDictionary)?.Clear();
+				}
+			}
 		}
 
 		private static void Assert(bool condition, string what)
