@@ -408,6 +408,8 @@ public class Response : ServerEventQueueMonoBehaviour
 					UIDailyBonus.userDailyMoney = DataClass.Parse<DC_UserDailyMoney>(data);
 					GameEventDispatcher.GameEvent(ClientEvent.ResponseDailyMoney);
 				}
+				// A merge skips only the daily bonus of the login that follows it.
+				Global.ignore_daily_bonus = false;
 				break;
 				
 			// good

@@ -59,6 +59,7 @@ namespace TunerLifeServer
 				{ "shop.buyCarSlot", BuyCarSlot },
 				{ "shop.buy", ShopBuy },
 				{ "shop.unlock", ShopUnlock },
+				{ "common/mobile.moveUser", MoveUser },
 				// The commands of the later jobs go here.
 			};
 		}
@@ -327,7 +328,9 @@ namespace TunerLifeServer
 
 		private JsonObject FindByNetwork(string network_type, string network_id)
 		{
-			return mPlayers.FirstOrDefault(p => Str(p["networktype"]) == network_type && Str(p["networkid"]) == network_id);
+			// A merged account is found through each of its networks.
+			return mPlayers.FirstOrDefault(p => Str(p["networktype"]) == network_type && Str(p["networkid"]) == network_id
+				|| p["linkedNetworks"] != null && Str(p["linkedNetworks"][network_type]) == network_id);
 		}
 
 		/// <summary>The level is the count of level thresholds the reputation has reached.</summary>

@@ -24,6 +24,7 @@ public static class OneSignal
 	public static void SendTag(string tagName, string tagValue)
 	{
 		sTags[tagName] = tagValue;
+		UnityEngine.Debug.Log("[OneSignal] SendTag " + tagName + " = " + tagValue + (sSubscribed ? " (subscribed)" : string.Empty));
 	}
 
 	public class UnityBuilder

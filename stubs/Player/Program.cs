@@ -154,14 +154,15 @@ namespace TunerLife.Host
 			{
 				return;
 			}
-			if (scene.name == "Main")
-			{
-				BuildMain();
-			}
 			List<Component> created = new List<Component>();
 			foreach (Type type in scripts)
 			{
 				created.Add(Create(type, type.Name, null, false));
+			}
+			// Made before the login screen, they start first: OneSignalController hears the sign-in's profiles.
+			if (scene.name == "Main")
+			{
+				BuildMain();
 			}
 			foreach (Component script in created)
 			{
