@@ -279,7 +279,12 @@ namespace TunerLife.Host
 			GameObject prefab = EngineLoop.CreatePlaceholder(path == null ? script.Name : path.Substring(path.LastIndexOf('/') + 1), true);
 			if (script != null)
 			{
-				EngineLoop.SetReferences(prefab.AddComponent(script));
+				prefab.AddComponent(script);
+			}
+			// Also the components that the script requires, such as a window's UIDialogWindow.
+			foreach (MonoBehaviour component in prefab.GetComponents<MonoBehaviour>())
+			{
+				EngineLoop.SetReferences(component);
 			}
 			if (path != null)
 			{

@@ -124,6 +124,11 @@ namespace UnityEngine
 						}
 						f.SetValue(script, list);
 					}
+					else if (f.FieldType.IsArray && value == null)
+					{
+						// A serialized array of plain values is loaded empty, never null.
+						f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					}
 				}
 			}
 		}

@@ -1,0 +1,58 @@
+using CyroNor;
+using CyroNor.TunerLife;
+using UnityEngine;
+using Xunit;
+
+namespace TunerLife.Tests
+{
+	public class AccountsTests
+	{
+		private static T Find<T>() where T : Object
+		{
+			return Object.FindObjectOfType<T>();
+		}
+
+		// A player who played on AN signs in through VK, keeps the AN account, and the next VK login reaches it.
+		[Fact]
+		public void ChoosingTheAnAccountMergesTheVkOneIntoItAndTheNextVkLoginReachesIt()
+		{
+			using (TestGame game = new TestGame("2323;Lev;Sokolov;male"))
+			{
+				try
+				{
+					game.Play();
+					game.Tap("UIUserCarsPanel ShowUserCars");
+					game.Tap("UIUserCarsWindow BuyCar");
+					game.Tap("UICarShop Next");
+					game.Tap("UICarShop Buy");
+					game.Tap("UICarShopWindowBuy Buy");
+					Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 2000));
+
+					// The relogin window goes back to the login screen; there the player signs in through VK.
+					SocialAuthNeededWindow.Show();
+					game.Tap("ReloginWindow OnButtonAuth");
+					// The network buttons answer once the Game Center profile's wait is over.
+					Assert.True(game.RunUntil(() => Find<UILogin>() != null && Global.Server == null && !Find<UILogin>().loginLock.activeSelf));
+					game.Tap("UILogin SetVK");
+					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "VK2323" && ListGUI.curScene == GarageSceneType.CarFront));
+
+					// The choice waits for some reputation on the VK account, as a race win gives.
+					global::Player.UserInfo.reputation = 10;
+					Assert.True(game.RunUntil(() => Find<UIChooseAccountWindow>() != null));
+					UIChooseAccountWindow choice = Find<UIChooseAccountWindow>();
+					choice.mAccount2.Selected = true;
+					game.Tap("ChooseAccount OnBtnOK");
+					game.Tap("MergeAccountsConfirmWindow OnBtnOk");
+					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "AN2323" && ListGUI.curScene == GarageSceneType.CarFront, 40));
+					Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 2000 && global::Player.UserInfo.networktype == "VK"));
+					Assert.Equal(2, global::Player.UserInfo.cars.Count);
+				}
+				finally
+				{
+					PlayerPrefs.DeleteKey(UILogin.LAST_LOGIN_NETWORK_KEY);
+					PlayerPrefs.Save();
+				}
+			}
+		}
+	}
+}
