@@ -60,7 +60,12 @@ namespace TunerLifeServer
 				{ "shop.buy", ShopBuy },
 				{ "shop.unlock", ShopUnlock },
 				{ "common/mobile.moveUser", MoveUser },
+				{ "premium.buy", PremiumBuy },
+				{ "gamble.get", GambleGet },
+				{ "gamble.roll", GambleRoll },
+				{ "user.rating", Rating },
 				// The commands of the later jobs go here.
+				{ "customize.getKey", GetKey },
 			};
 		}
 
@@ -219,6 +224,9 @@ namespace TunerLifeServer
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
 			}
+			PremiumLeft(player);
+			reply["isPremium"] = player["isPremium"].DeepClone();
+			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
 			reply["level"] = Level(Int(player["reputation"]));
 
