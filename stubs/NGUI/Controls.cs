@@ -98,6 +98,12 @@ public class UIToggle : MonoBehaviour
 		mIsActive = !startsActive;
 		value = startsActive;
 	}
+
+	// A tap flips it.
+	void OnClick()
+	{
+		value = !value;
+	}
 }
 
 public class UIProgressBar : MonoBehaviour

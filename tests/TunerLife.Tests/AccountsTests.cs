@@ -39,8 +39,8 @@ namespace TunerLife.Tests
 					// The choice waits for some reputation on the VK account, as a race win gives.
 					global::Player.UserInfo.reputation = 10;
 					Assert.True(game.RunUntil(() => Find<UIChooseAccountWindow>() != null));
-					UIChooseAccountWindow choice = Find<UIChooseAccountWindow>();
-					choice.mAccount2.Selected = true;
+					game.Tap("ChooseAccount(Clone)/mAccount2 OnClick");
+					Assert.True(Find<UIChooseAccountWindow>().mAccount2.Selected);
 					game.Tap("ChooseAccount OnBtnOK");
 					game.Tap("MergeAccountsConfirmWindow OnBtnOk");
 					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "AN2323" && ListGUI.curScene == GarageSceneType.CarFront, 40));
