@@ -39,6 +39,7 @@ namespace TunerLife.Tests
 					// The choice waits for some reputation on the VK account, as a race win gives.
 					global::Player.UserInfo.reputation = 10;
 					Assert.True(game.RunUntil(() => Find<UIChooseAccountWindow>() != null));
+					game.RunFrames(2);
 					game.Tap("ChooseAccount(Clone)/mAccount2 OnClick");
 					Assert.True(Find<UIChooseAccountWindow>().mAccount2.Selected);
 					game.Tap("ChooseAccount OnBtnOK");

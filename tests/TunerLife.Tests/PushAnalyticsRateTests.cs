@@ -27,11 +27,13 @@ namespace TunerLife.Tests
 					// RaceScript counts the wins in a row.
 					Global.RepetiteveRaceWinsCount = 2;
 					game.Tap("SceneSet Lottery");
+					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Lottery));
 					game.Tap("SceneSet CarFront");
 					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront));
 					Assert.Null(GameObject.Find("RateWindow(Clone)"));
 					Global.RepetiteveRaceWinsCount = 3;
 					game.Tap("SceneSet Lottery");
+					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Lottery));
 					game.Tap("SceneSet CarFront");
 					Assert.True(game.RunUntil(() => GameObject.Find("RateWindow(Clone)") != null));
 					game.Tap("RateWindow GoRate");
