@@ -20,6 +20,8 @@ namespace TunerLife.Tests
 				using (TestGame game = new TestGame("2324;Vera;Orlova;female"))
 				{
 					game.Play();
+					// Main is the loaded scene (not a race, which would put the window off until Main loads).
+					SceneLoader.Load(SceneLoader.SCENE_MAIN);
 					Assert.Contains("[OneSignal] SendTag userID = AN2324", log.ToString());
 					Assert.Contains("[GATracker] SetUserID AN2324", log.ToString());
 					Assert.Contains("Page Login AN2324", log.ToString());
