@@ -99,7 +99,7 @@ public class UIToggle : MonoBehaviour
 		value = startsActive;
 	}
 
-	// A tap flips it.
+	// A tap on the checkbox switches it.
 	void OnClick()
 	{
 		value = !value;

@@ -50,7 +50,8 @@ namespace TunerLife.Host
 		}
 
 		// `<object name> <method> [argument]`, sent to the named active object (see Find); `SceneSet <screen>`
-		// does what the garage's menu buttons, wired in the scene, do.
+		// does what the garage's menu buttons, wired in the scene, do; `Press <object>`, `Move <dx>` and `Release`
+		// touch, drag and let go with the pointer.
 		public static void Deliver(string tap)
 		{
 			string[] words = tap.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -61,14 +62,32 @@ namespace TunerLife.Host
 				GameEventDispatcher.GameEvent(ClientEvent.SceneSet, screen);
 				return;
 			}
-			GameObject target = words.Length < 2 ? null : Find(words[0]);
+			float dx = 0f;
+			if (tap == "Release" || words.Length == 2 && words[0] == "Move" && float.TryParse(words[1], out dx))
+			{
+				Console.WriteLine("> " + tap);
+				if (tap == "Release")
+				{
+					EngineLoop.Release();
+				}
+				else
+				{
+					EngineLoop.Move(dx);
+				}
+				return;
+			}
+			GameObject target = words.Length < 2 ? null : Find(words[words[0] == "Press" ? 1 : 0]);
 			if (target == null)
 			{
 				Console.WriteLine("> " + tap + ": no such object, or no method named");
 				return;
 			}
 			Console.WriteLine("> " + tap);
-			if (words.Length > 2)
+			if (words[0] == "Press")
+			{
+				EngineLoop.Press(target);
+			}
+			else if (words.Length > 2)
 			{
 				target.SendMessage(words[1], words[2]);
 			}
@@ -108,6 +127,11 @@ namespace TunerLife.Host
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			SceneManager.sceneLoaded += OnSceneLoaded;
+			BuildStart();
+		}
+
+		static void BuildStart()
+		{
 			InitialCheckConnection check = Create<InitialCheckConnection>("InitialCheckConnection", null, false);
 			check.noConnectionSign = new GameObject("noConnectionSign");
 			check.panelNewVersion = new GameObject("panelNewVersion");
@@ -121,7 +145,8 @@ namespace TunerLife.Host
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
-				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController) } },
+				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
+				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -134,13 +159,13 @@ namespace TunerLife.Host
 			typeof(UITopPanelLeft), typeof(UITopPanelRight), typeof(TopPanelWalletSaleIcon),
 			typeof(UIRotatePanel), typeof(UIUserCarsPanel), typeof(UIUserCarsWindow), typeof(UIUserCarsWindowSell), typeof(UIFriendCarsWindow),
 			typeof(UICarShop), typeof(UICarShopWindowBuy), typeof(UICarShopWindowBuyed), typeof(UICarShopWindowUnlock),
-			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow), typeof(UIRPM), typeof(UIGear), typeof(UIECU),
+			typeof(UIUnderhood), typeof(UIPartsShop), typeof(UIPartDeliveryWindow), typeof(UIPartTimerWindow),
 			typeof(UIStyling), typeof(UIStylingWindow), typeof(UIGraffiti), typeof(UIGraffitiPanel),
 			typeof(UIFriendList), typeof(UIPopUp), typeof(UIUserActionPanel), typeof(UIGadgets), typeof(UIGadgetWindow), typeof(UIVipWindow), typeof(UIWallet),
 			typeof(UILottery), typeof(UILotteryWinWindow), typeof(UIWinnersWindow), typeof(UIParty),
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
-			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow),
+			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
 			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
@@ -150,6 +175,11 @@ namespace TunerLife.Host
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 		{
 			Type[] scripts;
+			// Logging out loads the first scene again: the version check, then the login screen.
+			if (scene.name == "Login")
+			{
+				BuildStart();
+			}
 			if (!sScenes.TryGetValue(scene.name, out scripts))
 			{
 				return;
@@ -167,6 +197,11 @@ namespace TunerLife.Host
 			foreach (Component script in created)
 			{
 				EngineLoop.SetReferences(script);
+			}
+			// The daily bonus's days, from the first on.
+			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
+			{
+				bonus.days.ForEach(day => day.dayID = bonus.days.IndexOf(day) + 1);
 			}
 			foreach (Component script in created)
 			{
@@ -196,9 +231,9 @@ namespace TunerLife.Host
 				{
 					sGaragePrefabs.Add(AddResource(null, type));
 				}
-				// The speed slider's track: four segments from its start.
-				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGear))].GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
-					.Select(i => new UIGear.Sector { x1 = 20 * i, x2 = 20 * i + 20, y = 10 * i }).ToList();
+				// The underhood's RPM, gear and ECU panels are its children; the speed slider's track: four segments, the model's top speed at 0.
+				sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIUnderhood))].GetComponent<UIUnderhood>().objGear.GetComponent<UIGear>().sectors = Enumerable.Range(1, 4)
+					.Select(i => new UIGear.Sector { x1 = 20 * i - 60, x2 = 20 * i - 40, y = 10 * i }).ToList();
 				// The graffiti editor's textures: the spray's colour strip and the blank drawing, shown once the editor opens.
 				UIGraffiti graffiti = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGraffiti))].GetComponent<UIGraffiti>();
 				graffiti.rainbow = new Texture2D(700, 1);
@@ -280,6 +315,8 @@ namespace TunerLife.Host
 				{
 					GarageScene back = AddResource("UI/Backs/" + type, typeof(GarageScene)).GetComponent<GarageScene>();
 					back.sceneType = type;
+					// The hood's tween ends in the shown backdrop's EndMoving.
+					back.GetComponent<TweenScale>().onFinished.Add(new EventDelegate(() => Object.FindObjectOfType<GarageScene>().EndMoving()));
 					// The graffiti layer has its own holder, which the backdrop hides until a graffiti loads.
 					Transform graffiti = EngineLoop.CreatePlaceholder("graffiti").transform;
 					graffiti.SetParent(back.transform, false);
@@ -288,18 +325,30 @@ namespace TunerLife.Host
 			}
 			AddResource("UI/_Panels/Ask Energy Window", typeof(NotEnoughEnergyWindow));
 			AddResource("UI/_Panels/ChooseAccount", typeof(UIChooseAccountWindow));
-			AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow));
+			// The magazine's page, whose corners its camera crops the page's photo to.
+			PhotoMagazineWindow magazine = AddResource("UI/_Panels/Magazine", typeof(PhotoMagazineWindow)).GetComponent<PhotoMagazineWindow>();
+			magazine.content.mCamera.GetComponent<PhotoMagazineCameraSize>().corner2.position = new Vector3(4f, 5f, 0f);
 			AddResource("UI/_Panels/MergeAccountsConfirmWindow", typeof(MergeAccountsConfirmWindow));
-			AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow));
+			// The labels that the quest and tutorial windows find by name; the quest window's dialog has no localized ones.
+			CyroNor.UIDialogWindow questWindow = AddResource("UI/_Panels/QuestCompleteWindow", typeof(QuestCompleteWindow)).GetComponent<CyroNor.UIDialogWindow>();
+			questWindow.labels = new LabelTextPair[0];
+			foreach (string label in new[] { "Label QuestName", "Label Reward", "Label Reward Value" })
+			{
+				Create<UILabel>(label, questWindow.panel.transform, true);
+			}
 			AddResource("UI/_Panels/RateWindow", typeof(RateGameWindow));
 			AddResource("UI/_Panels/ReloginWindow", typeof(SocialAuthNeededWindow));
 			AddResource("UI/_Panels/VKCreatePhotoAlbumConfirmWindow", typeof(VKCreatePhotoAlbumConfirmWindow));
 			AddResource("UI/_Panels/TutorialArrow", null);
-			AddResource("UI/_Panels/TutorialLeft", null);
-			AddResource("UI/_Panels/TutorialRight", null);
-			AddResource("PhotoMagazine/PhotoMagazineCar Front", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Angle", typeof(PhotoMagazineCar));
-			AddResource("PhotoMagazine/PhotoMagazineCar Side", typeof(PhotoMagazineCar));
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialLeft", null).transform, true);
+			Create<UILabel>("Label", AddResource("UI/_Panels/TutorialRight", null).transform, true);
+			foreach (PhotoMagazineCar.CarView view in Enum.GetValues(typeof(PhotoMagazineCar.CarView)))
+			{
+				// The magazine's car views, each with its backdrop, whose size the photo takes.
+				PhotoMagazineCar car = AddResource("PhotoMagazine/PhotoMagazineCar " + view, typeof(PhotoMagazineCar)).GetComponent<PhotoMagazineCar>();
+				car.view = view;
+				car.textureBack.mainTexture = new Texture2D(64, 32);
+			}
 		}
 
 		// A placeholder prefab holding the script (named after it), put under the path if there is one.
@@ -309,11 +358,11 @@ namespace TunerLife.Host
 			if (script != null)
 			{
 				prefab.AddComponent(script);
-			}
-			// Also the components that the script requires, such as a window's UIDialogWindow.
-			foreach (MonoBehaviour component in prefab.GetComponents<MonoBehaviour>())
-			{
-				EngineLoop.SetReferences(component);
+				// The script and the scripts it requires (a window's UIDialogWindow).
+				foreach (MonoBehaviour c in prefab.GetComponents<MonoBehaviour>())
+				{
+					EngineLoop.SetReferences(c);
+				}
 			}
 			if (path != null)
 			{

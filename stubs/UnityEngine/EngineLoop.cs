@@ -56,6 +56,26 @@ namespace UnityEngine
 			}
 		}
 
+		// The pointer put down on the object (its collider) in the next frame, as a finger touches it.
+		public static void Press(GameObject target)
+		{
+			Input.pressed = target.GetComponent<Collider>() ?? target.AddComponent<BoxCollider>();
+			Input.pressFrame = Time.frameCount + 1;
+		}
+
+		// The pointer moved along x, as a finger drags.
+		public static void Move(float dx)
+		{
+			Input.position.x += dx;
+		}
+
+		// The pointer let go in the next frame, as a lifted finger ends a touch or a swipe.
+		public static void Release()
+		{
+			Input.pressed = null;
+			Input.releaseFrame = Time.frameCount + 1;
+		}
+
 		// A prefab for the host to build: a tree outside the scene (its scripts get no messages, Find does not
 		// see it, a scene load keeps it) that Instantiate copies into the scene.
 		public static GameObject CreatePrefab(string name)
@@ -84,8 +104,8 @@ namespace UnityEngine
 		// Component type that is still empty points at the scene's script of that type where the script's own
 		// parents hold one or a root object of the scene named after it does, else at a new child named after the field, a
 		// placeholder holding a component of that type whose references are set the same way; an empty
-		// array or list of them gets `count` such children. A null string becomes "", as the serializer
-		// leaves it.
+		// array or list of them gets `count` such children. A null string becomes "" and a null array of
+		// other items an empty one, as the serializer leaves them.
 		public static void SetReferences(Component script, int count = 3)
 		{
 			for (Type type = script.GetType(); type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
@@ -126,8 +146,7 @@ namespace UnityEngine
 					}
 					else if (f.FieldType.IsArray && value == null)
 					{
-						// A serialized array of plain values is loaded empty, never null.
-						f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+						f.SetValue(script, Array.CreateInstance(element, 0));
 					}
 				}
 			}
