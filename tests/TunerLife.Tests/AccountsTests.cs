@@ -50,6 +50,8 @@ namespace TunerLife.Tests
 				}
 				finally
 				{
+					// As a new start has them: the merge's skip of the next daily bonus is this run's own.
+					Global.ignore_daily_bonus = false;
 					PlayerPrefs.DeleteKey(UILogin.LAST_LOGIN_NETWORK_KEY);
 					PlayerPrefs.Save();
 				}
