@@ -36,9 +36,11 @@ namespace TunerLife.Tests
 					game.Tap("UILogin SetVK");
 					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "VK2323" && ListGUI.curScene == GarageSceneType.CarFront));
 
-					// The choice waits for some reputation on the VK account, as a race win gives.
-					global::Player.UserInfo.reputation = 10;
-					Assert.True(game.RunUntil(() => Find<UIChooseAccountWindow>() != null));
+					// The choice waits for some reputation on the VK account: the slot machine's first prize, 50.
+					game.Tap("SceneSet Lottery");
+					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Lottery));
+					game.Tap("UILottery Lever2");
+					Assert.True(game.RunUntil(() => Find<UIChooseAccountWindow>() != null, 30));
 					game.RunFrames(2);
 					game.Tap("ChooseAccount(Clone)/mAccount2 OnClick");
 					Assert.True(Find<UIChooseAccountWindow>().mAccount2.Selected);
