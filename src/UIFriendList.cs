@@ -217,8 +217,9 @@ public class UIFriendList : GameEvent
         {
 			UIScrollViewPoolItem item = Lib.AddObject<UIScrollViewPoolItem>(scrollPoolItem, rootFriends);
             
-			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform);
+			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform, true);
 			btn.Init(appFriends[i]);
+			buttons.Add(btn);
 
             item.itemBackoundSprite = btn.background;
             // The offset of 1 skips the invite slot at mUsers index 0.

@@ -85,6 +85,28 @@ namespace TunerLifeServer
 				// The commands of the later jobs go here.
 				{ "user.postWall", PostWall },
 				{ "customize.getKey", GetKey },
+				{ "race.start", RaceStart },
+				{ "race.check", RaceCheck },
+				{ "race.challenge", RaceChallenge },
+				{ "race.accept", RaceAccept },
+				{ "race.refuse", RaceRefuse },
+				{ "race.ready", RaceReady },
+				{ "race.report", RaceReport },
+				{ "race.finish", RaceFinish },
+				{ "race.stop", RaceStop },
+				{ "race.getCount", RaceGetCount },
+				{ "race.setBotID", RaceSetBotID },
+				{ "race.logout", Logout },
+				{ "user.checkOnline", CheckOnline },
+				{ "user.checkInactive", CheckInactive },
+				{ "user.invite", Invite },
+				{ "friend.inviteEnergy", InviteEnergy },
+				{ "friend.getEnergyInvites", GetEnergyInvites },
+				{ "garage.giveMoney", GiveMoney },
+				{ "garage.giveBeer", GiveBeer },
+				{ "garage.punctureTire", PunctureTire },
+				{ "garage.callCops", CallCops },
+				{ "garage.steal", Steal },
 			};
 		}
 
@@ -108,7 +130,9 @@ namespace TunerLifeServer
 				reply["_clientTime"] = request["_clientTime"].DeepClone();
 
 			Console.WriteLine("snipe " + type + " -> " + reply["errorCode"]);
-			session.Send(reply.ToJsonString());
+			// A command that returns no errorCode sends no reply.
+			if (reply["errorCode"] != null)
+				session.Send(reply.ToJsonString());
 			foreach (KeyValuePair<Session, string> push in pushes)
 				push.Key.Send(push.Value);
 		}
@@ -200,6 +224,7 @@ namespace TunerLifeServer
 
 			player["loginCount"] = Int(player["loginCount"]) + 1;
 			LoginDay(player);
+			player["lastLogin"] = DateTime.UtcNow.ToString("o");
 			if (request["info"] != null)
 				player["info"] = request["info"].DeepClone();
 			foreach (string key in new[] { "id", "name", "loginCount", "tutorialStage", "settingsVideo", "settingsSound", "settingsMusic", "isMuted", "hasPayed" })
@@ -249,6 +274,8 @@ namespace TunerLifeServer
 			reply["isPremium"] = player["isPremium"].DeepClone();
 			reply["premiumLeft"] = player["premiumLeft"].DeepClone();
 			reply["infoUID"] = player["id"].DeepClone();
+			if (session.Player != null && player != session.Player)
+				reply["garageDisabled"] = GarageDisabled(session.Player, player);
 			reply["level"] = Level(Int(player["reputation"]));
 
 			JsonObject car = player["cars"].AsArray().Select(c => c.AsObject()).FirstOrDefault(c => Int(c["id"]) == Int(player["currentCarID"]));
