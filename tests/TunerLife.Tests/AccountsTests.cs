@@ -52,8 +52,7 @@ namespace TunerLife.Tests
 				}
 				finally
 				{
-					// As a new start has them: the merge's skip of the next daily bonus is this run's own.
-					Global.ignore_daily_bonus = false;
+					// As a new start has them: the network last signed in through is this run's own.
 					PlayerPrefs.DeleteKey(UILogin.LAST_LOGIN_NETWORK_KEY);
 					PlayerPrefs.Save();
 				}

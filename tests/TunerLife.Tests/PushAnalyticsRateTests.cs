@@ -20,8 +20,6 @@ namespace TunerLife.Tests
 				using (TestGame game = new TestGame("2324;Vera;Orlova;female"))
 				{
 					game.Play();
-					// Main is the loaded scene (not a race, which would put the window off until Main loads).
-					SceneLoader.Load(SceneLoader.SCENE_MAIN);
 					Assert.Contains("[OneSignal] SendTag userID = AN2324", log.ToString());
 					Assert.Contains("[GATracker] SetUserID AN2324", log.ToString());
 					Assert.Contains("Page Login AN2324", log.ToString());
@@ -46,7 +44,6 @@ namespace TunerLife.Tests
 			finally
 			{
 				Console.SetOut(output);
-				Global.RepetiteveRaceWinsCount = 0;
 				PlayerPrefs.DeleteKey(RateGameWindow.RATE_GAME_PERFORMED);
 				PlayerPrefs.Save();
 			}
