@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Net.Http;
+using System.Reflection;
 using CyroNor.Social;
 using UnityEngine;
 
