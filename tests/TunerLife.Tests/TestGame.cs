@@ -86,25 +86,23 @@ namespace TunerLife.Tests
 
 		private static List<KeyValuePair<FieldInfo, object>> sStatics;
 
-		[System.Runtime.CompilerServices.ModuleInitializer]
-		internal static void TakeStatics() => ResetStatics();
-
 		/// <summary>
-		/// The game's statics (its scripts and the stand-ins compiled with them) as a fresh process has them:
-		/// taken as the tests load, every class initialised, and put back for each game after; the
-		/// collections they held empty then are emptied again.
+		/// The game's statics (its scripts and the stand-ins compiled with them) as a fresh process has them, taken as
+		/// the tests load, every class initialised.
 		/// </summary>
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void TakeStatics()
+		{
+			Type[] types = typeof(SceneLoader).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToArray();
+			foreach (Type type in types)
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+			sStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(f => !f.IsLiteral).Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
+		}
+
+		/// <summary>Puts the statics back for a new game; the collections they held empty then are emptied again.</summary>
 		private static void ResetStatics()
 		{
-			if (sStatics == null)
-			{
-				Type[] types = typeof(SceneLoader).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToArray();
-				foreach (Type type in types)
-					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
-				sStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					.Where(f => !f.IsLiteral).Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
-				return;
-			}
 			foreach (KeyValuePair<FieldInfo, object> field in sStatics)
 			{
 				object value = field.Value;
