@@ -155,7 +155,7 @@ namespace TunerLife.Host
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
 				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
+			{ "Race", new[] { typeof(ResultWindow), typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
@@ -207,7 +207,7 @@ namespace TunerLife.Host
 			}
 			if (scene.name == "Race")
 			{
-				BuildRace((RaceScript)created[0]);
+				BuildRace(created.OfType<RaceScript>().First());
 			}
 			// The daily bonus's days, from the first on.
 			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())

@@ -59,7 +59,7 @@ namespace UnityEngine.SceneManagement
 
 	// Scenes are not written: loading one destroys the objects not kept by DontDestroyOnLoad (Single mode),
 	// creates nothing, then runs the sceneLoaded callbacks (where the host makes the scene's objects) and
-	// OnLevelWasLoaded. A load asked for during a frame happens at the start of the next one.
+	// (a Single load) OnLevelWasLoaded. A load asked for during a frame happens at the start of the next one.
 	public static class SceneManager
 	{
 		// The build order: MainApp takes level 1 for "Main", SceneLoader reloads index 0 to log out.
@@ -113,6 +113,11 @@ namespace UnityEngine.SceneManagement
 			if (sceneLoaded != null)
 			{
 				sceneLoaded(scene, mode);
+			}
+			// As in Unity, an additive load sends no OnLevelWasLoaded.
+			if (mode == LoadSceneMode.Additive)
+			{
+				return;
 			}
 			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using CyroNor.TunerLife;
 using UnityEngine;
 using Xunit;
@@ -31,14 +32,19 @@ namespace TunerLife.Tests
 					game.Tap("SceneSet CarFront");
 					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront));
 					Assert.Null(GameObject.Find("RateWindow(Clone)"));
+					// The return from a race (here one that nothing started, which quits at once) opens one window.
 					Global.RepetiteveRaceWinsCount = 3;
-					game.Tap("SceneSet Lottery");
-					Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Lottery));
-					game.Tap("SceneSet CarFront");
+					SceneLoader.Load(SceneLoader.SCENE_RACE);
 					Assert.True(game.RunUntil(() => GameObject.Find("RateWindow(Clone)") != null));
+					game.RunFrames(60);
+					Assert.Single(UnityEngine.Object.FindObjectsOfType<RateGameWindow>());
 					game.Tap("RateWindow GoRate");
 					Assert.Equal(1, PlayerPrefs.GetInt(RateGameWindow.RATE_GAME_PERFORMED));
-					Assert.Contains("[Application] OpenURL market://details?id=com.cyronor.tunerlife", log.ToString());
+					SceneLoader.Load(SceneLoader.SCENE_RACE);
+					Assert.True(game.RunUntil(() => SceneLoader.loadedSceneName == SceneLoader.SCENE_MAIN && ListGUI.curScene == GarageSceneType.CarFront));
+					Assert.Empty(UnityEngine.Object.FindObjectsOfType<RateGameWindow>());
+					Assert.Single(Regex.Matches(log.ToString(), "OpenURL market://details\\?id=com.cyronor.tunerlife"));
+					Assert.DoesNotContain("Exception", log.ToString());
 				}
 			}
 			finally

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using CyroNor;
@@ -46,6 +47,8 @@ namespace TunerLife.Tests
 
 				ResultWindow result = UnityEngine.Object.FindObjectOfType<ResultWindow>();
 				Assert.True(result.IsShown);
+				// Its avatar backs receive both players' avatars.
+				Assert.True(game.RunUntil(() => new[] { "ResultLeftAvatarBack", "ResultRightAvatarBack" }.All(back => UnityEngine.GameObject.Find(back).GetComponent<UI2DSprite>().sprite2D != null)));
 				bool won = Global.RepetiteveRaceWinsCount > 0;
 				Assert.Equal(won ? "+100" : "-100", UnityEngine.GameObject.Find("ResultsLeftRurValueLabel").GetComponent<UILabel>().text);
 				game.Tap("RaceScript OnButtonExit");
