@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -40,6 +42,51 @@ namespace TunerLife.Tests
 
 			Assert.True(faderObject.activeSelf);
 			Assert.Equal("user.info\n", log.addComs);
+		}
+
+		[Fact]
+		public void ServerEventsRaisedOnSeveralThreadsAtOnceAreEachHandledOnceInEachThreadsOrder()
+		{
+			// As SnipeClient raises each connection's events on its own reader thread while Update drains the queue.
+			EventLog queue = new GameObject("Queue").AddComponent<EventLog>();
+			Server.ServerEventHandler listener = queue.Listener();
+			List<System.Exception> errors = new List<System.Exception>();
+			Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+			{
+				try
+				{
+					for (int n = 0; n < 20000; n++)
+						listener(new DataEventArgs(new ExpandoObject { ["thread"] = t, ["n"] = n }));
+				}
+				catch (System.Exception e)
+				{
+					lock (errors)
+						errors.Add(e);
+				}
+			})).ToArray();
+			System.Array.ForEach(threads, thread => thread.Start());
+			while (threads.Any(thread => thread.IsAlive))
+				queue.Drain();
+			queue.Drain();
+
+			Assert.Empty(errors);
+			foreach (List<int> handled in queue.handled)
+				Assert.Equal(Enumerable.Range(0, 20000), handled);
+		}
+
+		private class EventLog : ServerEventQueueMonoBehaviour
+		{
+			public readonly List<int>[] handled = Enumerable.Range(0, 4).Select(t => new List<int>()).ToArray();
+
+			public Server.ServerEventHandler Listener()
+			{
+				return CreateQueuedListener(e => handled[(int)e.Data["thread"]].Add((int)e.Data["n"]));
+			}
+
+			public void Drain()
+			{
+				ProcessEventQueue();
+			}
 		}
 
 		[Fact]

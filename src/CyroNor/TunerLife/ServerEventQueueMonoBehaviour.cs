@@ -1,6 +1,6 @@
 using CyroNor;
 using static CyroNor.TunerLife.Net.Server;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System;
 
 namespace CyroNor.TunerLife
@@ -11,7 +11,7 @@ namespace CyroNor.TunerLife
 	/// </summary>
 	public class ServerEventQueueMonoBehaviour : UnityEngine.MonoBehaviour
 	{
-		protected Queue<EventQueueElement> mEventQueue = new Queue<EventQueueElement>();
+		protected ConcurrentQueue<EventQueueElement> mEventQueue = new ConcurrentQueue<EventQueueElement>();
 		
 		
 		/// <summary>
@@ -28,9 +28,9 @@ namespace CyroNor.TunerLife
 		protected void ProcessEventQueue()
 		{
 			// Drains everything queued, including elements added by handlers while draining.
-			while(mEventQueue.Count > 0)
+			EventQueueElement curQueueElelement;
+			while(mEventQueue.TryDequeue(out curQueueElelement))
 			{
-				EventQueueElement curQueueElelement = mEventQueue.Dequeue();
 				try
 				{
 					// Any exception from a handler is swallowed so the rest of the queue still
