@@ -57,6 +57,7 @@ public class UIGadgets : GameEvent
 				if(Player.curFriend == null) break;
 
 				inventory = Player.curFriend.userInfo.inventory;
+				UpdateButtons();
 						
 			break;
 

@@ -285,6 +285,12 @@ namespace TunerLife.Host
 						EngineLoop.SetReferences(item, 5);
 					}
 				}
+				// The gadget bar: a button for each gadget that UIGadgets names, named and set to its stringID, as in the scene.
+				UIGadgets gadgets = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGadgets))].GetComponent<UIGadgets>();
+				gadgets.buttons.ForEach(old => Object.DestroyImmediate(old.gameObject));
+				gadgets.buttons = new[] { "vip", UIGadgets.STRINGID_NITRO, UIGadgets.STRINGID_FUEL, UIGadgets.STRINGID_CROWBAR, UIGadgets.STRINGID_SPRAY,
+					UIGadgets.STRINGID_COFFEE, UIGadgets.STRINGID_TOOLBOX }.Select(id => Create<UIGadgetButton>(id, gadgets.transform, true)).ToList();
+				gadgets.buttons.ForEach(button => { button.stringID = button.name; EngineLoop.SetReferences(button); });
 			}
 
 			Root root = Create<Root>("Root", null, false);

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using CyroNor.TunerLife;
+using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -50,6 +53,9 @@ namespace TunerLife.Tests
 				Request.GetUserInfo();
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.inventory.Exists(g => g.stringID == "gadget_coffee" && g.amount == 2)));
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == money - 2 * 300));
+				// The gadget bar shows each gadget owned with its amount: the coffees and a new player's crowbar.
+				List<UIGadgetButton> bar = Object.FindObjectOfType<UIGadgets>().buttons;
+				Assert.Equal(new[] { "2", "1" }, new[] { "gadget_coffee", "gadget_crowbar" }.Select(id => bar.Find(button => button.stringID == id).labelCount.text));
 			}
 		}
 	}
