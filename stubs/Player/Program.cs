@@ -147,13 +147,14 @@ namespace TunerLife.Host
 		}
 
 		// The scripts that each scene holds, each on an object named after its class (the first scene's
-		// InitialCheckConnection is built above).
+		// InitialCheckConnection is built above). The settings windows are the Main scene's: the kept sound setting is
+		// read before the garage's tutorial first speaks.
 		static readonly Dictionary<string, Type[]> sScenes = new Dictionary<string, Type[]>
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
-				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
+				typeof(PhotoMagazineRoot), typeof(RadioStream), typeof(OdnoklassnikiFader), typeof(UISoundOptions), typeof(SettingsWindow) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
 			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
@@ -173,7 +174,7 @@ namespace TunerLife.Host
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
 			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
-			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
+			typeof(UIRadio), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
 

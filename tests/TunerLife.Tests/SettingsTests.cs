@@ -1,3 +1,4 @@
+using CyroNor.Social;
 using CyroNor.TunerLife;
 using UnityEngine;
 using Xunit;
@@ -7,7 +8,8 @@ namespace TunerLife.Tests
 	public class SettingsTests
 	{
 		// Russian chosen before sign-in reaches the login and the garage's strings; sound and music off are kept;
-		// logout goes back to the login screen, where English and a new sign-in follow.
+		// logout goes back to the login screen, where English and a new sign-in through OK follow: OK's dialogs are
+		// covered by the scene's OK fader.
 		[Fact]
 		public void RussianReachesLoginAndStringsSoundIsKeptAndLogoutSignsInAgain()
 		{
@@ -31,8 +33,11 @@ namespace TunerLife.Tests
 					game.Tap("SettingsWindow Logout");
 					Assert.True(game.RunUntil(() => Object.FindObjectOfType<UILoginLocalization>() != null));
 					game.Tap("UILoginLocalization SetEN");
-					WallPostTests.SignInVK(game);
-					Assert.True(game.RunUntil(() => Global.Server.Locale == "en" && Global.Server.LoggedIn && global::Player.UserInfo.moneyRU == 5000));
+					Assert.True(game.RunUntil(() => Object.FindObjectOfType<UILogin>() != null && !Object.FindObjectOfType<UILogin>().loginLock.activeSelf));
+					game.Tap("UILogin SetOD");
+					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "OD1717" && ListGUI.curScene == GarageSceneType.CarFront && global::Player.UserInfo.moneyRU == 5000));
+					Assert.Equal("en", Global.Server.Locale);
+					Assert.Same(OdnoklassnikiFader.Instance.gameObject, ((OdnoklassnikiProvider)SocialNetwork.Provider).fader);
 				}
 				finally
 				{
