@@ -37,8 +37,9 @@ public class UIPartyItem : MonoBehaviour
         if (rating.name != null && rating.name.Length > 1) { tNetwork = rating.name.Substring(0, 2); }
         // When rating has no networkinfo, the previous networkInfo of this row is kept and reused.
         if (rating != null && rating.networkinfo != null) { networkInfo = rating.networkinfo; }
-        // A row that pads a short list and has shown no one yet has no one to show and no avatar to wait for.
-        if (string.IsNullOrEmpty(networkInfo.id)) { loaded = true; return; }
+        // A row that pads a short list and has shown no one yet has no one to show and no avatar to wait for; its tap
+        // opens nothing, as the player's own row's.
+        if (string.IsNullOrEmpty(networkInfo.id)) { loaded = true; user = Player.Data; return; }
            
         user = User.SetNetworkInfo(networkInfo);
 
