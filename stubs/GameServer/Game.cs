@@ -17,6 +17,8 @@ namespace TunerLifeServer
 		public bool Common;
 		/// <summary>calendar.events has gone out on this connection.</summary>
 		public bool CalendarSent;
+		/// <summary>The network type and id a "$NT$" login came through: a merged account has two.</summary>
+		public string[] Network;
 
 		public Session(Action<string> send)
 		{
@@ -219,6 +221,7 @@ namespace TunerLifeServer
 
 			session.Player = player;
 			session.Common = common;
+			session.Network = name.StartsWith("$") ? new[] { name.Trim('$'), Str(request["loginNetworkID"]) } : null;
 			if (!common)
 				return "ok";
 
@@ -269,6 +272,12 @@ namespace TunerLifeServer
 			{
 				if (field.Key != "password")
 					reply[field.Key] = field.Value == null ? null : field.Value.DeepClone();
+			}
+			// The player's own info names the network they logged in through, as the client files it under that.
+			if (player == session.Player && session.Network != null)
+			{
+				reply["networktype"] = session.Network[0];
+				reply["networkid"] = session.Network[1];
 			}
 			PremiumLeft(player);
 			reply["isPremium"] = player["isPremium"].DeepClone();

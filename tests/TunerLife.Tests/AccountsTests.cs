@@ -12,9 +12,9 @@ namespace TunerLife.Tests
 			return Object.FindObjectOfType<T>();
 		}
 
-		// A player who played on AN signs in through VK, keeps the AN account, and the next VK login reaches it.
+		// A player who played on AN signs in through VK, keeps the AN account, and the next login through either network reaches it.
 		[Fact]
-		public void ChoosingTheAnAccountMergesTheVkOneIntoItAndTheNextVkLoginReachesIt()
+		public void ChoosingTheAnAccountMergesTheVkOneIntoItAndTheNextLoginThroughEitherNetworkReachesIt()
 		{
 			using (TestGame game = new TestGame("2323;Lev;Sokolov;male"))
 			{
@@ -48,6 +48,19 @@ namespace TunerLife.Tests
 					game.Tap("MergeAccountsConfirmWindow OnBtnOk");
 					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "AN2323" && ListGUI.curScene == GarageSceneType.CarFront, 40));
 					Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 2000 && global::Player.UserInfo.networktype == "VK"));
+					Assert.Equal(2, global::Player.UserInfo.cars.Count);
+					// A coffee (300 $) on the kept account: the AN login below shows it, not what the first AN login left.
+					game.Tap("UIGadgets Select_Coffee");
+					game.Tap("UIGadgetWindow Buy");
+					Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 1700));
+
+					// Through AN (the Game Center) the same account, its info under AN.
+					SocialAuthNeededWindow.Show();
+					game.Tap("ReloginWindow OnButtonAuth");
+					Assert.True(game.RunUntil(() => Find<UILogin>() != null && Global.Server == null && !Find<UILogin>().loginLock.activeSelf));
+					game.Tap("UILogin Play");
+					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "AN2323" && ListGUI.curScene == GarageSceneType.CarFront, 40));
+					Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU == 1700 && global::Player.UserInfo.networktype == "AN"));
 					Assert.Equal(2, global::Player.UserInfo.cars.Count);
 				}
 				finally
