@@ -192,7 +192,7 @@ namespace TunerLifeServer
 		/// <summary>The player's reputation for a gift or a prank in a friend's garage, counted for today.</summary>
 		private void Prank(JsonObject player, JsonObject friend, string what)
 		{
-			player["reputation"] = Int(player["reputation"]) + Int(Rules["actionReputation"]);
+			Reputation(player, Int(Rules["actionReputation"]));
 			Today(what, player, friend, 1);
 		}
 

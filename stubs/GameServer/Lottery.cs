@@ -55,7 +55,9 @@ namespace TunerLifeServer
 			JsonObject prize = prizes[mRandom.Next(prizes.Count)].DeepClone().AsObject();
 			string kind = Str(prize["type"]);
 			int amount = Int(prize["amount"]);
-			if (kind == "moneyRU" || kind == "moneyEU" || kind == "reputation")
+			if (kind == "reputation")
+				Reputation(player, amount);
+			else if (kind == "moneyRU" || kind == "moneyEU")
 				player[kind] = Int(player[kind]) + amount;
 			else if (kind == "garageSlot")
 				player["carSlots"] = Int(player["carSlots"]) + amount;

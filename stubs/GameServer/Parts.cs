@@ -17,7 +17,7 @@ namespace TunerLifeServer
 			JsonNode attrs = shop_item["attrs"];
 			if (Int(attrs["carID"]) != Int(car["modelID"]) || car["items"].AsArray().Any(i => Int(i["typeID"]) == Int(shop_item["typeID"])))
 				return "wrongItem";
-			player["reputation"] = Int(player["reputation"]) + Int(attrs["reputation"]);
+			Reputation(player, Int(attrs["reputation"]));
 			car["items"].AsArray().Add(Deliver(NewItem(shop_item)));
 			return "ok";
 		}

@@ -71,11 +71,16 @@ namespace TunerLifeServer
 			}
 		}
 
-		/// <summary>Reputation gained: at the next level's limit the player gets the new level's energy and user.level is pushed.</summary>
+		/// <summary>
+		/// Reputation gained, whatever its source, also counted for the day; at the next level's limit the player gets the
+		/// new level's energy and user.level is pushed.
+		/// </summary>
 		public void Reputation(JsonObject player, int amount)
 		{
 			int level = Level(Int(player["reputation"]));
 			player["reputation"] = Int(player["reputation"]) + amount;
+			ReputationDay(player);
+			player["reputationGainedToday"] = Int(player["reputationGainedToday"]) + amount;
 			int new_level = Level(Int(player["reputation"]));
 			if (new_level <= level)
 				return;
@@ -90,7 +95,7 @@ namespace TunerLifeServer
 		/// </summary>
 		private void LoginDay(JsonObject player)
 		{
-			long today = (long)(Seconds() / DaySeconds);
+			long today = Day();
 			long last = player["loginDay"] == null ? today : (long)Num(player["loginDay"]);
 			if (player["loginDay"] != null && last == today)
 				return;
@@ -145,6 +150,21 @@ namespace TunerLifeServer
 			if (player["userQuests"] == null)
 				player["userQuests"] = mData["quests"].DeepClone();
 			return player["userQuests"].AsArray();
+		}
+
+		/// <summary>The day's reputation starts again with the server's day.</summary>
+		private void ReputationDay(JsonObject player)
+		{
+			if (Num(player["reputationDay"]) == Day())
+				return;
+			player["reputationDay"] = Day();
+			player["reputationGainedToday"] = 0;
+		}
+
+		/// <summary>The server's day, the daily bonus's: the first starts with the server.</summary>
+		private long Day()
+		{
+			return (long)(Seconds() / DaySeconds);
 		}
 
 		private double Seconds()

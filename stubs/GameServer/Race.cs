@@ -145,7 +145,11 @@ namespace TunerLifeServer
 			return null;
 		}
 
-		/// <summary>When both have finished, or the one player against the bot's time: the winner by time, the bet moved, reputation given.</summary>
+		/// <summary>
+		/// When both have finished, or the one player against the bot's time: the winner by time, the bet moved, reputation
+		/// given, the ratings moved by a plain Elo step (a bot with its own rating), each one's best time on the distance
+		/// kept and the win counted for the quests.
+		/// </summary>
 		private string RaceFinish(Session session, JsonObject request, JsonObject reply)
 		{
 			RaceMatch race = FindRace(session.Player);
@@ -160,13 +164,21 @@ namespace TunerLifeServer
 			int bet = race.Currency == 2 ? 0 : race.Bet;
 			JsonObject rules = mData["race"].AsObject();
 			int[] reputation = { Int(rules[winner == 0 ? "reputationWin" : "reputationLose"]), Int(rules[winner == 1 ? "reputationWin" : "reputationLose"]) };
+			double[] elo = race.Players.Select(p => p == null ? Num(rules["botRating"]) : Num(p["eloRating"])).ToArray();
+			int elo_step = (int)Math.Round(Num(rules["eloK"]) / (1 + Math.Pow(10, (elo[winner] - elo[1 - winner]) / 400)));
+			string best = "bestRaceResult" + race.Type;
 			for (int i = 0; i < 2; i++)
 			{
 				JsonObject player = race.Players[i];
 				if (player == null)
 					continue;
 				player[money] = Int(player[money]) + (i == winner ? bet : -bet);
-				player["reputation"] = Int(player["reputation"]) + reputation[i];
+				Reputation(player, reputation[i]);
+				player["eloRating"] = Int(player["eloRating"]) + (i == winner ? elo_step : -elo_step);
+				if (Num(player[best]) == 0 || times[i] < Num(player[best]))
+					player[best] = (int)times[i];
+				if (i == winner)
+					Progress(player, "race.won");
 				if (race.Finish[i]["log"] is JsonArray log && log.Any(e => e["nitro"] != null))
 					UseNitro(player);
 			}

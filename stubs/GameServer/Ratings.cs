@@ -15,6 +15,7 @@ namespace TunerLifeServer
 			JsonObject player = session.Player;
 			if (player == null)
 				return "notLoggedIn";
+			mPlayers.ForEach(ReputationDay);
 			JsonArray ratings = Ranked(player, "reputation", true);
 			reply["king"] = ratings[0].DeepClone();
 			reply["eloRatings"] = Ranked(player, "eloRating", true);

@@ -19,7 +19,10 @@ namespace TunerLifeServer
 			player["wallPostDay"] = today;
 			foreach (JsonNode field in request["get"].AsArray())
 			{
-				player[Str(field)] = Int(player[Str(field)]) + Int(mData["postWall"][Str(field)]);
+				if (Str(field) == "reputation")
+					Reputation(player, Int(mData["postWall"]["reputation"]));
+				else
+					player[Str(field)] = Int(player[Str(field)]) + Int(mData["postWall"][Str(field)]);
 				reply[Str(field)] = player[Str(field)].DeepClone();
 			}
 			return "ok";

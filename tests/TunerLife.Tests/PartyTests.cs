@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Linq;
 using System.Threading;
 using CyroNor;
 using CyroNor.Social;
@@ -16,8 +18,8 @@ namespace TunerLife.Tests
 			using (TestGame game = new TestGame("2014;Lena;Orlova;female"))
 			{
 				// A fresh server's first free roll gives 50 reputation, its second a nitro.
-				PlayerWhoRollsFree(game.Server, "2114", "Anna");
-				PlayerWhoRollsFree(game.Server, "2214", "Oleg");
+				PlayerWhoRollsFree(game.Server, "2114", "Anna", false);
+				PlayerWhoRollsFree(game.Server, "2214", "Oleg", true);
 				game.Play();
 				game.Tap("SceneSet Party");
 				UIParty party = Object.FindObjectOfType<UIParty>();
@@ -26,22 +28,46 @@ namespace TunerLife.Tests
 
 				Assert.Equal("Anna\nTest", party.kingItem.labelName.text);
 				Assert.Equal("1", party.kingItem.labelPlace.text);
-				// Reputation: Anna, then the player before Oleg with the same; then rows that pad the list show no one.
-				UIPartyItem[] rows = party.groupItems[2].partyItems;
-				Assert.Equal(new[] { "Anna\nTest", "Lena\nOrlova", "Oleg\nTest", "", "", "" }, System.Array.ConvertAll(rows, row => row.labelName.text));
-				Assert.Equal("50", rows[0].labelTypes[2].GetComponentInChildren<UIPartyLabel>().label.text);
-				// No one has a race time: the player's own row is the sixth, without a place.
+				// Reputation, and the day's from the roll and the race: Anna, Oleg, the player; then rows that pad the list show no one.
+				foreach (int group in new[] { 1, 2 })
+				{
+					Assert.Equal(new[] { "Anna\nTest", "Oleg\nTest", "Lena\nOrlova", "", "", "" }, Names(party.groupItems[group]));
+					Assert.Equal(new[] { "50", "2" }, Figures(party.groupItems[group], group).Take(2));
+				}
+				// Oleg's race lost to the bot takes a plain Elo step off the start; the player comes first among equals.
+				Assert.Equal(new[] { "Lena\nOrlova", "Anna\nTest", "Oleg\nTest" }, Names(party.groupItems[0]).Take(3));
+				Assert.Equal(new[] { "1000", "1000", "984" }, Figures(party.groupItems[0], 0).Take(3));
+				// His time is the first on 402 m; no one has one on 1600 m: there the player's own row is the sixth, without a place.
+				Assert.Equal("Oleg\nTest", party.groupItems[3].partyItems[0].labelName.text);
+				Assert.Equal("1", party.groupItems[3].partyItems[0].labelPlace.text);
+				Assert.Equal("20.500", Figures(party.groupItems[3], 3)[0]);
 				Assert.Equal("Lena\nOrlova", races1.partyItems[5].labelName.text);
-				Assert.Equal("0.0", races1.partyItems[5].labelTypes[4].GetComponentInChildren<UIPartyLabel>().label.text);
+				Assert.Equal("0.0", Figures(races1, 4)[5]);
 			}
 		}
 
-		/// <summary>Another player on their own connection, registered as the game registers one, who takes the free roll.</summary>
-		private static void PlayerWhoRollsFree(TunerLifeServer.Game game, string id, string first_name)
+		private static string[] Names(UIPartyGroup group)
+		{
+			return System.Array.ConvertAll(group.partyItems, row => row.labelName.text);
+		}
+
+		private static string[] Figures(UIPartyGroup group, int index)
+		{
+			return System.Array.ConvertAll(group.partyItems, row => row.labelTypes[index].GetComponentInChildren<UIPartyLabel>().label.text);
+		}
+
+		/// <summary>
+		/// Another player on their own connection, registered as the game registers one, who takes the free roll and,
+		/// when races, then races a bot on 402 m in 20.5 s (the bot's Lada takes less).
+		/// </summary>
+		private static void PlayerWhoRollsFree(TunerLifeServer.Game game, string id, string first_name, bool races)
 		{
 			MainApp.userProfile = new SocialUserProfile(id, new SocialNetworkType(SocialNetworkType.UNITY_SOCIAL_API)) { first_name = first_name, last_name = "Test" };
 			Server server = GameServerTests.Connect(game);
-			ManualResetEvent rolled = new ManualResetEvent(false);
+			ManualResetEvent rolled = new ManualResetEvent(false), finished = new ManualResetEvent(false);
+			server.RaceInitialized += delegate { server.Race.Ready(); };
+			server.RaceStarted += delegate { server.Race.Finish(new ArrayList(), 20.5f, 30f, 9.5f); };
+			server.RaceFinished += delegate { finished.Set(); };
 			server.LoginSucceeded += delegate
 			{
 				ExpandoObject args = new ExpandoObject();
@@ -51,6 +77,14 @@ namespace TunerLife.Tests
 			server.DataReceived += delegate(DataEventArgs e) { if ((string)e.Data["type"] == "gamble.roll") rolled.Set(); };
 			server.RegisterUser("AN" + id, UILogin.GeneratePassword(id), true, id);
 			Assert.True(rolled.WaitOne(5000));
+			if (races)
+			{
+				// The race module names the bot's car after Global.Server's, the game's own.
+				Global.Server = server;
+				server.Race.StartFreeRace(false);
+				Assert.True(finished.WaitOne(15000));
+				Global.Server = null;
+			}
 			server.Disconnect();
 		}
 	}
