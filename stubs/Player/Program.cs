@@ -156,7 +156,7 @@ namespace TunerLife.Host
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
 				typeof(PhotoMagazineRoot), typeof(RadioStream), typeof(OdnoklassnikiFader), typeof(UISoundOptions), typeof(SettingsWindow) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(ResultWindow), typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
+			{ "Race", new[] { typeof(ResultWindow), typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow), typeof(UINewLevelWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
