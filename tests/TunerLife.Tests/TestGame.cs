@@ -79,6 +79,8 @@ namespace TunerLife.Tests
 		{
 			EngineLoop.Quit();
 			HttpClient.DefaultProxy = mProxy;
+			// The game's objects go while its server is still there (their OnDestroy leave it), not in the next test's log.
+			EngineLoop.Reset();
 			// The game's connection goes with it, so a later test's scenes find no server (RaceScript starts a race with one).
 			CyroNor.TunerLife.Global.Server.Disconnect();
 			CyroNor.TunerLife.Global.Server = null;
