@@ -71,6 +71,7 @@ namespace Odnoklassniki
 		public static void OpenPublishDialog(Action<HTTP.Response> callback, Action onClosed, List<OKMedia> media)
 		{
 			Posts.Add(media);
+			UnityEngine.Debug.Log("[OK] OpenPublishDialog " + string.Join(", ", media));
 			callback(new HTTP.Response());
 			if (onClosed != null) onClosed();
 		}

@@ -34,6 +34,11 @@ namespace Odnoklassniki
 			mContent = content;
 		}
 
+		public override string ToString()
+		{
+			return mType + " " + string.Join(" ", mContent);
+		}
+
 		public static OKMedia Text(string text)
 		{
 			return new OKMedia("text", text);

@@ -296,6 +296,10 @@ namespace CyroNor.Social
 		
 		private void PublishCallback(Odnoklassniki.HTTP.Response response)
 		{
+			// A post published with no error is a "response", as VK's and Facebook's are.
+			ExpandoObject data = new ExpandoObject();
+			if (string.IsNullOrEmpty(response.Error)) data["response"] = response.Array;
+			OnWallPost(data);
 		}
 		
 		//-------------------------------------
