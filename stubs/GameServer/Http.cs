@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Web;
 
 namespace TunerLifeServer
@@ -14,6 +16,7 @@ namespace TunerLifeServer
 		private readonly Game mGame;
 		private readonly string mRoot;
 		private readonly Dictionary<string, byte[]> mUploads = new Dictionary<string, byte[]>();
+		private int mFiles; // the files kept from forms, each under the path and its number
 
 		public Http(Game game, string root)
 		{
@@ -59,18 +62,24 @@ namespace TunerLifeServer
 					lock (mUploads)
 					{
 						if (status == 200 && path.EndsWith("/upload.php"))
-							mUploads[graffiti] = FilePart(body, content_type);
+							mUploads[graffiti] = FileParts(body, content_type)[0];
 						else if (status == 200)
 							mUploads.Remove(graffiti);
 					}
 				}
 				else if (start[0] == "POST")
 				{
+					JsonArray photos = new JsonArray();
 					lock (mUploads)
-						mUploads[path] = FilePart(body, content_type);
-					// A VK album's upload server (photos.getUploadServer's upload_url) answers what photos.save takes.
+						foreach (byte[] file in FileParts(body, content_type))
+						{
+							string kept = path + "/" + ++mFiles;
+							mUploads[kept] = file;
+							photos.Add(new JsonObject { ["photo"] = kept });
+						}
+					// A VK album's upload server (photos.getUploadServer's upload_url) answers what photos.save takes: a photo a file.
 					string aid = HttpUtility.ParseQueryString(uri.Query)["aid"];
-					content = Encoding.UTF8.GetBytes(aid == null ? "ok" : "{\"server\":1,\"aid\":" + aid + ",\"hash\":\"stand-in\",\"photos_list\":\"[{\\\"photo\\\":\\\"" + path + "\\\"}]\"}");
+					content = Encoding.UTF8.GetBytes(aid == null ? "ok" : new JsonObject { ["server"] = 1, ["aid"] = int.Parse(aid), ["hash"] = Convert.ToHexString(MD5.HashData(body)), ["photos_list"] = photos.ToJsonString() }.ToJsonString());
 				}
 				else
 				{
@@ -127,19 +136,24 @@ namespace TunerLifeServer
 			return "text/plain; charset=utf-8";
 		}
 
-		/// <summary>The first file of a multipart form (what WWWForm.AddBinaryData posts), or the whole body.</summary>
-		private static byte[] FilePart(byte[] body, string content_type)
+		/// <summary>The files of a multipart form (what WWWForm.AddBinaryData posts), or the whole body as one.</summary>
+		private static List<byte[]> FileParts(byte[] body, string content_type)
 		{
 			int at = content_type.IndexOf("boundary=");
 			if (at < 0)
-				return body;
+				return new List<byte[]> { body };
 			byte[] boundary = Encoding.ASCII.GetBytes("\r\n--" + content_type.Substring(at + 9).Trim('"'));
-			int start = body.AsSpan().IndexOf("\r\n\r\n"u8);
-			if (start < 0)
-				return body;
-			start += 4;
-			int end = body.AsSpan(start).IndexOf(boundary);
-			return body.AsSpan(start, end < 0 ? body.Length - start : end).ToArray();
+			List<byte[]> files = new List<byte[]>();
+			ReadOnlySpan<byte> rest = body;
+			while ((at = rest.IndexOf("filename="u8)) >= 0)
+			{
+				rest = rest.Slice(at);
+				rest = rest.Slice(rest.IndexOf("\r\n\r\n"u8) + 4);
+				int end = rest.IndexOf(boundary);
+				files.Add(rest.Slice(0, end < 0 ? rest.Length : end).ToArray());
+				rest = rest.Slice(end < 0 ? rest.Length : end);
+			}
+			return files;
 		}
 
 		/// <summary>Reads the request line and headers up to the blank line; null when the peer has closed.</summary>

@@ -112,8 +112,14 @@ namespace com.playGenesis.VkUnityPlugin
 					answer = new Dictionary<string, object> { { "album_id", args["album_id"] }, { "upload_url", "http://pu.vk.example/upload?aid=" + args["album_id"] } };
 					break;
 				case "photos.save":
-					Photos.Add(args);
-					answer = new object[] { new Dictionary<string, object> { { "id", Photos.Count }, { "owner_id", CurrentToken.user_id }, { "album_id", args["album_id"] } } };
+					// A photo each of the upload server's list.
+					List<object> saved = new List<object>();
+					foreach (JsonElement photo in JsonDocument.Parse(args["photos_list"]).RootElement.EnumerateArray())
+					{
+						Photos.Add(new Dictionary<string, string>(args) { { "photo", photo.GetProperty("photo").GetString() } });
+						saved.Add(new Dictionary<string, object> { { "id", Photos.Count }, { "owner_id", CurrentToken.user_id }, { "album_id", args["album_id"] } });
+					}
+					answer = saved;
 					break;
 				}
 			}
@@ -136,7 +142,8 @@ namespace com.playGenesis.VkUnityPlugin
 				{
 					users.Add(new Dictionary<string, object> {
 						{ "id", player.id }, { "first_name", player.first_name }, { "last_name", player.last_name },
-						{ "sex", player.gender == "female" ? 1 : 2 }, { "domain", "id" + player.id }, { "online", 1 } });
+						{ "sex", player.gender == "female" ? 1 : 2 }, { "domain", "id" + player.id }, { "online", 1 },
+						{ "photo_50", "http://pp.vk.example/id" + player.id + "_50.png" }, { "photo_100", "http://pp.vk.example/id" + player.id + "_100.png" } });
 				}
 			}
 			return users;

@@ -1,3 +1,4 @@
+using System.Linq;
 using com.playGenesis.VkUnityPlugin;
 using CyroNor.TunerLife;
 using UnityEngine;
@@ -19,7 +20,7 @@ namespace TunerLife.Tests
 			Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName.StartsWith("VK") && ListGUI.curScene == GarageSceneType.CarFront && Info != null));
 		}
 
-		// A bought car told on the wall earns the day's reward; the magazine's post (album, photo, wall) on the same day earns nothing.
+		// A bought car told on the wall earns the day's reward; the magazine's post (album, its four photos, wall) on the same day earns nothing.
 		[Fact]
 		public void TheFirstVkWallPostOfTheDayIsRewardedAndTheMagazinePostsItsPhotoForNothing()
 		{
@@ -41,10 +42,11 @@ namespace TunerLife.Tests
 					Assert.Equal(new[] { 6, 10 }, new[] { Info.moneyEU, Info.reputation });
 					Assert.Equal(posts + 1, VkApi.WallPosts.Count);
 
+					int photos = VkApi.Photos.Count;
 					game.Tap("UIRotatePanel ShowPhotoMagazine");
 					game.Tap("Magazine OnButtonShareClick");
 					Assert.True(game.RunUntil(() => VkApi.WallPosts.Count == posts + 2));
-					Assert.Equal("photo1616_" + VkApi.Photos.Count, VkApi.WallPosts[posts + 1]["attachments"]);
+					Assert.Equal(string.Join(",", Enumerable.Range(photos + 1, 4).Select(id => "photo1616_" + id)), VkApi.WallPosts[posts + 1]["attachments"]);
 					game.RunUntil(() => false, 3);
 					Assert.Equal(2500, Info.moneyRU);
 				}
