@@ -147,15 +147,16 @@ namespace TunerLife.Host
 		}
 
 		// The scripts that each scene holds, each on an object named after its class (the first scene's
-		// InitialCheckConnection is built above).
+		// InitialCheckConnection is built above). The settings windows are the Main scene's: the kept sound setting is
+		// read before the garage's tutorial first speaks.
 		static readonly Dictionary<string, Type[]> sScenes = new Dictionary<string, Type[]>
 		{
 			{ "Main", new[] {
 				typeof(LoaderFade), typeof(UIFaderClose), typeof(UIScreenLoader), typeof(UILoading), typeof(UIConnectWindow), typeof(UIMessageWindow),
 				typeof(UIDialogWindow), typeof(UIDailyBonus), typeof(UIComebackWindow), typeof(UINewLevelWindow), typeof(GATracker), typeof(OneSignalController),
-				typeof(PhotoMagazineRoot), typeof(RadioStream) } },
+				typeof(PhotoMagazineRoot), typeof(RadioStream), typeof(OdnoklassnikiFader), typeof(UISoundOptions), typeof(SettingsWindow) } },
 			{ "Loader", new[] { typeof(SceneLoader) } },
-			{ "Race", new[] { typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow) } },
+			{ "Race", new[] { typeof(ResultWindow), typeof(RaceScript), typeof(ParallaxBackground), typeof(ThrottlePedal), typeof(UIMessageWindow), typeof(UINewLevelWindow) } },
 			{ "MergeAccounts", new[] { typeof(MergeAccounts) } },
 		};
 
@@ -173,7 +174,7 @@ namespace TunerLife.Host
 			typeof(UIRaceChallenge), typeof(UIRaceBetList), typeof(UIRaceSelector),
 			typeof(UINews), typeof(UIMuteWindow), typeof(UIChat),
 			typeof(UIPDANewFriends), typeof(UIPDAFriendInactive), typeof(UIInviteWindow), typeof(UIFBInviteWindow), typeof(UIPDAQuests),
-			typeof(UIRadio), typeof(UISoundOptions), typeof(SettingsWindow), typeof(UIBubbles), typeof(Tutorial),
+			typeof(UIRadio), typeof(UIBubbles), typeof(Tutorial),
 		};
 		static readonly List<GameObject> sGaragePrefabs = new List<GameObject>();
 
@@ -207,7 +208,7 @@ namespace TunerLife.Host
 			}
 			if (scene.name == "Race")
 			{
-				BuildRace((RaceScript)created[0]);
+				BuildRace(created.OfType<RaceScript>().First());
 			}
 			// The daily bonus's days, from the first on.
 			foreach (UIDailyBonus bonus in created.OfType<UIDailyBonus>())
@@ -285,6 +286,12 @@ namespace TunerLife.Host
 						EngineLoop.SetReferences(item, 5);
 					}
 				}
+				// The gadget bar: a button for each gadget that UIGadgets names, named and set to its stringID, as in the scene.
+				UIGadgets gadgets = sGaragePrefabs[sGarage.ToList().IndexOf(typeof(UIGadgets))].GetComponent<UIGadgets>();
+				gadgets.buttons.ForEach(old => Object.DestroyImmediate(old.gameObject));
+				gadgets.buttons = new[] { "vip", UIGadgets.STRINGID_NITRO, UIGadgets.STRINGID_FUEL, UIGadgets.STRINGID_CROWBAR, UIGadgets.STRINGID_SPRAY,
+					UIGadgets.STRINGID_COFFEE, UIGadgets.STRINGID_TOOLBOX }.Select(id => Create<UIGadgetButton>(id, gadgets.transform, true)).ToList();
+				gadgets.buttons.ForEach(button => { button.stringID = button.name; EngineLoop.SetReferences(button); });
 			}
 
 			Root root = Create<Root>("Root", null, false);
