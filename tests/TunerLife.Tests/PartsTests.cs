@@ -23,11 +23,11 @@ namespace TunerLife.Tests
 				Confirm(game, "injection_1 Select", "150 $", () => global::Player.UserInfo.GetCarItemByID(202) != null);
 				Assert.Equal(money - 150, global::Player.UserInfo.moneyRU);
 				Assert.True(global::Player.UserInfo.GetCarItemByID(202).timeLeft > 0);
-				Assert.Equal("MSG_ITEM_INSTALLING_HEADER", Label("Root/UIPartTimerWindow(Clone)/labelTitle"));
+				Assert.Equal("Part ordered", Label("Root/UIPartTimerWindow(Clone)/labelTitle"));
 
 				Confirm(game, "injection_1 Select", "1 gold", () => global::Player.UserInfo.GetCarItemByID(202).timeLeft == 0);
 				Assert.Equal(gold - 1, global::Player.UserInfo.moneyEU);
-				Assert.Equal("MSG_ITEM_DELIVERED_HEADER", Label("Root/UIPartDeliveryWindow(Clone)/labelTitle"));
+				Assert.Equal("Part installed", Label("Root/UIPartDeliveryWindow(Clone)/labelTitle"));
 
 				Confirm(game, "injection_1 Select", "75 $", () => global::Player.UserInfo.GetCarItemByID(202).grade == 1);
 				Assert.Equal(money - 225, global::Player.UserInfo.moneyRU);
@@ -51,21 +51,21 @@ namespace TunerLife.Tests
 				game.SkipTutorial();
 				game.Tap("SceneSet CarUnder");
 				Confirm(game, "UIRPMItem#3 Buy", "2 gold", () => global::Player.instance.currentCar.rpmMaxMax == 7000);
-				Confirm(game, "UIRPMItem#3 Select", "SET_MAX_RPM_WIN_PRICE", () => global::Player.instance.currentCar.rpmMax == 7000);
+				Confirm(game, "UIRPMItem#3 Select", "Free", () => global::Player.instance.currentCar.rpmMax == 7000);
 
 				// The gear handle dragged 20 to the left of the model's top speed, where 40 take off 10%: 150 becomes 143.
 				game.Tap("UIUnderhood ShowGear");
 				game.Tap("Press Root/UIUnderhood(Clone)/objGear/heandler");
 				game.Tap("Move -20");
 				game.Tap("Release");
-				Assert.Equal("SET_MAX_SPEED_WIN_PRICE", Label("UIDialogWindow/labelPrice"));
+				Assert.Equal("Free", Label("UIDialogWindow/labelPrice"));
 				game.Tap("UIDialogWindow Yes");
 				Assert.True(game.RunUntil(() => global::Player.instance.currentCar.maxSpeed == 143));
 
 				game.Tap("UIUnderhood ShowECU");
 				Confirm(game, "objECU Chip", "2 gold", () => global::Player.instance.currentCar.momentBonus == 25f);
 				Assert.Equal(1, global::Player.UserInfo.moneyEU);
-				Confirm(game, "objECU Revert", "CPU_CHIP_REVERT_WIN_PRICE", () => global::Player.instance.currentCar.momentBonus == 0f);
+				Confirm(game, "objECU Revert", "Free", () => global::Player.instance.currentCar.momentBonus == 0f);
 
 				game.Tap("SceneSet Styling");
 				game.Tap("UIStyling Disks");
