@@ -6,9 +6,10 @@ namespace Odnoklassniki
 {
 	/// <summary>
 	/// Signs in the local player. Their friends come from the friends setting (LocalPlayer.ReadFriends):
-	/// friends.get lists them all and GetAppUsers those who play the game; any other request to OK's
-	/// servers gets an empty list; the publish dialog keeps the post and closes; the invite and suggest
-	/// dialogs cannot open: they answer with an error and close at once.
+	/// friends.get lists them all and GetAppUsers those who play the game; a profile carries its pictures
+	/// (pic1, pic128x128, pic2) on a stand-in host; any other request to OK's servers gets an empty list;
+	/// the publish dialog keeps the post and closes; the invite and suggest dialogs cannot open: they
+	/// answer with an error and close at once.
 	/// </summary>
 	public static class OK
 	{
@@ -109,6 +110,9 @@ namespace Odnoklassniki
 				info.lastName = player.last_name;
 				info.gender = player.gender;
 				info.online = "mobile";
+				info.pic1 = "http://i.ok.example/" + player.id + "_50.png";
+				info.pic128x128 = "http://i.ok.example/" + player.id + "_128.png";
+				info.pic2 = "http://i.ok.example/" + player.id + "_190.png";
 				users.Add(info);
 			}
 			return users.ToArray();

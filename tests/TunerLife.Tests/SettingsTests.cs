@@ -1,3 +1,4 @@
+using System.IO;
 using CyroNor.Social;
 using CyroNor.TunerLife;
 using UnityEngine;
@@ -9,10 +10,13 @@ namespace TunerLife.Tests
 	{
 		// Russian chosen before sign-in reaches the login and the garage's strings; sound and music off are kept;
 		// logout goes back to the login screen, where English and a new sign-in through OK follow: OK's dialogs are
-		// covered by the scene's OK fader.
+		// covered by the scene's OK fader, and the OK profile's pictures load.
 		[Fact]
 		public void RussianReachesLoginAndStringsSoundIsKeptAndLogoutSignsInAgain()
 		{
+			TextWriter output = System.Console.Out;
+			StringWriter log = new StringWriter();
+			System.Console.SetOut(TextWriter.Synchronized(log));
 			using (TestGame game = new TestGame("1717;Oleg;Rybin;male"))
 			{
 				try
@@ -38,9 +42,14 @@ namespace TunerLife.Tests
 					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "OD1717" && ListGUI.curScene == GarageSceneType.CarFront && global::Player.UserInfo.moneyRU == 5000));
 					Assert.Equal("en", Global.Server.Locale);
 					Assert.Same(OdnoklassnikiFader.Instance.gameObject, ((OdnoklassnikiProvider)SocialNetwork.Provider).fader);
+					SocialUserProfile profile = SocialNetwork.ViewerProfile;
+					Assert.All(new[] { profile.photo_small, profile.photo_medium, profile.photo_big }, photo => Assert.StartsWith("http://", photo));
+					game.RunFrames(30);
+					Assert.DoesNotContain("SimpleImageLoader", log.ToString());
 				}
 				finally
 				{
+					System.Console.SetOut(output);
 					com.playGenesis.VkUnityPlugin.VKToken.ResetToken();
 					foreach (string key in new[] { UILogin.LAST_LOGIN_NETWORK_KEY, "localization", "sound", "music" })
 						PlayerPrefs.DeleteKey(key);
