@@ -11,7 +11,7 @@ public class AtlasRefListLoader : MonoBehaviour {
 		// The HD atlas is chosen when the screen is at least minHDScreenHeight pixels tall (1000
 		// by default).
 		bool HD = Screen.height >= minHDScreenHeight;
-		Debug.Log(new String[]{"Atlas switcher: " + (HD ? "HD" : "SD")});
+		Debug.Log("Atlas switcher: " + (HD ? "HD" : "SD"));
 
 		for(int i=0; i<paths.Length; i++){
 			string path = paths[i];
@@ -19,9 +19,9 @@ public class AtlasRefListLoader : MonoBehaviour {
 				path = path.Substring(0, path.Length - 1);
 			}
 		
-			// The last segment keeps its leading "/", so "UI/Main" gives "UI/Main/MainRef",
-			// "UI/Main/MainSD" and "UI/Main/MainHD".
-			string filename = path.Substring( path.LastIndexOf("/") );
+			// The last segment gets a leading "/", so "UI/Main" gives "UI/Main/MainRef",
+			// "UI/Main/MainSD" and "UI/Main/MainHD", and "Main" gives "Main/MainRef".
+			string filename = "/" + path.Substring( path.LastIndexOf("/") + 1 );
 			
 			string pathRef = path + filename + "Ref";
 			string pathSD = path + filename + "SD";

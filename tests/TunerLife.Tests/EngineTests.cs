@@ -119,5 +119,25 @@ namespace TunerLife.Tests
 			Assert.Same(first, OdnoklassnikiFader.Instance.gameObject);
 			Assert.False(first.activeSelf);
 		}
+
+		[Fact]
+		public void AtlasSwitcherTakesATopLevelFolderAsWellAsANestedOne()
+		{
+			// The screen is 720 high, under the HD minimum of 1000: each reference atlas is pointed at its SD one.
+			UIAtlas[] atlases = Array.ConvertAll(new[] { "UI/Main/MainRef", "UI/Main/MainSD", "Atlases/AtlasesRef", "Atlases/AtlasesSD" }, path =>
+			{
+				GameObject prefab = EngineLoop.CreatePrefab(path);
+				EngineLoop.AddResource(path, prefab);
+				return prefab.AddComponent<UIAtlas>();
+			});
+			GameObject switcher = new GameObject("AtlasRefListLoader");
+			switcher.SetActive(false);
+			switcher.AddComponent<AtlasRefListLoader>().paths = new[] { "UI/Main", "Atlases" };
+			switcher.SetActive(true);
+
+			Assert.Same(atlases[1], atlases[0].replacement);
+			Assert.Same(atlases[3], atlases[2].replacement);
+		}
+
 	}
 }
