@@ -112,8 +112,11 @@ IEnumerator Loader( string url ) {
 			dataImage.texture = texture;
 		} else {
 			Debug.Log( "Erorr loading image: " + url + "\n" + loader.error );
-			// On error the URL stays in the wait table, so later requests for it only join and no
-			// new load starts.
+			// On error the URL leaves the wait table, so a later request for it loads it again; the
+			// download and the placeholder are released.
+			listWait.Remove( url );
+			loader.Dispose();
+			Destroy( texture );
 			yield break;
 		}
 

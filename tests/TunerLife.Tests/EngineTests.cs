@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -139,5 +141,40 @@ namespace TunerLife.Tests
 			Assert.Same(atlases[3], atlases[2].replacement);
 		}
 
+		[Fact]
+		public void ImageLoaderLoadsAnImageAgainOnceItsLoadHasFailed()
+		{
+			new GameObject("ImageLoader").AddComponent<ImageLoader>();
+			string file = Path.Combine(Path.GetTempPath(), "TunerLifeTests-" + Guid.NewGuid() + ".png");
+			string url = "file://" + file;
+			DataImage loaded = null;
+			ImageLoader.Load(url, data => loaded = data);
+			for (int i = 0; i < 5; i++)
+			{
+				EngineLoop.RunFrame();
+			}
+			Assert.Null(loaded);
+
+			File.WriteAllBytes(file, new Texture2D(4, 2).EncodeToPNG());
+			try
+			{
+				ImageLoader.Load(url, data => loaded = data);
+				for (int i = 0; i < 100 && loaded == null; i++)
+				{
+					System.Threading.Thread.Sleep(10);
+					EngineLoop.RunFrame();
+				}
+				Assert.NotNull(loaded);
+				Assert.Equal(4, loaded.texture.width);
+			}
+			finally
+			{
+				EngineLoop.RunFrame();
+				File.Delete(file);
+				// The copy that the loader keeps in its cache, named after the URL's hash.
+				object hash = typeof(ImageLoader).GetMethod("GetInt64HashCode", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { url });
+				File.Delete(Path.Combine(Application.persistentDataPath, hash.ToString()));
+			}
+		}
 	}
 }
