@@ -351,9 +351,15 @@ public class GarageScene : GameEvent
                     GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
                     Graphics.Blit(null, rt, material);
                     RenderTexture.active = null;
+                    Destroy(material);
 
                     this.textureVinyls.gameObject.SetActive(false);
                     this.textureWheels.gameObject.SetActive(false);
+                    // The previous composite is released as the new one takes its place.
+                    if (this.textureCar.mainTexture is RenderTexture)
+                    {
+                        Destroy(this.textureCar.mainTexture);
+                    }
                     this.textureCar.mainTexture = rt;
                 }
 
@@ -493,9 +499,16 @@ public class GarageScene : GameEvent
                 GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
                 Graphics.Blit(null, rt, material);
                 RenderTexture.active = null;
+                Destroy(material);
 
                 textureGraffiti.gameObject.SetActive(false);
                 textureGraffitiMask.gameObject.SetActive(false);
+                // The previous composite is released as the new one takes its place; the original
+                // background is a Texture2D and stays.
+                if (textureBack.mainTexture is RenderTexture)
+                {
+                    Destroy(textureBack.mainTexture);
+                }
                 textureBack.mainTexture = rt;
             }
         }

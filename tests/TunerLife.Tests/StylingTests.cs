@@ -17,11 +17,16 @@ namespace TunerLife.Tests
 				game.Play();
 				game.Tap("SceneSet Styling");
 				Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Styling));
+				GarageScene back = UnityEngine.Object.FindObjectsOfType<GarageScene>().Single(scene => scene.sceneType == GarageSceneType.Styling);
+				Assert.True(game.RunUntil(() => back.textureCar.mainTexture is UnityEngine.RenderTexture));
+				UnityEngine.Texture composite = back.textureCar.mainTexture;
 				// The third paint is Black at 1 gold; the second and third disks cost 3 and 10 gold, of the 5 a new player has.
 				game.Tap("UIStyling Paints");
 				game.Tap("UIStylingItem#3 Select");
 				game.Tap("UIStylingWindow Buy");
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.carColorID == 3 && global::Player.UserInfo.moneyEU == 4));
+				// The car in its new colour is composed anew, and the composite it replaces is released.
+				Assert.True(game.RunUntil(() => back.textureCar.mainTexture != composite && composite == null));
 				game.Tap("UIStyling Disks");
 				game.Tap("UIStylingItem#2 Select");
 				game.Tap("UIStylingWindow Buy");
