@@ -65,6 +65,8 @@ public class PhotoMagazineContent : MonoBehaviour
 		
 		RenderTexture.active = null;
 		mCamera.targetTexture = null;
+		// The pixels are read, so the render target is released.
+		Destroy(camera_texture);
 		
 		mCamera.enabled = false;
 		

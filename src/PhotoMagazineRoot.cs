@@ -110,6 +110,8 @@ public class PhotoMagazineRoot : MonoBehaviour
 		
 		RenderTexture.active = null;
 		mCamera.targetTexture = null;
+		// The pixels are read, so the render target is released.
+		GameObject.Destroy(camera_texture);
 		
 		mCamera.enabled = false;
 		
