@@ -42,6 +42,12 @@ public class RadioStream : MonoBehaviour
         url = mUrl;
     }
 
+    // The stream's download ends with the component.
+    void OnDestroy()
+    {
+        if (mLoader != null) mLoader.Dispose();
+    }
+
     // Update is called once per frame
     void Update()
     {
