@@ -302,8 +302,10 @@ public class Painter : MonoBehaviour
 	Vector2 NearestPointStrict(Vector2 lineStart, Vector2 lineEnd, Vector2 point)
 	{
 		Vector2 fullDirection = lineEnd - lineStart;
-		// When both ends are equal the direction is NaN, so the comparison with tt fails and
-		// nothing is painted for a single dot.
+		// When both ends are equal the segment is a single dot, its own nearest point (its
+		// direction would be NaN).
+		if (fullDirection == Vector2.zero)
+			return lineStart;
 		Vector2 lineDirection = Normalize(fullDirection);
 		float closestPoint = Vector2.Dot(point - lineStart, lineDirection) / Vector2.Dot(lineDirection, lineDirection);
 		return lineStart + Mathf.Clamp(closestPoint, 0, fullDirection.magnitude) * lineDirection;
