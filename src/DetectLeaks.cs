@@ -63,6 +63,7 @@ void OnGUI() {
 			continue;
 		str += tex.name + ", ";
 	} 
+	GUILayout.Label( str );
 }  
  
 IEnumerator DelayedDestroy( Texture tex ) {
