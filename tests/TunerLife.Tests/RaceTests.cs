@@ -50,12 +50,25 @@ namespace TunerLife.Tests
 				// Its avatar backs receive both players' avatars.
 				Assert.True(game.RunUntil(() => new[] { "ResultLeftAvatarBack", "ResultRightAvatarBack" }.All(back => UnityEngine.GameObject.Find(back).GetComponent<UI2DSprite>().sprite2D != null)));
 				bool won = Global.RepetiteveRaceWinsCount > 0;
-				Assert.Equal(won ? "+100" : "-100", UnityEngine.GameObject.Find("ResultsLeftRurValueLabel").GetComponent<UILabel>().text);
+				Assert.Equal(won ? "+100" : "-100", Label("ResultsLeftRurValueLabel"));
+				// A finish the server leaves undecided (isWinner null) shows as lost; a reputation of 10000 or more,
+				// a whole number, in thousands.
+				result.FillResults(new ExpandoObject { ["isWinner"] = null, ["betCurrency"] = 0, ["cars"] = new ArrayList { "Lada 2107", "Lada 2107" },
+					["enginePower"] = new ArrayList { 87, 75 }, ["resultTime"] = new ArrayList { 40233, 17680 }, ["finishSpeed"] = new ArrayList { 30.8f, 30.8f },
+					["bet"] = new ArrayList { 100, 100 }, ["betCommission"] = new ArrayList { 0, 0 }, ["reputation"] = new ArrayList { 12600, 10000 } });
+				Assert.Equal("-100", Label("ResultsLeftRurValueLabel"));
+				Assert.Equal("+13K", Label("ResultsLeftReputationValueLabel"));
+				Assert.Equal("+10K", Label("ResultsRightReputationValueLabel"));
 				game.Tap("RaceScript OnButtonExit");
 				Assert.True(game.RunUntil(() => global::Player.UserInfo.moneyRU != money));
 				Assert.Equal(money + (won ? 100 : -100), global::Player.UserInfo.moneyRU);
 				Assert.True(global::Player.UserInfo.reputation > reputation);
 			}
+		}
+
+		private static string Label(string name)
+		{
+			return UnityEngine.GameObject.Find(name).GetComponent<UILabel>().text;
 		}
 
 		[Fact]

@@ -271,7 +271,7 @@ namespace CyroNor.TunerLife
 										// server says the player won, or 500 units with the
 										// opponent ahead otherwise. The results window is then
 										// shown with the held finish data.
-										if (((bool)mFinishData["isWinner"] && mCarPlayer.gameObject.transform.localPosition.x > mCarOpponent.gameObject.transform.localPosition.x + 200)
+										if ((Convert.ToBoolean(mFinishData["isWinner"]) && mCarPlayer.gameObject.transform.localPosition.x > mCarOpponent.gameObject.transform.localPosition.x + 200)
 												|| (mFinishData["isWinner"] == null || !(bool)mFinishData["isWinner"]) && mCarOpponent.gameObject.transform.localPosition.x > mCarPlayer.gameObject.transform.localPosition.x + 500)
 										{
 											mWaitForFakeOvertake = false;
@@ -817,7 +817,7 @@ namespace CyroNor.TunerLife
 			
 			ToggleCountdownAnim(false);
 
-			if ((bool)data["isWinner"])
+			if (Convert.ToBoolean(data["isWinner"]))
 			{
 				Global.RepetiteveRaceWinsCount++;
 			}

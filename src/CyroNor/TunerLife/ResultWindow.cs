@@ -340,10 +340,10 @@ namespace CyroNor.TunerLife
 				// player nitro and fuel icons. Those keep whatever Clear last set.
 				if (!Global.Server.Race.championship_challenge)
 				{
-					Color defaultTextColor = ((bool)data["isWinner"]) ? Color.white : Color.red;
+					Color defaultTextColor = Convert.ToBoolean(data["isWinner"]) ? Color.white : Color.red;
 					// The loser's bet shows in red with "-", and the winner's in white with "+".
 					// The right column mirrors this with colours and signs swapped.
-					SetLabelText(mLeftBetValueLabel, ((bool)data["isWinner"] ? "+" : "-") + Math.Abs((int)((ArrayList)data["bet"])[0]), defaultTextColor);
+					SetLabelText(mLeftBetValueLabel, (Convert.ToBoolean(data["isWinner"]) ? "+" : "-") + Math.Abs((int)((ArrayList)data["bet"])[0]), defaultTextColor);
 					SetLabelText(mLeftBetCurrencyLabel, ((Convert.ToInt32(data["betCurrency"]) == 1) ? LocaleManager.GetString("MONEY_EUR") : LocaleManager.GetString("MONEY_RUR")), defaultTextColor);
 					// This label is overwritten two lines below. Only the second text, which is
 					// blank when the commission is zero, stays on screen.
@@ -355,11 +355,11 @@ namespace CyroNor.TunerLife
 					if (mBtnCommissionHelpLeft)
 						mBtnCommissionHelpLeft.SetActive(commission > 0f);
 					// Reputation of 10000 or more is shown in thousands, e.g. 12600 gives "+13K".
-					SetLabelText(mLeftReputationValueLabel, "+" + ((Convert.ToInt32(((ArrayList)data["reputation"])[0]) < 10000) ? Convert.ToString(((ArrayList)data["reputation"])[0]) : (Convert.ToString(Math.Round((float)(((ArrayList)data["reputation"])[0]) / 1000f)) + "K")), defaultTextColor);
+					SetLabelText(mLeftReputationValueLabel, "+" + ((Convert.ToInt32(((ArrayList)data["reputation"])[0]) < 10000) ? Convert.ToString(((ArrayList)data["reputation"])[0]) : (Convert.ToString(Math.Round(Convert.ToSingle(((ArrayList)data["reputation"])[0]) / 1000f)) + "K")), defaultTextColor);
 					SetLabelText(mLeftReputationLabel, LocaleManager.GetString("RACE_RESULT_TO_REPUTATION"), defaultTextColor);
 
 					if (mLeftVictoryFlag != null)
-						mLeftVictoryFlag.SetActive((bool)data["isWinner"]);
+						mLeftVictoryFlag.SetActive(Convert.ToBoolean(data["isWinner"]));
 
 					if (mLeftNitroIcon != null)
 						mLeftNitroIcon.SetActive((data.HasMember("nitroUsed") && Convert.ToBoolean(((IList)data["nitroUsed"])[0])) || mPlayerCarParams.NitroUsed);
@@ -428,18 +428,18 @@ namespace CyroNor.TunerLife
 
 				if (!Global.Server.Race.championship_challenge)
 				{
-					Color defaultTextColor = ((bool)data["isWinner"]) ? Color.red : Color.white;
-					SetLabelText(mRightBetValueLabel, ((bool)data["isWinner"] ? "-" : "+") + Math.Abs((int)((ArrayList)data["bet"])[1]), defaultTextColor);
+					Color defaultTextColor = Convert.ToBoolean(data["isWinner"]) ? Color.red : Color.white;
+					SetLabelText(mRightBetValueLabel, (Convert.ToBoolean(data["isWinner"]) ? "-" : "+") + Math.Abs((int)((ArrayList)data["bet"])[1]), defaultTextColor);
 					SetLabelText(mRightBetCurrencyLabel, ((Convert.ToInt32(data["betCurrency"]) == 1) ? LocaleManager.GetString("MONEY_EUR") : LocaleManager.GetString("MONEY_RUR")), defaultTextColor);
 					float commission = (data["betCommission"] != null && ((ArrayList)data["betCommission"])[1] != null ? Convert.ToSingle(((ArrayList)data["betCommission"])[1]) : 0f);
 					SetLabelText(mRightComissionLabel, commission > 0f ? "-" + Convert.ToString(commission * 2f) + "%" : " ");
 					if (mBtnCommissionHelpRight)
 						mBtnCommissionHelpRight.SetActive(commission > 0f);
-					SetLabelText(mRightReputationValueLabel, "+" + ((Convert.ToInt32(((ArrayList)data["reputation"])[1]) < 10000) ? Convert.ToString(((ArrayList)data["reputation"])[1]) : (Convert.ToString(Math.Round((float)(((ArrayList)data["reputation"])[1]) / 1000f)) + "K")), defaultTextColor);
+					SetLabelText(mRightReputationValueLabel, "+" + ((Convert.ToInt32(((ArrayList)data["reputation"])[1]) < 10000) ? Convert.ToString(((ArrayList)data["reputation"])[1]) : (Convert.ToString(Math.Round(Convert.ToSingle(((ArrayList)data["reputation"])[1]) / 1000f)) + "K")), defaultTextColor);
 					SetLabelText(mRightReputationLabel, LocaleManager.GetString("RACE_RESULT_TO_REPUTATION"), defaultTextColor);
 
 					if (mRightVictoryFlag != null)
-						mRightVictoryFlag.SetActive(!((bool)data["isWinner"]));
+						mRightVictoryFlag.SetActive(!Convert.ToBoolean(data["isWinner"]));
 				}
 
 				// The opponent's nitro and fuel icons are set outside the championship check, so
