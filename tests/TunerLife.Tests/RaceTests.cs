@@ -51,6 +51,10 @@ namespace TunerLife.Tests
 				Assert.True(game.RunUntil(() => new[] { "ResultLeftAvatarBack", "ResultRightAvatarBack" }.All(back => UnityEngine.GameObject.Find(back).GetComponent<UI2DSprite>().sprite2D != null)));
 				bool won = Global.RepetiteveRaceWinsCount > 0;
 				Assert.Equal(won ? "+100" : "-100", Label("ResultsLeftRurValueLabel"));
+				// The pre-results show the same 0-100 km/h time as the results.
+				string acceleration = Label("ResultsLeftAccelerationLabel");
+				result.FillPreresults();
+				Assert.Equal(float.Parse(acceleration.Split(' ')[2]), float.Parse(Label("ResultsLeftAccelerationLabel").Split(' ')[2]), 0.01);
 				// A finish the server leaves undecided (isWinner null) shows as lost; a reputation of 10000 or more,
 				// a whole number, in thousands.
 				result.FillResults(new ExpandoObject { ["isWinner"] = null, ["betCurrency"] = 0, ["cars"] = new ArrayList { "Lada 2107", "Lada 2107" },

@@ -243,14 +243,13 @@ namespace CyroNor.TunerLife
 			if(Global.Server.Locale  != "en")
 			{
 				average_speed = Mathf.Round(mPlayerCarParams.mSpeed * 3.6f);
-				// The metric branch divides by 1.609344 and the "en" branch does not, so the two
-				// branches differ by that factor. Both multiply by 100 before rounding.
-				seconds_at_100_kmh = Mathf.Round( (100f * (mPlayerCarParams.Reached100kmhTime / 1.609344f)) );
+				// As in FillResults, "en" divides the time by 1.609344; both round to two decimals.
+				seconds_at_100_kmh = Mathf.Round( (100f * mPlayerCarParams.Reached100kmhTime) ) / 100f;
 			}
 			else
 			{
 				average_speed = Mathf.Round((mPlayerCarParams.mSpeed / 1.609344f) * 3.6f);
-				seconds_at_100_kmh = Mathf.Round( (100f * mPlayerCarParams.Reached100kmhTime) );
+				seconds_at_100_kmh = Mathf.Round( (100f * (mPlayerCarParams.Reached100kmhTime / 1.609344f)) ) / 100f;
 			}
 			SetLabelText(mLeftSpeedLabel, RaceState.mRaceFinished ? average_speed.ToString("F2") : " ");
 			SetLabelText(mLeftAccelerationLabel, RaceState.mRaceFinished ? LocaleManager.GetString("RACE_RESULT_100KMH").Replace("%value%", seconds_at_100_kmh.ToString()) : string.Empty);
