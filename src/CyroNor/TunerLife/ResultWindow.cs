@@ -601,10 +601,16 @@ namespace CyroNor.TunerLife
 		{
 			if (SocialNetwork.NetworkType.Equals(SocialNetworkType.ODNOKLASSNIKI) && Odnoklassniki.OKWidgets.HasActiveWidget())
 			{
-				Invoke("DestroyTexture", 2f);
+				StartCoroutine(DestroyTextureLater(texture));
 				return;
 			}
 			Destroy(texture);
+		}
+
+		IEnumerator DestroyTextureLater(Texture texture)
+		{
+			yield return new WaitForSeconds(2f);
+			DestroyTexture(texture);
 		}
 
 		/// <summary>
