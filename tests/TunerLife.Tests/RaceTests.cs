@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using CyroNor;
@@ -73,6 +74,24 @@ namespace TunerLife.Tests
 		private static string Label(string name)
 		{
 			return UnityEngine.GameObject.Find(name).GetComponent<UILabel>().text;
+		}
+
+		[Fact]
+		public void TheBotIsShownBetweenTwoOfItsLogPointsByTheirTimesInMilliseconds()
+		{
+			UnityEngine.EngineLoop.Reset();
+			BotController bot = new UnityEngine.GameObject("CarOpponent").AddComponent<BotController>();
+			Action<string, object> set = (field, value) => typeof(BotController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bot, value);
+			set("mCurrentBotLogRecord", new ExpandoObject { ["time"] = 4000, ["distance"] = 100f });
+			set("mNextBotLogRecord", new ExpandoObject { ["time"] = 6000, ["distance"] = 160f });
+			set("mResultTime", 40f);
+			RaceState.mDistanceLimit = 402;
+			RaceState.mOpponentDistance = 110;
+			RaceState.mOpponentVisualDistance = 0;
+			RaceState.mStartTime = UnityEngine.Time.time - 4.2f;
+			// 4.2 s is a tenth of the way from 100 m at 4 s to 160 m at 6 s: 106 m weighs 0.64 against the 150 m
+			// shown, 121.84 m, which the result time's line at 40 s then pulls by 1%.
+			Assert.InRange(bot.CalculateWeightedDistance(150), 120.5f, 121.5f);
 		}
 
 		[Fact]

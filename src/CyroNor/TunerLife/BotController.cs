@@ -189,7 +189,7 @@ namespace CyroNor.TunerLife
 			else
 			{
 				// Past the last log point the finish line at the bot's result time serves as the
-				// next point; resultTime is in milliseconds here, unlike mResultTime.
+				// next point; resultTime is in milliseconds here, like the log's times.
 				next_bot_record = new ExpandoObject();
 				next_bot_record["time"] = Global.Server.Race.CarOpponent["resultTime"];
 				next_bot_record["distance"] = RaceState.mDistanceLimit;
@@ -197,8 +197,9 @@ namespace CyroNor.TunerLife
 
 			float cur_dist = Convert.ToSingle(current_bot_record["distance"]);
 			float next_dist = Convert.ToSingle(next_bot_record["distance"]);
-			float cur_time = Convert.ToSingle(current_bot_record["time"]);
-			float next_time = Convert.ToSingle(next_bot_record["time"]);
+			// Log times are milliseconds and race time is seconds.
+			float cur_time = Convert.ToSingle(current_bot_record["time"]) * 0.001f;
+			float next_time = Convert.ToSingle(next_bot_record["time"]) * 0.001f;
 			float time = RaceState.RaceTime;
 
 			// Визуальная дистанция соперника всегда меняется плавно от одной точки бот-лога к следующей
