@@ -132,12 +132,24 @@ namespace TunerLife.Tests
 			b_race.Send("race.ready");
 			b_race.Next("race.go");
 			Assert.True(go.WaitOne(WAIT));
+			// The opponent's car as the race scene has it.
+			Global.Server = a;
+			UnityEngine.EngineLoop.Reset();
+			new UnityEngine.GameObject("CarOpponent").AddComponent<CarOpponentController>();
+			UnityEngine.EngineLoop.RunFrame();
+			RaceState.mRaceStarted = true;
+			RaceState.mOpponentAcceleration = 0;
 
 			a.Race.Report(1.5f, 12.34f, 10.5f, 3.25f, 5000, false);
 			Assert.Equal(1234, b_race.Next("race.report")["distance"]);
 			b_race.Send("race.report", "time", 1500, "distance", 1200, "speed", 1000, "accel", 300);
 			Assert.True(a_report.WaitOne(WAIT));
 			Assert.Equal(12f, Convert.ToSingle(a.Race.CarOpponent["distance"]));
+			// From 0 at the start to 3 m/s² in the report's 1.5 s: the acceleration grows by 2 m/s³.
+			Assert.True(SpinWait.SpinUntil(() => { UnityEngine.EngineLoop.RunFrame(); return RaceState.mOpponentAcceleration != 0; }, WAIT));
+			Assert.Equal(2f, RaceState.mOpponentAccelAccel, 0.001);
+			Global.Server = null;
+			UnityEngine.EngineLoop.Reset();
 			a.Race.Finish(new ArrayList(), 20.5f, 30f, 9.5f);
 			b_race.Send("race.finish", "time", 21250, "speed", 28.0f, "timeTo100kph", 10.0f, "log", new ArrayList());
 			ExpandoObject b_result = b_race.Next("race.finished");

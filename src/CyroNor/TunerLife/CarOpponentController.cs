@@ -73,8 +73,8 @@ namespace CyroNor.TunerLife
 				float dt = (report_time - mPrevReportTime) * 0.001f;
 
 				// Rate of change of acceleration between reports; the first report divides by its
-				// own time since the previous time is reset to 0, and equal times divide by zero.
-				RaceState.mOpponentAccelAccel = (mPrevReportAcceleration - RaceState.mOpponentAcceleration) / dt;
+				// own time since the previous time is reset to 0, and equal times give no change.
+				RaceState.mOpponentAccelAccel = dt > 0 ? (RaceState.mOpponentAcceleration - mPrevReportAcceleration) / dt : 0;
 				mPrevReportTime = report_time;
 				mPrevReportAcceleration = RaceState.mOpponentAcceleration;
 
