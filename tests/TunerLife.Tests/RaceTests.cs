@@ -26,6 +26,8 @@ namespace TunerLife.Tests
 				game.Play();
 				game.RunFrames(10);
 				int money = global::Player.UserInfo.moneyRU, reputation = global::Player.UserInfo.reputation;
+				// A shift lamp among the car's parts (the stand-in's shop sells none).
+				((IList)Global.Server.Pers.Info["carItems"]).Add(new ExpandoObject { ["stringID"] = "exclusive12" });
 				game.Tap("UIRaceSelector Show");
 				game.Tap("UIRaceSelector ClickList");
 				game.Tap("UIRaceBetListItem#3 Select");
@@ -33,12 +35,15 @@ namespace TunerLife.Tests
 				Assert.True(game.RunUntil(() => RaceState.mRaceStarted && Global.Server.Race.OpponentIsBot, 30));
 				game.Tap("ThrottlePedal OnButtonDown");
 				CarPlayerController car = UnityEngine.GameObject.Find("CarPlayer").GetComponent<CarPlayerController>();
+				car.mShiftLampSprites = Enumerable.Range(0, 8).Select(i => new UnityEngine.GameObject("ShiftLamp" + i)).ToArray();
 				// The pedal is let up for each shift, at the gear's shift point, as the shift lamp shows it.
 				Assert.True(game.RunUntil(() =>
 				{
 					RaceCarParameters p = car.CarParams;
 					if (RaceState.mRaceStarted && p.Gear < p.NumGears && p.RPM >= p.ShiftRPMs[p.Gear - 1])
 					{
+						// At the shift point the lamp shows the perfect shift (5) or past it (6, 7), first gear too.
+						Assert.True(car.mShiftLampSprites.Skip(5).Any(lamp => lamp.activeSelf), "shift lamp in gear " + p.Gear);
 						game.Tap("ThrottlePedal OnButtonUp");
 						game.Tap("CarPlayer GearUp");
 						game.Tap("ThrottlePedal OnButtonDown");

@@ -410,9 +410,9 @@ namespace CyroNor.TunerLife
 
 			if (mShiftLampSprites != null && mShiftLampInstalled)
 			{
-				// In gear 1 or neutral the lamp uses the last entry, otherwise the shift point of
-				// the previous index, matching the indexing used in GearUp.
-				int cur_gear = (mCarParams.Gear > 1) ? mCarParams.Gear - 1 : mCarParams.NumGears - 1;
+				// In neutral the lamp uses the last entry, otherwise the gear's own shift point
+				// (index Gear - 1), the one GearUp checks when shifting out of this gear.
+				int cur_gear = (mCarParams.Gear > 0) ? mCarParams.Gear - 1 : mCarParams.NumGears - 1;
 				int cur_gear_shift_rpm = mCarParams.ShiftRPMs[cur_gear];
 				// The lamp range starts at the shift point minus the larger of headroom to max rpm
 				// and 3000, but never below 1000 rpm.
