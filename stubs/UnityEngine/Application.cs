@@ -98,6 +98,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
+		public int fingerId { get; internal set; }
 		public Vector2 position { get; internal set; }
 		public TouchPhase phase { get; internal set; }
 	}

@@ -10,6 +10,8 @@ namespace CyroNor.TunerLife
 	{
 		public Camera raytrace_camera;
 		
+		// The finger that pressed this button; its release is sent wherever it is lifted.
+		private int mPressedFingerId = -1;
 		
 		private Camera RaytraceCamera
 		{
@@ -25,7 +27,12 @@ namespace CyroNor.TunerLife
 			{
 				// Moved and Stationary phases are ignored, so a press is only reported when it
 				// starts and when it ends or is cancelled.
-				if(tcurTouch.phase == TouchPhase.Began || tcurTouch.phase == TouchPhase.Ended || tcurTouch.phase == TouchPhase.Canceled)
+				if((tcurTouch.phase == TouchPhase.Ended || tcurTouch.phase == TouchPhase.Canceled) && tcurTouch.fingerId == mPressedFingerId)
+				{
+					mPressedFingerId = -1;
+					OnPressedUp();
+				}
+				else if(tcurTouch.phase == TouchPhase.Began || tcurTouch.phase == TouchPhase.Ended || tcurTouch.phase == TouchPhase.Canceled)
 				{
 					Ray tcurRay = RaytraceCamera.ScreenPointToRay(new Vector3(tcurTouch.position.x, tcurTouch.position.y));
 					
@@ -37,7 +44,10 @@ namespace CyroNor.TunerLife
 						if(tcurRaycastHit.collider == GetComponent<Collider>())
 						{
 							if(tcurTouch.phase == TouchPhase.Began)
+							{
+								mPressedFingerId = tcurTouch.fingerId;
 								OnPressedDown();
+							}
 							else
 								OnPressedUp();
 						}
