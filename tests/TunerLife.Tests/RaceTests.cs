@@ -100,6 +100,18 @@ namespace TunerLife.Tests
 		}
 
 		[Fact]
+		public void TheRoadTakesItsThemeWhenTheSceneHasFewerContainersThanThemes()
+		{
+			UnityEngine.EngineLoop.Reset();
+			UnityEngine.GameObject[] tops = Enumerable.Range(0, 3).Select(i => new UnityEngine.GameObject("BackgroundTopContainer" + i)).ToArray();
+			new UnityEngine.GameObject("Background").AddComponent<ParallaxBackground>();
+			UnityEngine.EngineLoop.RunFrame();
+			ParallaxBackground.ActiveInstance.SetTheme(1);
+			Assert.Equal(new[] { false, true, false }, tops.Select(top => top.activeSelf));
+			Assert.Equal(1, ParallaxBackground.ActiveInstance.ThemeIndex);
+		}
+
+		[Fact]
 		public void ChallengeToAnOfflinePlayerOrRefusedFailsAnAcceptedOneRacesOverTheRaceConnectionAndMovesTheBet()
 		{
 			TunerLifeServer.Game game = TunerLifeServer.Program.Start(0, 0, 0, GameServerTests.DataFolder());

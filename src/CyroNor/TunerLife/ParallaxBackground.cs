@@ -38,7 +38,7 @@ namespace CyroNor.TunerLife
 
 		public static ParallaxBackground ActiveInstance
 		{
-			get { return mInstance.Target as ParallaxBackground; }
+			get { return mInstance != null ? mInstance.Target as ParallaxBackground : null; }
 		}
 
 		void Start()
@@ -50,8 +50,8 @@ namespace CyroNor.TunerLife
 		}
 
 		/// <summary>
-		/// Theme containers start hidden; only those found by name are added, so the lists can hold
-		/// fewer than mThemesCount items.
+		/// Theme containers start hidden; the lists hold one entry a theme, null where no container
+		/// was found by name.
 		/// </summary>
 		void FindSprites()
 		{
@@ -69,20 +69,19 @@ namespace CyroNor.TunerLife
 			{
 				GameObject obj_top = GameObject.Find("BackgroundTopContainer" + i);
 				GameObject obj_bottom = GameObject.Find("BackgroundBottomContainer" + i);
+				mTopContainers.Add(obj_top);
+				mBottomContainers.Add(obj_bottom);
 				if (obj_top != null) {
-					mTopContainers.Add(obj_top);
 					obj_top.SetActive(false);
 				}
 				if (obj_bottom != null) {
-					mBottomContainers.Add(obj_bottom);
 					obj_bottom.SetActive(false);
 				}
 			}
 		}
 
 		/// <summary>
-		/// Repeating the current index does nothing. The loop indexes both lists up to
-		/// mThemesCount, so a missing container shortens the list and makes the indexer throw.
+		/// Repeating the current index does nothing; a theme with no container shows none.
 		/// </summary>
 		public void SetTheme(int index)
 		{
