@@ -204,13 +204,15 @@ namespace CyroNor.TunerLife
 
 					if (sprite_loader.isDone && string.IsNullOrEmpty(sprite_loader.error))
 					{
+						// Each read of texture makes a new one, so it is read once.
+						Texture2D texture = sprite_loader.texture;
 						if (is_body)
 						{
-							mBodyTexture = sprite_loader.texture;
+							mBodyTexture = texture;
 						}
 						renderer.sprite = Sprite.Create(
-							sprite_loader.texture,
-							new Rect(0, 0, sprite_loader.texture.width, sprite_loader.texture.height),
+							texture,
+							new Rect(0, 0, texture.width, texture.height),
 							new Vector2(0.5f, 0.5f),
 							1.0f);
 					}
@@ -266,8 +268,8 @@ namespace CyroNor.TunerLife
 
 		/// <summary>
 		/// Draws the vinyl scaled, crops a body-sized window centred on it and moved by mVinylX/Y,
-		/// then blends it in the Custom/RaceCar shader. The render textures made here are not freed
-		/// by this method.
+		/// then blends it in the Custom/RaceCar shader. The render textures made here are freed
+		/// before it returns.
 		/// </summary>
 		public void UpdateVinylPosition()
 		{
@@ -320,6 +322,8 @@ namespace CyroNor.TunerLife
 				RenderTexture.active = null;
 
 				GameObject.Destroy(target);
+
+				GameObject.Destroy(vinyl_rendering);
 
 				GameObject.Destroy(activeTexture);
 
