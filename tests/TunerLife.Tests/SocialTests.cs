@@ -18,6 +18,7 @@ namespace TunerLife.Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", null);
+			com.playGenesis.VkUnityPlugin.VKToken.ResetToken();
 		}
 
 		[Fact]
@@ -57,6 +58,22 @@ namespace TunerLife.Tests
 
 			Assert.True(failed);
 			Assert.False(SocialNetwork.Initialized);
+		}
+
+		// VK signs the viewer in by the token alone: until users.get answers, their profile reads as null and their page
+		// is not shown.
+		[Fact]
+		public void VkViewerProfileAndPageWaitForTheViewersProfile()
+		{
+			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", "1001;Ivan;Petrov;male");
+			com.playGenesis.VkUnityPlugin.VKToken.ResetToken();
+			SocialNetwork.Init(SocialNetworkType.VKONTAKTE);
+
+			Assert.True(SocialNetwork.Initialized);
+			Assert.Null(SocialNetwork.ViewerProfile);
+			SocialNetwork.ShowUserPage("1001");
+			SocialNetwork.RequestProfiles(SocialNetwork.ViewerID);
+			Assert.Equal("Ivan", SocialNetwork.ViewerProfile.first_name);
 		}
 	}
 }

@@ -71,8 +71,8 @@ namespace CyroNor.Social
 		
 		public SocialUserProfile ViewerProfile
 		{
-			// This indexer throws if the viewer's profile was never cached.
-			get { return (mProfilesCache != null && ViewerID != string.Empty ? mProfilesCache[mViewerID] : null); }
+			// Null until the viewer's profile is cached.
+			get { return (mProfilesCache != null && ViewerID != string.Empty ? GetProfileData(ViewerID) : null); }
 		}
 
 		public bool ForceRequestCachedProfiles
@@ -189,10 +189,11 @@ namespace CyroNor.Social
 		
 		public void ShowUserPage(string user_id)
 		{
-			// This indexer throws if the id is not cached.
-			SocialUserProfile profile = mProfilesCache[user_id];
+			// A profile that is not cached has no page to show.
+			SocialUserProfile profile = GetProfileData(user_id);
 			if (profile != null && profile.link != null)
 			{
+				Application.OpenURL(profile.link);
 			}
 		}
 		
