@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using CyroNor;
 using CyroNor.Social;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 namespace TunerLife.Tests
@@ -58,6 +60,62 @@ namespace TunerLife.Tests
 
 			Assert.True(failed);
 			Assert.False(SocialNetwork.Initialized);
+		}
+
+		// Two loads of other players' profiles on the Unity social network at once: each answer goes to its own request.
+		[Fact]
+		public void UnitySocialProfileLoadsAnswerEachTheirOwnRequest()
+		{
+			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", "1001;Ivan;Petrov;male");
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1002;Anna;Smirnova;female,1003;Oleg;Sidorov;male");
+			LateUsers platform = new LateUsers();
+			Social.Active = platform;
+			try
+			{
+				ProfileRequester provider = new ProfileRequester();
+				provider.Init();
+				string anna = null, oleg = null;
+				provider.Request("1002", data => anna = ((SocialUserProfile)((IList)data["data"])[0]).first_name);
+				provider.Request("1003", data => oleg = ((SocialUserProfile)((IList)data["data"])[0]).first_name);
+				platform.Answer();
+
+				Assert.Equal(new[] { "Anna", "Oleg" }, new[] { anna, oleg });
+			}
+			finally
+			{
+				Social.Active = null;
+				Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+			}
+		}
+
+		/// <summary>The engine's platform, whose user loads answer later, when the test says.</summary>
+		private class LateUsers : ISocialPlatform
+		{
+			private readonly ISocialPlatform mPlatform = new Local();
+			private readonly List<Action> mAnswers = new List<Action>();
+
+			public ILocalUser localUser
+			{
+				get { return mPlatform.localUser; }
+			}
+
+			public void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback)
+			{
+				mAnswers.Add(() => mPlatform.LoadUsers(userIDs, callback));
+			}
+
+			public void Answer()
+			{
+				mAnswers.ForEach(answer => answer());
+			}
+		}
+
+		private class ProfileRequester : UnitySocialAPIProvider
+		{
+			public void Request(string id, DataCallback callback)
+			{
+				DoRequestProfiles(new[] { id }, callback);
+			}
 		}
 
 		// VK signs the viewer in by the token alone: until users.get answers, their profile reads as null and their page

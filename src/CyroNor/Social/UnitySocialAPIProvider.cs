@@ -62,8 +62,6 @@ namespace CyroNor.Social
 			}
 		}
 		
-		private DataCallback mRequestProfilesCallbalck;
-
 		public UnitySocialAPIProvider() : base(SocialNetworkType.UNITY_SOCIAL_API)
 		{
 			GooglePlayGames.PlayGamesPlatform.DebugLogEnabled = true;
@@ -170,8 +168,8 @@ namespace CyroNor.Social
 			}
 			else
 			{
-				mRequestProfilesCallbalck = callback;
-				UnityEngine.Social.LoadUsers(userids, OnProfiles);
+				// Each request keeps its own callback until its users load.
+				UnityEngine.Social.LoadUsers(userids, delegate(IUserProfile[] profiles) { OnProfiles(profiles, callback); });
 			}
 		}
 		
@@ -187,18 +185,16 @@ namespace CyroNor.Social
 			UnityEngine.Social.localUser.LoadFriends(OnFriendsProfiles);
 		}
 
-		protected void OnProfiles(IUserProfile[] profiles)
+		protected void OnProfiles(IUserProfile[] profiles, DataCallback callback)
 		{
 			// On this path the event is dispatched first and the callback then also runs. An empty
 			// or null result passes null to the callback.
 			ExpandoObject response = ProcessProfilesResponse(profiles, SocialNetwork.ProfilesEvent);
 
-			if (mRequestProfilesCallbalck != null)
+			if (callback != null)
 			{
-				mRequestProfilesCallbalck(response);
+				callback(response);
 			}
-			
-			mRequestProfilesCallbalck = null;
 		}
         
         protected void OnAppFriendsProfiles(bool success)
