@@ -182,10 +182,14 @@ public class User : GameEvent
 		}
 	}
 	
+	/// <summary>
+	/// A bare id is a user of the network the game is signed in to.
+	/// </summary>
 	public static DC_UserInfo GetUserInfo(string id)
 	{
-		if (users.ContainsKey(id))
-			return users[id].userInfo;
+		string hash = SocialNetwork.NetworkType.StringID + "|" + id;
+		if (users.ContainsKey(hash))
+			return users[hash].userInfo;
 
         return null;
     }

@@ -86,6 +86,7 @@ namespace TunerLife.Tests
 			mGame.Tap(FriendButton("1702").name + " SetPopUp");
 			mGame.Tap("UIPopUp FriendGarage");
 			Assert.True(mGame.RunUntil(() => Anna() != null && Anna().cars != null && global::Player.instance.currentCar.id == Anna().currentCarID));
+			Assert.Same(Anna(), User.GetUserInfo("1702"));
 
 			mGame.Tap("UIUserActionPanel GiveMoney");
 			Assert.True(mGame.RunUntil(() => Anna().moneyRU == 5100 && global::Player.UserInfo.moneyRU == 4900));
