@@ -7,8 +7,9 @@ namespace Odnoklassniki
 	/// <summary>
 	/// Signs in the local player. Their friends come from the friends setting (LocalPlayer.ReadFriends):
 	/// friends.get lists them all and GetAppUsers those who play the game; a profile carries its pictures
-	/// (pic1, pic128x128, pic2) on a stand-in host; any other request to OK's servers gets an empty list;
-	/// the publish dialog keeps the post and closes; the invite and suggest dialogs cannot open: they
+	/// (pic1, pic128x128, pic2) on a stand-in host, from GetInfo those named in its fields (pic_1, pic128x128,
+	/// pic_2), and GetInfo takes at most 100 ids, as users.getInfo does; any other request to OK's servers gets an
+	/// empty list; the publish dialog keeps the post and closes; the invite and suggest dialogs cannot open: they
 	/// answer with an error and close at once.
 	/// </summary>
 	public static class OK
@@ -42,16 +43,17 @@ namespace Odnoklassniki
 
 		public static void GetCurrentUser(Action<OKUserInfo> callback)
 		{
-			OKUserInfo[] users = Users(new string[] { sUserId });
+			OKUserInfo[] users = Users(new string[] { sUserId }, null);
 			callback(users.Length > 0 ? users[0] : null);
 		}
 
 		/// <summary>
 		/// Only the signed-in local player's and their friends' profiles are known here; other ids are left out.
+		/// More than 100 ids are refused, with no users.
 		/// </summary>
 		public static void GetInfo(OKGetInfoCallback callback, string[] uids, string[] fields)
 		{
-			callback(Users(uids));
+			callback(uids.Length > 100 ? new OKUserInfo[0] : Users(uids, fields));
 		}
 
 		public static void API(string method, Action<HTTP.Response> callback)
@@ -95,7 +97,8 @@ namespace Odnoklassniki
 			if (onClosed != null) onClosed();
 		}
 
-		private static OKUserInfo[] Users(string[] uids)
+		/// <summary>The profiles asked for, with the pictures named in fields (all of them without fields).</summary>
+		private static OKUserInfo[] Users(string[] uids, string[] fields)
 		{
 			List<OKUserInfo> users = new List<OKUserInfo>();
 			foreach (LocalPlayer player in IsLoggedIn ? LocalPlayer.Known(sUserId) : new List<LocalPlayer>())
@@ -110,12 +113,17 @@ namespace Odnoklassniki
 				info.lastName = player.last_name;
 				info.gender = player.gender;
 				info.online = "mobile";
-				info.pic1 = "http://i.ok.example/" + player.id + "_50.png";
-				info.pic128x128 = "http://i.ok.example/" + player.id + "_128.png";
-				info.pic2 = "http://i.ok.example/" + player.id + "_190.png";
+				info.pic1 = Asked(fields, "pic_1") ? "http://i.ok.example/" + player.id + "_50.png" : null;
+				info.pic128x128 = Asked(fields, "pic128x128") ? "http://i.ok.example/" + player.id + "_128.png" : null;
+				info.pic2 = Asked(fields, "pic_2") ? "http://i.ok.example/" + player.id + "_190.png" : null;
 				users.Add(info);
 			}
 			return users.ToArray();
+		}
+
+		private static bool Asked(string[] fields, string field)
+		{
+			return fields == null || Array.IndexOf(fields, field) >= 0;
 		}
 	}
 }

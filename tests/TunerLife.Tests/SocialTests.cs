@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using CyroNor;
 using CyroNor.Social;
 using UnityEngine;
@@ -116,6 +117,37 @@ namespace TunerLife.Tests
 			{
 				DoRequestProfiles(new[] { id }, callback);
 			}
+		}
+
+		// OK friends: over a hundred come in portions of a hundred, each with their big picture; with none, the list
+		// still answers, empty.
+		[Fact]
+		public void OkFriendListsComeInHundredsWithTheBigPictureAndAnswerEmptyWithNoFriends()
+		{
+			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", "1001;Ivan;Petrov;male");
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", string.Join(",", Enumerable.Range(2000, 101).Select(id => id + ";Friend;" + id + ";male")));
+			Odnoklassniki.OK.Logout();
+			List<IList> lists = new List<IList>();
+			SocialNetwork.SocNetEventHandler onFriends = e => lists.Add((IList)e.Data["data"]);
+			SocialNetwork.FriendsEvent += onFriends;
+			try
+			{
+				SocialNetwork.Init(SocialNetworkType.ODNOKLASSNIKI);
+				SocialNetwork.RequestFriends();
+				Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+				SocialNetwork.Provider = null;
+				SocialNetwork.Init(SocialNetworkType.ODNOKLASSNIKI);
+				SocialNetwork.RequestFriends();
+			}
+			finally
+			{
+				SocialNetwork.FriendsEvent -= onFriends;
+				Odnoklassniki.OK.Logout();
+				Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+			}
+
+			Assert.Equal(new[] { 101, 0 }, lists.Select(list => list.Count));
+			Assert.All(lists[0].Cast<SocialUserProfile>(), friend => Assert.StartsWith("http://", friend.photo_big));
 		}
 
 		// VK signs the viewer in by the token alone: until users.get answers, their profile reads as null and their page

@@ -18,7 +18,7 @@ namespace CyroNor.Social
 {
 	public class OdnoklassnikiProvider : SocNetProvider, ISocNetOnlineFriendsRequester, ISocNetUserRequestSender, ISocNetUserWallPoster
 	{
-		protected const string PROFILE_FIELDS = "uid,first_name,last_name,url_profile,gender,pic_1,pic128x128,pic_3,online";
+		protected const string PROFILE_FIELDS = "uid,first_name,last_name,url_profile,gender,pic_1,pic128x128,pic_2,online";
 		private string[] mProfileFields;
 		
 		private Queue<RequestProfilesQueueItem> mRequestProfilesQueue = new Queue<RequestProfilesQueueItem>();
@@ -145,7 +145,7 @@ namespace CyroNor.Social
 		
 		protected void DoRequestProfiles(string[] userids, OKGetInfoCallback callback)
 		{
-			// Null or empty input sends no request, and the callback is never invoked.
+			// Null or empty input sends no request: the callback gets no users at once.
 			if (userids != null && userids.Length > 0)
 			{
 				// Profiles are fetched in portions of at most 100 ids, e.g. 250 ids give 3
@@ -190,6 +190,10 @@ namespace CyroNor.Social
 					OK.GetInfo(inner_callback, targetInfo, this.ProfileFields);
 				}				
 			}
+			else if (callback != null)
+			{
+				callback(new OKUserInfo[0]);
+			}
 		}
 		
 		protected override void DoRequestFriends()
@@ -202,9 +206,8 @@ namespace CyroNor.Social
 				for (int i = 0; i < response.Array.Count; i ++) {
 					data[i] = response.Array[i].ToString();
 				}
-				// All friend ids go to GetInfo in a single call here, without the 100-id portions
-				// used by DoRequestProfiles.
-				OK.GetInfo(OnFriendsProfiles, data, this.ProfileFields);
+				// The friends' profiles come in DoRequestProfiles' portions of at most 100 ids.
+				DoRequestProfiles(data, OnFriendsProfiles);
 				
 			});
 		}
@@ -403,9 +406,9 @@ namespace CyroNor.Social
 		
 		protected void ProcessProfilesResponce(OKUserInfo[] users, SocialNetwork.SocNetEventHandler event_type)
 		{
-			// An empty or null result dispatches nothing, and queued profile requests are not
-			// started.
-			if (users != null && users.Length > 0)
+			// An empty result is dispatched as an empty list, so listeners always get an answer; a
+			// null result dispatches nothing, and queued profile requests are not started.
+			if (users != null)
 			{
 				List<SocialUserProfile> profiles = new List<SocialUserProfile>();
 				foreach (OKUserInfo info in users)
