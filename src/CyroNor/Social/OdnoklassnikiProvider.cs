@@ -73,9 +73,9 @@ namespace CyroNor.Social
 			{
 				if (!initSuccess)
 				{
-					// A failed SDK init dispatches no failure event, so listeners get neither
-					// InitializedEvent nor InitializationFailedEvent.
+					// A failed SDK init is a failed initialization for the listeners.
 					Debug.Log("OK.Init() failed :(");
+					DispatchEvent(SocialNetwork.InitializationFailedEvent);
 					return;
 				}
 
