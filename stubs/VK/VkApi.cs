@@ -11,7 +11,8 @@ namespace com.playGenesis.VkUnityPlugin
 	/// users.get gives the local player's and their friends' profiles, the friend lists come from the
 	/// friends setting (LocalPlayer.ReadFriends), a request to a friend is sent, wall posts, albums and
 	/// saved photos are kept here (the upload server is the stand-in web host), and any other method gets
-	/// VK's error answer, as VK's servers are out of reach.
+	/// VK's error answer, as VK's servers are out of reach. friends.getOnline gives the ids as numbers,
+	/// as VK does.
 	/// </summary>
 	public class VkApi : MonoBehaviour
 	{
@@ -87,7 +88,7 @@ namespace com.playGenesis.VkUnityPlugin
 					answer = LocalPlayer.ReadFriends().FindAll(f => f.app).ConvertAll(f => f.id);
 					break;
 				case "friends.getOnline":
-					answer = LocalPlayer.ReadFriends().ConvertAll(f => f.id);
+					answer = LocalPlayer.ReadFriends().ConvertAll(f => long.Parse(f.id));
 					break;
 				case "apps.sendRequest":
 					// The request's id, when it goes to a friend.

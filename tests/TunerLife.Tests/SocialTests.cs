@@ -151,11 +151,13 @@ namespace TunerLife.Tests
 		}
 
 		// VK signs the viewer in by the token alone: until users.get answers, their profile reads as null and their page
-		// is not shown.
+		// is not shown. A load that VK refuses (the token gone) ends, so the next one answers; the online friends' ids
+		// come as numbers, and with no one online the answer still comes.
 		[Fact]
-		public void VkViewerProfileAndPageWaitForTheViewersProfile()
+		public void VkProfileLoadsAnswerAfterTheViewersProfileAnErrorAndForOnlineFriends()
 		{
 			Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", "1001;Ivan;Petrov;male");
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", "1002;Anna;Smirnova;female;app");
 			com.playGenesis.VkUnityPlugin.VKToken.ResetToken();
 			SocialNetwork.Init(SocialNetworkType.VKONTAKTE);
 
@@ -164,6 +166,34 @@ namespace TunerLife.Tests
 			SocialNetwork.ShowUserPage("1001");
 			SocialNetwork.RequestProfiles(SocialNetwork.ViewerID);
 			Assert.Equal("Ivan", SocialNetwork.ViewerProfile.first_name);
+
+			List<IList> profiles = new List<IList>();
+			List<DataEventArgs> online = new List<DataEventArgs>();
+			SocialNetwork.SocNetEventHandler onProfiles = e => profiles.Add((IList)e.Data["data"]);
+			SocialNetwork.SocNetEventHandler onOnline = e => online.Add(e);
+			SocialNetwork.ProfilesEvent += onProfiles;
+			SocialNetwork.OnlineFriendsEvent += onOnline;
+			try
+			{
+				com.playGenesis.VkUnityPlugin.VkApi.CurrentToken.user_id = null;
+				SocialNetwork.RequestProfiles("1002");
+				com.playGenesis.VkUnityPlugin.VkApi.CurrentToken.user_id = "1001";
+				SocialNetwork.RequestProfiles("1002");
+
+				((VKProvider)SocialNetwork.Provider).RequestOnlineFriends();
+				Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+				((VKProvider)SocialNetwork.Provider).RequestOnlineFriends();
+			}
+			finally
+			{
+				SocialNetwork.ProfilesEvent -= onProfiles;
+				SocialNetwork.OnlineFriendsEvent -= onOnline;
+				Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+			}
+
+			Assert.Equal("Anna", ((SocialUserProfile)profiles.Last()[0]).first_name);
+			Assert.Equal(2, online.Count);
+			Assert.Equal("Anna", ((SocialUserProfile)((IList)online[0].Data["data"])[0]).first_name);
 		}
 	}
 }

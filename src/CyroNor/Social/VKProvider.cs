@@ -266,16 +266,16 @@ namespace CyroNor.Social
 
 		protected void OnOnlineFriends(ExpandoObject data)
 		{
-			if(data != null && data["response"] != null && data["response"] is ArrayList)
+			if(data != null && data["response"] != null && data["response"] is ArrayList && (data["response"] as ArrayList).Count > 0)
 			{
-				// friends.getOnline returns bare ids, so full profiles are loaded before
+				// friends.getOnline returns bare ids (numbers), so full profiles are loaded before
 				// OnlineFriendsEvent is raised.
-				DoRequestProfiles((string[])(data["response"] as ArrayList).ToArray(typeof(string)), OnOnlineFriendsProfiles);
+				DoRequestProfiles(Array.ConvertAll((data["response"] as ArrayList).ToArray(), id => Convert.ToString(id)), OnOnlineFriendsProfiles);
 			}
 			else
 			{
-				// Without a usable id list, the event is still raised so listeners are not left
-				// waiting, but it carries no data.
+				// With no one online, or without a usable id list, the event is still raised so
+				// listeners are not left waiting, but it carries no data.
 				DispatchEvent(SocialNetwork.OnlineFriendsEvent);
 			}
 		}
@@ -440,6 +440,14 @@ namespace CyroNor.Social
 
 		protected void ProcessProfilesResponce(ExpandoObject data, SocialNetwork.SocNetEventHandler event_type)
 		{
+			// An error reply counts as a batch that found no one, so its load still ends and the
+			// queued loads start.
+			if(data == null || !data.HasMember ("response"))
+			{
+				data = new ExpandoObject();
+				data["response"] = new ArrayList();
+			}
+
 			if(data != null && data.HasMember ("response"))
 			{
 				object objResponse = data["response"];
