@@ -1,5 +1,6 @@
 using System.Linq;
 using com.playGenesis.VkUnityPlugin;
+using CyroNor.Social;
 using CyroNor.TunerLife;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,7 @@ namespace TunerLife.Tests
 		}
 
 		// A bought car told on the wall earns the day's reward; the magazine's post (album, its four photos, wall) on the same day earns nothing.
+		// A plain upload after it saves its photo and posts nothing.
 		[Fact]
 		public void TheFirstVkWallPostOfTheDayIsRewardedAndTheMagazinePostsItsPhotoForNothing()
 		{
@@ -49,6 +51,12 @@ namespace TunerLife.Tests
 					Assert.Equal(string.Join(",", Enumerable.Range(photos + 1, 4).Select(id => "photo1616_" + id)), VkApi.WallPosts[posts + 1]["attachments"]);
 					game.RunUntil(() => false, 3);
 					Assert.Equal(2500, Info.moneyRU);
+
+					VKProvider vk = (VKProvider)SocialNetwork.Provider;
+					vk.UploadImageToAppAlbum(new Texture2D(4, 4));
+					Assert.True(game.RunUntil(() => VkApi.Photos.Count == photos + 5));
+					game.RunFrames(10);
+					Assert.Equal(posts + 2, VkApi.WallPosts.Count);
 				}
 				finally
 				{

@@ -763,8 +763,8 @@ namespace CyroNor.Social
 			{
 				IList photos = data["response"] as IList;
 
-				// mAppAlbumPostData is never cleared here, so later plain uploads also get posted
-				// to the wall.
+				// The post data is cleared once posted, so later plain uploads are not posted to
+				// the wall.
 				if(mAppAlbumPostData != null)
 				{
 					ExpandoObject post = new ExpandoObject();
@@ -790,6 +790,7 @@ namespace CyroNor.Social
 					post["attachments"] = photoIdList;
 					
 					Request("wall.post", post, OnWallPost);
+					mAppAlbumPostData = null;
 				}
 			}
 		}
