@@ -1,6 +1,7 @@
 // Stand-in for the VK Unity plug-in's VkApi (com.playGenesis.VkUnityPlugin).
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text.Json;
 using UnityEngine;
 
@@ -11,8 +12,8 @@ namespace com.playGenesis.VkUnityPlugin
 	/// users.get gives the local player's and their friends' profiles, the friend lists come from the
 	/// friends setting (LocalPlayer.ReadFriends), a request to a friend is sent, wall posts, albums and
 	/// saved photos are kept here (the upload server is the stand-in web host), and any other method gets
-	/// VK's error answer, as VK's servers are out of reach. friends.getOnline gives the ids as numbers,
-	/// as VK does.
+	/// VK's error answer, as VK's servers are out of reach. The query is read URL-decoded, and
+	/// friends.getOnline gives the ids as numbers, as VK does.
 	/// </summary>
 	public class VkApi : MonoBehaviour
 	{
@@ -68,7 +69,7 @@ namespace com.playGenesis.VkUnityPlugin
 				foreach (string pair in url[1].Split('&'))
 				{
 					int eq = pair.IndexOf('=');
-					args[eq < 0 ? pair : pair.Substring(0, eq)] = (eq < 0 ? string.Empty : pair.Substring(eq + 1));
+					args[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = (eq < 0 ? string.Empty : WebUtility.UrlDecode(pair.Substring(eq + 1)));
 				}
 			}
 

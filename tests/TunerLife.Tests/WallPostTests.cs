@@ -22,7 +22,7 @@ namespace TunerLife.Tests
 		}
 
 		// A bought car told on the wall earns the day's reward; the magazine's post (album, its four photos, wall) on the same day earns nothing.
-		// A plain upload after it saves its photo and posts nothing.
+		// A plain upload after it saves its photo and posts nothing; a post's text keeps its '&', '=', '+' and '#'.
 		[Fact]
 		public void TheFirstVkWallPostOfTheDayIsRewardedAndTheMagazinePostsItsPhotoForNothing()
 		{
@@ -57,6 +57,8 @@ namespace TunerLife.Tests
 					Assert.True(game.RunUntil(() => VkApi.Photos.Count == photos + 5));
 					game.RunFrames(10);
 					Assert.Equal(posts + 2, VkApi.WallPosts.Count);
+					vk.WallPost(string.Empty, "Tom & Jerry: 1+1=2 #1");
+					Assert.Equal("Tom & Jerry: 1+1=2 #1", VkApi.WallPosts.Last()["message"]);
 				}
 				finally
 				{

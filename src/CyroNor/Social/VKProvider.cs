@@ -101,8 +101,8 @@ namespace CyroNor.Social
 		}
 
 		/// <summary>
-		/// Joins the members as key=value pairs separated by '&amp;' with no URL escaping, so
-		/// values that contain '&amp;' or '=' will split the query.
+		/// Joins the members as key=value pairs separated by '&amp;', each value URL-escaped, so
+		/// values that contain '&amp;', '=', '+' or '#' stay whole.
 		/// </summary>
 		private string BuildParamsString(ExpandoObject methodParams)
 		{
@@ -116,7 +116,7 @@ namespace CyroNor.Social
 					{
 						ret += "&";
 					}
-					ret += key + "=" + Convert.ToString(methodParams[key]);
+					ret += key + "=" + WWW.EscapeURL(Convert.ToString(methodParams[key]));
 				}
 			}
 
