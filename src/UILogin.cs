@@ -419,6 +419,9 @@ public class UILogin : GameEvent
 		
 		SocialNetwork.InitializedEvent -= OnGCSocNetInit;
 		SocialNetwork.InitializationFailedEvent -= OnGCSocNetInitFailed;
+
+		// with no Game Center profile the other networks' login opens at once
+		SetGameCenterProfileInitialized();
 	}
 	
 	private void OnGCSocNetPers(DataEventArgs e)

@@ -30,5 +30,26 @@ namespace TunerLife.Tests
 				Assert.True(game.RunUntil(() => ListGUI.curScene == GarageSceneType.Lottery));
 			}
 		}
+
+		// With no Play Games player the login buttons still open, and the player signs in through OK.
+		[Fact]
+		public void WithoutAPlayGamesPlayerTheLoginButtonsOpenAndOkSignsIn()
+		{
+			using (TestGame game = new TestGame(string.Empty))
+			{
+				try
+				{
+					Assert.True(game.RunUntil(() => Object.FindObjectOfType<UILogin>() != null && !Object.FindObjectOfType<UILogin>().loginLock.activeSelf));
+					System.Environment.SetEnvironmentVariable("TUNERLIFE_LOCAL_PLAYER", "3004;Oleg;Rybin;male");
+					game.Tap("UILogin SetOD");
+					Assert.True(game.RunUntil(() => Global.Server != null && Global.Server.MyLoginName == "OD3004" && ListGUI.curScene == GarageSceneType.CarFront));
+				}
+				finally
+				{
+					PlayerPrefs.DeleteKey(UILogin.LAST_LOGIN_NETWORK_KEY);
+					PlayerPrefs.Save();
+				}
+			}
+		}
 	}
 }
