@@ -77,8 +77,8 @@ public class DC_User
     }
 
     /// <summary>
-    /// The first texture loaded is cached on the profile for other users that share it. The field
-    /// then ends as the texture passed in, and UserAvatarLoaded can fire twice.
+    /// The first texture loaded is cached on the profile for other users that share it, and a user
+    /// with a profile shows the cached one; UserAvatarLoaded fires once.
     /// </summary>
     private void SetAvatar(Texture2D texture)
     {
@@ -91,6 +91,7 @@ public class DC_User
             avatar = mProfile.loaded_photo_small;
 
             GameEventDispatcher.GameEvent(ClientEvent.UserAvatarLoaded, this);
+            return;
         }
         avatar = texture;
 
