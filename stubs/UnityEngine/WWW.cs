@@ -12,16 +12,16 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-		readonly List<Tuple<string, byte[], string>> files = new List<Tuple<string, byte[], string>>();
+		readonly List<Tuple<string, byte[], string, string>> files = new List<Tuple<string, byte[], string, string>>();
 
 		public void AddField(string fieldName, string value)
 		{
 			fields.Add(new KeyValuePair<string, string>(fieldName, value));
 		}
 
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName)
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType = null)
 		{
-			files.Add(Tuple.Create(fieldName, contents, fileName));
+			files.Add(Tuple.Create(fieldName, contents, fileName, mimeType));
 		}
 
 		// Fields alone go url-encoded; with files the form goes as multipart/form-data.
@@ -36,9 +36,14 @@ namespace UnityEngine
 			{
 				content.Add(new StringContent(field.Value), field.Key);
 			}
-			foreach (Tuple<string, byte[], string> file in files)
+			foreach (Tuple<string, byte[], string, string> file in files)
 			{
-				content.Add(new ByteArrayContent(file.Item2), file.Item1, file.Item3);
+				ByteArrayContent data = new ByteArrayContent(file.Item2);
+				if (file.Item4 != null)
+				{
+					data.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(file.Item4);
+				}
+				content.Add(data, file.Item1, file.Item3);
 			}
 			return content;
 		}

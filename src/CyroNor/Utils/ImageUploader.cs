@@ -65,7 +65,7 @@ namespace CyroNor.Utils
 
 			// Create a Web Form
 			var form = new WWWForm();
-			form.AddBinaryData(imagename, image_bytes, filename);
+			form.AddBinaryData(imagename, image_bytes, filename, contenttype);
 
 			var upload = new WWW(url, form);
 			yield return upload;
@@ -96,7 +96,7 @@ namespace CyroNor.Utils
 				// Fields are numbered from 1 in array order, so base "file" gives file1.jpg,
 				// file2.jpg and so on.
 				string filename = imagename + (++i).ToString();
-				form.AddBinaryData(filename, image_bytes, filename + '.' + extension);
+				form.AddBinaryData(filename, image_bytes, filename + '.' + extension, contenttype);
 			}
 
 			var upload = new WWW(url, form);
