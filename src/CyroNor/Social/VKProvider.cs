@@ -101,8 +101,8 @@ namespace CyroNor.Social
 		}
 
 		/// <summary>
-		/// Joins the members as key=value pairs separated by '&amp;' with no URL escaping, so
-		/// values that contain '&amp;' or '=' will split the query.
+		/// Joins the members as key=value pairs separated by '&amp;', each value URL-escaped, so
+		/// values that contain '&amp;', '=', '+' or '#' stay whole.
 		/// </summary>
 		private string BuildParamsString(ExpandoObject methodParams)
 		{
@@ -116,7 +116,7 @@ namespace CyroNor.Social
 					{
 						ret += "&";
 					}
-					ret += key + "=" + Convert.ToString(methodParams[key]);
+					ret += key + "=" + WWW.EscapeURL(Convert.ToString(methodParams[key]));
 				}
 			}
 
@@ -266,16 +266,16 @@ namespace CyroNor.Social
 
 		protected void OnOnlineFriends(ExpandoObject data)
 		{
-			if(data != null && data["response"] != null && data["response"] is ArrayList)
+			if(data != null && data["response"] != null && data["response"] is ArrayList && (data["response"] as ArrayList).Count > 0)
 			{
-				// friends.getOnline returns bare ids, so full profiles are loaded before
+				// friends.getOnline returns bare ids (numbers), so full profiles are loaded before
 				// OnlineFriendsEvent is raised.
-				DoRequestProfiles((string[])(data["response"] as ArrayList).ToArray(typeof(string)), OnOnlineFriendsProfiles);
+				DoRequestProfiles(Array.ConvertAll((data["response"] as ArrayList).ToArray(), id => Convert.ToString(id)), OnOnlineFriendsProfiles);
 			}
 			else
 			{
-				// Without a usable id list, the event is still raised so listeners are not left
-				// waiting, but it carries no data.
+				// With no one online, or without a usable id list, the event is still raised so
+				// listeners are not left waiting, but it carries no data.
 				DispatchEvent(SocialNetwork.OnlineFriendsEvent);
 			}
 		}
@@ -440,6 +440,14 @@ namespace CyroNor.Social
 
 		protected void ProcessProfilesResponce(ExpandoObject data, SocialNetwork.SocNetEventHandler event_type)
 		{
+			// An error reply counts as a batch that found no one, so its load still ends and the
+			// queued loads start.
+			if(data == null || !data.HasMember ("response"))
+			{
+				data = new ExpandoObject();
+				data["response"] = new ArrayList();
+			}
+
 			if(data != null && data.HasMember ("response"))
 			{
 				object objResponse = data["response"];
@@ -755,8 +763,8 @@ namespace CyroNor.Social
 			{
 				IList photos = data["response"] as IList;
 
-				// mAppAlbumPostData is never cleared here, so later plain uploads also get posted
-				// to the wall.
+				// The post data is cleared once posted, so later plain uploads are not posted to
+				// the wall.
 				if(mAppAlbumPostData != null)
 				{
 					ExpandoObject post = new ExpandoObject();
@@ -782,6 +790,7 @@ namespace CyroNor.Social
 					post["attachments"] = photoIdList;
 					
 					Request("wall.post", post, OnWallPost);
+					mAppAlbumPostData = null;
 				}
 			}
 		}
