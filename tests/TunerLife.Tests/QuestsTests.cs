@@ -119,6 +119,19 @@ namespace TunerLife.Tests
 			Assert.Equal(6000 + 500 + 5000, pushes[1]["moneyRU"]);
 		}
 
+		[Fact]
+		public void AUserInfoWithAHigherLevelThanTheStoredOneRaisesTheNewLevel()
+		{
+			Server server = new Server(new ServerParameters { Host = "127.0.0.1", Port = 1 });
+			List<object> levels = new List<object>();
+			server.PersNewLevel += e => levels.Add(e.Data["level"]);
+			// The first load (no level known yet) raises nothing; 4 to 5 does; the same level again does not.
+			foreach (int level in new[] { 4, 5, 5 })
+				server.Pers.UpdateInfo(new ExpandoObject { ["name"] = "AN1913", ["level"] = level });
+			Assert.Equal(new object[] { 5 }, levels);
+			server.Disconnect();
+		}
+
 		private static string[] Labels<T>() where T : Component
 		{
 			return Object.FindObjectsOfType<T>().SelectMany(c => c.GetComponentsInChildren<UILabel>()).Select(l => l.text).ToArray();

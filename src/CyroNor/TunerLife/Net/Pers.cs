@@ -236,9 +236,8 @@ namespace CyroNor.TunerLife.Net
 			foreach(string key in data.GetDynamicMemberNames())
 			{
 				object value = data[key];
-				// Every key is copied as is; the cases below also write aliases the rest of the
-				// profile expects.
-				userinfo[key] = value;
+				// Every key is copied as is, after the cases below: they write aliases the rest of
+				// the profile expects, and the level case compares against the stored level.
 				switch(key)
 				{
 					case "infoUID":
@@ -266,6 +265,7 @@ namespace CyroNor.TunerLife.Net
 						}
 						break;
 				}
+				userinfo[key] = value;
 			}
 
 			// carID is overwritten, possibly with null, only when the reply carries a user id, so
