@@ -186,7 +186,7 @@ namespace CyroNor.TunerLife.Net
 		internal void DispatchEvent (string event_name, ExpandoObject data)
 		{
 			Type clsType = this.GetType ();
-			FieldInfo field = this.GetType ().GetField (event_name, BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo field = this.GetType ().GetField (event_name, BindingFlags.Public | BindingFlags.Instance);
 
 			if (field != null) {
 				Debug.Log ("DispatchEvent_2()");
