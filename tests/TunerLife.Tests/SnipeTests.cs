@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -129,6 +130,43 @@ namespace TunerLife.Tests
 				WriteTcp(peer, "{\"type\":\"user.ping\",\"errorCode\":\"ok\",\"_clientTime\":" + ping["_clientTime"] + "}");
 				Assert.True(ping_reply.WaitOne(WAIT));
 				Assert.True(communicator.Lag >= 0);
+				communicator.Disconnect();
+			}
+			listener.Stop();
+		}
+
+		[Fact]
+		public void ConnectAgainAfterAFailureHandsOnEachReplyOnce()
+		{
+			TcpListener free = Listen();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			ServerCommunicator communicator = new ServerCommunicator();
+			communicator.Init("127.0.0.1", port);
+			ManualResetEvent failed = new ManualResetEvent(false);
+			ManualResetEvent pinged = new ManualResetEvent(false);
+			List<string> replies = new List<string>();
+			communicator.ConnectionFailed += delegate { failed.Set(); };
+			communicator.DataReceived += delegate(object sender, DataEventArgs e)
+			{
+				lock (replies)
+					replies.Add((string)e.Data["type"]);
+				if ((string)e.Data["type"] == "user.ping")
+					pinged.Set();
+			};
+			communicator.Connect();
+			Assert.True(failed.WaitOne(WAIT));
+
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			communicator.Connect();
+			using (TcpClient peer = Accept(listener))
+			{
+				WriteTcp(peer, "{\"type\":\"user.login\",\"errorCode\":\"ok\"}");
+				WriteTcp(peer, "{\"type\":\"user.ping\",\"errorCode\":\"ok\"}");
+				Assert.True(pinged.WaitOne(WAIT));
+				lock (replies)
+					Assert.Equal(new[] { "user.login", "user.ping" }, replies);
 				communicator.Disconnect();
 			}
 			listener.Stop();

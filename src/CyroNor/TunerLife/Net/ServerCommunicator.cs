@@ -78,8 +78,12 @@ namespace CyroNor.TunerLife.Net
 			{
 				Debug.Log("[ServerCommunicator] Trying to connect to " + mServerAddress + ":" + mServerPort.ToString());
 				
-				// Handlers are added on every call while not connected, so repeated calls stack
-				// duplicate subscriptions; Disconnect removes one of each.
+				// The client's events are joined once, also when Connect is called again after a
+				// failure or while still connecting; Disconnect removes them.
+				mClient.ConnectionSucceeded -= new SnipeClient.SnipeServerEventHandler(OnConnection);
+				mClient.ConnectionFailed -= new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+				mClient.ConnectionLost -= new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
+				mClient.DataReceived -= new SnipeClient.SnipeServerEventHandler(OnServerData);
 				mClient.ConnectionSucceeded += new SnipeClient.SnipeServerEventHandler(OnConnection);
 				mClient.ConnectionFailed += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
 				mClient.ConnectionLost += new SnipeClient.SnipeServerEventHandler(OnConnectionFailed);
@@ -163,9 +167,9 @@ namespace CyroNor.TunerLife.Net
 				return;
 			}
 
-			// Cleared by OnLogin or by a disconnection; until then further Login calls are
-			// dropped.
-			mLogining = true;
+			// Set only when the request goes out (Request sends nothing while not connected);
+			// cleared by OnLogin or by a disconnection, until then further Login calls are dropped.
+			mLogining = mConnected;
 			this.Request("user.login", args);
 		}
 	
