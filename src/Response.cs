@@ -123,9 +123,10 @@ public class Response : ServerEventQueueMonoBehaviour
 			Debug.Log(MITStaticExtensions.SetFormating("waitCommand = " + waitCommand + " is not empty. Received: " + comName, "color:#006400;style:b"));
 			bufferCommands.Add(data);
 			// If the awaited reply is already buffered, it is run instead and this reply stays
-			// buffered for later. Otherwise processing continues with this reply.
+			// buffered for later. Otherwise this reply leaves the buffer and is processed now.
 			if (RunCommandFromBuffer(waitCommand))
 				return;
+			bufferCommands.Remove(data);
 		}
 
 		// The JSON text is kept for analysis.
@@ -144,8 +145,10 @@ public class Response : ServerEventQueueMonoBehaviour
 		// Any errorCode other than "ok" ends handling here. A missing errorCode counts as success.
 		if (errorCode != null && errorCode != "ok")
 		{
-			// The message object is shared and reused, so its title is reset for every error.
+			// The message object is shared and reused, so its title and text are reset for every
+			// error.
 			message.title = LocaleManager.GetString("SYSTEM_MESSAGE_HEADER");
+			message.text = string.Empty;
 			message.error = errorCode;
 			
 			Debug.Log(MITStaticExtensions.SetFormating("ERROR: " + errorCode + " IN " + comName, "color:red;style:b"));
@@ -508,6 +511,7 @@ public class Response : ServerEventQueueMonoBehaviour
 				
 				message.title = LocaleManager.GetString("SYSTEM_MESSAGE_HEADER");
 				message.text = LocaleManager.GetString("GARAGE_OTHER_GIVE_MONEY_SUCCESS");
+				message.error = null;
 				
 				GameEventDispatcher.GameEvent(ClientEvent.WindowMessageShow, message);
 
@@ -520,6 +524,7 @@ public class Response : ServerEventQueueMonoBehaviour
 				
 				message.title = LocaleManager.GetString("SYSTEM_MESSAGE_HEADER");
 				message.text = LocaleManager.GetString("GARAGE_OTHER_GIVE_BEER_SUCCESS");
+				message.error = null;
 				
 				GameEventDispatcher.GameEvent(ClientEvent.WindowMessageShow, message);
 
@@ -532,6 +537,7 @@ public class Response : ServerEventQueueMonoBehaviour
 				
 				message.title = LocaleManager.GetString("SYSTEM_MESSAGE_HEADER");
 				message.text = LocaleManager.GetString("GARAGE_OTHER_PUNCTURE_TIRES_SUCCESS");
+				message.error = null;
 				
 				GameEventDispatcher.GameEvent(ClientEvent.WindowMessageShow, message);
 				
@@ -544,6 +550,7 @@ public class Response : ServerEventQueueMonoBehaviour
 
 				message.title = LocaleManager.GetString("SYSTEM_MESSAGE_HEADER");
 				message.text = LocaleManager.GetString("GARAGE_OTHER_CALL_COPS_SUCCESS");
+				message.error = null;
 
 				GameEventDispatcher.GameEvent(ClientEvent.WindowMessageShow, message);
 				
