@@ -1,6 +1,9 @@
+using System.Net;
+using System.Net.Sockets;
 using CyroNor;
 using CyroNor.TunerLife;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace TunerLife.Tests
@@ -70,6 +73,29 @@ namespace TunerLife.Tests
 					PlayerPrefs.Save();
 				}
 			}
+		}
+
+		[Fact]
+		public void AMergeWhoseConnectionFailsGoesBackToMain()
+		{
+			EngineLoop.Reset();
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			AppConfig.serverHost = "127.0.0.1";
+			AppConfig.serverPort = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			SceneManager.LoadScene(MergeAccounts.SCENE_NAME);
+			EngineLoop.RunFrame();
+			new GameObject("MergeAccounts").AddComponent<MergeAccounts>();
+
+			// It connects two seconds after its start.
+			System.DateTime end = System.DateTime.Now.AddSeconds(10);
+			while (SceneManager.GetActiveScene().name != "Main" && System.DateTime.Now < end)
+			{
+				EngineLoop.RunFrame();
+				System.Threading.Thread.Sleep(10);
+			}
+			Assert.Equal("Main", SceneManager.GetActiveScene().name);
 		}
 	}
 }

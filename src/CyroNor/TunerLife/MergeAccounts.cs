@@ -124,6 +124,8 @@ namespace CyroNor.TunerLife
         private void OnConnectionFailed(DataEventArgs data)
         {
             Debug.Log("[MergeAccounts] OnConnectionFailed");
+            // Back to Main, as after a refused merge, rather than stay on this screen.
+            mSceneNameToLoad = "Main";
         }
 
 
