@@ -454,9 +454,9 @@ public class DC_ShopCar
         if (data.HasMember("stringID"))
             stringID = (string)data["stringID"];
         if (data.HasMember("timeTo100kph"))
-            timeTo100kph = (float)data["timeTo100kph"];
+            timeTo100kph = Convert.ToSingle(data["timeTo100kph"]);
         if (data.HasMember("enginePower"))
-            enginePower = (float)data["enginePower"];
+            enginePower = Convert.ToSingle(data["enginePower"]);
         if (data.HasMember("maxRating"))
             maxRating = (int)data["maxRating"];
         if (data.HasMember("slotID"))
@@ -480,7 +480,7 @@ public class DC_ShopCar
         else
             isLocked = false;
         if (data.HasMember("engineMoment"))
-            engineMoment = (float)data["engineMoment"];
+            engineMoment = Convert.ToSingle(data["engineMoment"]);
         if (data.HasMember("maxSpeed"))
             maxSpeed = (int)data["maxSpeed"];
 

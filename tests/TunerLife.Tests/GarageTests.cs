@@ -70,5 +70,18 @@ namespace TunerLife.Tests
 				Assert.Equal(1, Info.moneyEU);
 			}
 		}
+
+		[Fact]
+		public void ACarWithWholeNumbersForItsFiguresReachesTheShop()
+		{
+			DC_ShopData shop = new DC_ShopData();
+			shop.SetData(CyroNor.ExpandoObject.FromJSONString("{\"itemGroups\":[{\"id\":1,\"name\":\"cars\"}],\"shopItems\":[{\"id\":102,\"groupID\":1," +
+				"\"name\":\"VW Golf\",\"timeTo100kph\":9,\"enginePower\":150,\"engineMoment\":200,\"maxSpeed\":210}]}"));
+			DC_ShopCar car = Assert.Single(shop.cars);
+			Assert.Equal(9f, car.timeTo100kph);
+			Assert.Equal(150f, car.enginePower);
+			Assert.Equal(200f, car.engineMoment);
+			Assert.Equal(210, car.maxSpeed);
+		}
 	}
 }
