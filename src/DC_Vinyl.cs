@@ -13,7 +13,7 @@ public class DC_Vinyl : DataClass
 }
 
 /// <summary>
-/// color is a double, which Parse does not convert, so it keeps its default.
+/// Vinyl sticker: id, colour, position and transform.
 /// </summary>
 [Serializable]
 public class DC_VinylSticker

@@ -85,6 +85,10 @@ public class DataClass
 				{
 					field.SetValue(data, Convert.ToSingle(obj[name]));
 				}
+				else if (field.FieldType == typeof(double))
+				{
+					field.SetValue(data, Convert.ToDouble(obj[name]));
+				}
 				else if (field.FieldType == typeof(bool))
 				{
 					field.SetValue(data, Convert.ToBoolean(obj[name]));

@@ -50,5 +50,14 @@ namespace TunerLife.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void AVinylsStickersKeepTheirColour()
+		{
+			DC_Vinyl vinyl = DataClass.Parse<DC_Vinyl>(CyroNor.ExpandoObject.FromJSONString("{\"carVinylID\":7,\"list\":[" +
+				"{\"stringID\":\"flame\",\"color\":16711680,\"index\":1},{\"stringID\":\"star\",\"color\":255.0,\"index\":2}]}"));
+			Assert.Equal(7, vinyl.carVinylID);
+			Assert.Equal(new[] { 16711680.0, 255.0 }, vinyl.list.Select(sticker => sticker.color));
+		}
 	}
 }
