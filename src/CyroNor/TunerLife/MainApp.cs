@@ -297,7 +297,7 @@ namespace CyroNor.TunerLife
                     if(server_data == null)
                     {
                         servers_list.Sort((x, y) => Convert.ToInt32(x["cnt"]) - Convert.ToInt32(y["cnt"]));
-                        int rnd = UnityEngine.Random.Range(0, sum_load);
+                        int rnd = UnityEngine.Random.Range(0, (servers_list.Count - 1) * sum_load);
                         int lower = 0;
                         foreach(var server in servers_list)
                         {
