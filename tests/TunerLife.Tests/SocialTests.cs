@@ -15,7 +15,8 @@ namespace TunerLife.Tests
 		public SocialTests()
 		{
 			EngineLoop.Reset();
-			SocialNetwork.Provider = null;
+			// No handler of an earlier test's game answers these networks' events.
+			TestGame.ResetStatics();
 		}
 
 		public void Dispose()

@@ -103,7 +103,7 @@ namespace TunerLife.Tests
 		}
 
 		/// <summary>Puts the statics back for a new game; the collections they held empty then are emptied again.</summary>
-		private static void ResetStatics()
+		internal static void ResetStatics()
 		{
 			foreach (KeyValuePair<FieldInfo, object> field in sStatics)
 			{
