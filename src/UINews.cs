@@ -85,7 +85,8 @@ public class UINews : GameEvent
 		Lib.RemoveObjects(rootList);
 		items = new List<UINewsItem>();
 		index = 0;
-		foreach (DC_GlobalInfo info in calendar.list) 
+		// In the PDA a calendar with no list gives no pages, and the blank item below.
+		foreach (DC_GlobalInfo info in calendar.list ?? new List<DC_GlobalInfo>()) 
 		{
 			// These calendar types never get a news page.
 			if((info.type == "action.simple") ||
@@ -159,7 +160,7 @@ public class UINews : GameEvent
 	private void SetPage()
 	{
 		// Guards against an empty list, since Next can set index to -1 when there are no items.
-		if(items.Count <= index)
+		if(index < 0 || items.Count <= index)
 		{
 			return;
 		}

@@ -93,6 +93,13 @@ namespace TunerLife.Tests
 				game.Tap("UINewsItem#1 OnClick");
 				Assert.False(news.buttonPrev.enabled);
 				Assert.True(news.buttonNext.enabled);
+
+				// In the PDA, a calendar with no list and a window with no blank page: no page, and Next turns to none.
+				global::Player.instance.calendar = new DC_Calendar();
+				news.blankItem = null;
+				GameEventDispatcher.GameEvent(ClientEvent.WindowNewsShow, true);
+				news.Next();
+				Assert.Empty(news.rootList.GetComponentsInChildren<UINewsItem>());
 			}
 		}
 
