@@ -34,6 +34,9 @@ public class TopPanelWalletSaleIcon : GameEvent
 	
 	private void Init()
 	{
+		// Init runs on Start and again on every calendar response: the running countdown stops, and
+		// one goes on from what is left while the badge shows.
+		StopAllCoroutines();
 		if (!Response.userLogin.hasPayed || Player.instance.calendar.WalletSale)
 		{
 			if (flag != null)
@@ -42,8 +45,6 @@ public class TopPanelWalletSaleIcon : GameEvent
 			if (labelTimer != null)
 			{
 				labelTimer.text = TimeToString(seconds);
-				// Init runs on Start and again on every calendar response, and each call starts
-				// another coroutine; they all decrement the same counter.
 				StartCoroutine(TimerCoroutine());
 			}
 		}

@@ -30,6 +30,11 @@ namespace UnityEngine
 			return c;
 		}
 
+		public void StopAllCoroutines()
+		{
+			StopRoutines();
+		}
+
 		// Deactivation and destruction end the object's coroutines and timers.
 		internal void StopRoutines()
 		{

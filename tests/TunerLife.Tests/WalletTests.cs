@@ -15,6 +15,15 @@ namespace TunerLife.Tests
 			using (TestGame game = new TestGame("3101;Anna;Orlova;female"))
 			{
 				game.Play();
+				// The sale badge of a player who never paid counts down a second a second, also after another calendar.
+				TopPanelWalletSaleIcon sale = Object.FindObjectOfType<TopPanelWalletSaleIcon>();
+				CyroNor.ExpandoObject calendar = new CyroNor.ExpandoObject();
+				calendar["list"] = global::Player.instance.calendar.rawList;
+				GameEventDispatcher.GameEvent(ClientEvent.ResponseCalendarEvents, calendar);
+				int seconds = sale.seconds;
+				game.RunFrames(3 * 60);
+				Assert.InRange(seconds - sale.seconds, 2, 3);
+
 				int gold = global::Player.UserInfo.moneyEU;
 				StandardPurchasingModule.TestApprovePurchases(true);
 
