@@ -81,6 +81,12 @@ public class UIParty : GameEvent
         {
             mFillGroupQueue = new Queue<FillGroupQueueItem>(5);
         }
+        // A newer response replaces what is left of an earlier one: its chain and the group it is
+        // filling end here.
+        StopAllCoroutines();
+        foreach (UIPartyGroup group in groupItems)
+            group.StopAllCoroutines();
+        mFillGroupQueue.Clear();
         // The order must match groupItems and the PARTY_HEADER_ indexes 0 to 4.
         mFillGroupQueue.Enqueue(new FillGroupQueueItem(groupItems[0], "eloRatings", partyRatings.eloRatings, partyRatings.eloRating));
         mFillGroupQueue.Enqueue(new FillGroupQueueItem(groupItems[1], "euroRatings", partyRatings.euroRatings, partyRatings.reputationGainedToday));
@@ -102,8 +108,7 @@ public class UIParty : GameEvent
             yield return new WaitForFixedUpdate();
         }
 
-        // Only one coroutine runs per chain; if UpdateData is called again while one is running, a
-        // second chain starts on the same queue.
+        // Only one coroutine runs per chain, and UpdateData stops it before it starts another.
         if (mFillGroupQueue.Count > 0)
             StartCoroutine(ProcessFillGroupQueue());
     }

@@ -74,8 +74,8 @@ public class UIPartyItem : MonoBehaviour
 
             if (ratingName=="races0" || ratingName == "races1") { 
                 // Race ratings are split into whole part and remainder by 1000, e.g. 12345 shows
-                // as "12.345"; the remainder is not zero-padded, so 12045 shows as "12.45".
-                labelRating.text = string.Format("{0}.{1}", (rating.rating / 1000), (rating.rating % 1000));
+                // as "12.345"; the remainder is zero-padded, so 12045 shows as "12.045".
+                labelRating.text = string.Format("{0}.{1:000}", (rating.rating / 1000), (rating.rating % 1000));
             } else {
                 labelRating.text = rating.rating.ToString();
             }

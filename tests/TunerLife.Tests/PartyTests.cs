@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CyroNor;
@@ -40,10 +41,35 @@ namespace TunerLife.Tests
 				// His time is the first on 402 m; no one has one on 1600 m: there the player's own row is the sixth, without a place.
 				Assert.Equal("Oleg\nTest", party.groupItems[3].partyItems[0].labelName.text);
 				Assert.Equal("1", party.groupItems[3].partyItems[0].labelPlace.text);
-				Assert.Equal("20.500", Figures(party.groupItems[3], 3)[0]);
+				Assert.Equal("20.045", Figures(party.groupItems[3], 3)[0]);
 				Assert.Equal("Lena\nOrlova", races1.partyItems[5].labelName.text);
-				Assert.Equal("0.0", Figures(races1, 4)[5]);
+				Assert.Equal("0.000", Figures(races1, 4)[5]);
+
+				// Two replies at once (the screen opened twice): the groups show the second, and never the first's rows.
+				TextWriter output = System.Console.Out;
+				StringWriter log = new StringWriter();
+				System.Console.SetOut(TextWriter.Synchronized(log));
+				try
+				{
+					string photo = party.groupItems[1].partyItems[0].networkInfo.photo_small;
+					GameEventDispatcher.GameEvent(ClientEvent.ResponseUserRating, Ratings("2914", "Xenia", photo));
+					GameEventDispatcher.GameEvent(ClientEvent.ResponseUserRating, Ratings("2915", "Yuri", photo));
+					Assert.True(game.RunUntil(() => party.groupItems[1].partyItems[0].labelName.text == "Yuri\nTest"));
+				}
+				finally
+				{
+					System.Console.SetOut(output);
+				}
+				Assert.DoesNotContain("Xenia", log.ToString());
 			}
+		}
+
+		/// <summary>A ratings reply with one player, the first in the day's reputation.</summary>
+		private static ExpandoObject Ratings(string id, string first_name, string photo)
+		{
+			return ExpandoObject.FromJSONString("{\"type\":\"user.rating\",\"errorCode\":\"ok\",\"king\":{},\"eloRatings\":[],\"ratings\":[],\"races0\":[],\"races1\":[],"
+				+ "\"euroRatings\":[{\"rating\":70,\"networkinfo\":{\"id\":\"" + id + "\",\"first_name\":\"" + first_name + "\",\"last_name\":\"Test\",\"photo_small\":\"" + photo + "\"}}],"
+				+ "\"reputationGainedToday\":0,\"eloRating\":1000,\"bestRaceResult0\":0,\"bestRaceResult1\":0}");
 		}
 
 		private static string[] Names(UIPartyGroup group)
@@ -58,7 +84,7 @@ namespace TunerLife.Tests
 
 		/// <summary>
 		/// Another player on their own connection, registered as the game registers one, who takes the free roll and,
-		/// when races, then races a bot on 402 m in 20.5 s (the bot's Lada takes less).
+		/// when races, then races a bot on 402 m in 20.045 s (the bot's Lada takes less).
 		/// </summary>
 		private static void PlayerWhoRollsFree(TunerLifeServer.Game game, string id, string first_name, bool races)
 		{
@@ -66,7 +92,7 @@ namespace TunerLife.Tests
 			Server server = GameServerTests.Connect(game);
 			ManualResetEvent rolled = new ManualResetEvent(false), finished = new ManualResetEvent(false);
 			server.RaceInitialized += delegate { server.Race.Ready(); };
-			server.RaceStarted += delegate { server.Race.Finish(new ArrayList(), 20.5f, 30f, 9.5f); };
+			server.RaceStarted += delegate { server.Race.Finish(new ArrayList(), 20.045f, 30f, 9.5f); };
 			server.RaceFinished += delegate { finished.Set(); };
 			server.LoginSucceeded += delegate
 			{
