@@ -97,8 +97,9 @@ public class UIFBInviteWindow : UIPDABaseListController {
 		Lib.RemoveObjects(rootItems);
 		UIScrollViewPoolItem firstItem = null;
 		UIScrollViewPoolItem prev_pool_item = null;
-		// Creates at most ROWS_VISIVLE pooled rows. Each row shows friends i*3 to i*3+2.
-		for (int i = 0; i < mList.Count && i < ROWS_VISIVLE; i++)
+		// Creates a pooled row for each row of friends, at most ROWS_VISIVLE. Each row shows friends
+		// i*3 to i*3+2.
+		for (int i = 0; i * ITEMS_IN_ROW < mList.Count && i < ROWS_VISIVLE; i++)
 		{
 			UIScrollViewPoolItem pool_item = Lib.AddObject<UIScrollViewPoolItem>(gridItem, rootItems, true);
 			if(pool_item!=null) {

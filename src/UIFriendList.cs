@@ -125,12 +125,12 @@ public class UIFriendList : GameEvent
 				List<string> ids = new List<string>();
 				// Дропнутых игроков вычисляем батчами по 50
 				int cur_batch = 0;
-				// Inactive checks go out in batches of 50 ids; 120 buttons make calls of 50, 50
-				// and 20.
-				for(int i = 0; i < buttons.Count; i++)
+				// Inactive checks go out in batches of 50 ids, for every friend in the list and not
+				// only those with a button; 120 friends make calls of 50, 50 and 20.
+				for(int i = 0; mUsers != null && i < mUsers.Count; i++)
 				{
-					UIButtonFriend map_button = buttons[i];
-					ids.Add(map_button.user.id);
+					if(mUsers[i] == null) continue;
+					ids.Add(mUsers[i].id);
 					cur_batch ++;
 
 					if(cur_batch >= 50)
@@ -211,14 +211,14 @@ public class UIFriendList : GameEvent
         
         // Only up to NUM_VISIBLE friend buttons are built; the pool supplies the rest through
         // OnScrollViewItemNeedData.
-        int numVisibleFriends = Math.Min(NUM_VISIBLE, appFriends.Count);
+        int numVisibleFriends = Math.Min(NUM_VISIBLE, mUsers.Count - 1);
 		// сначала показываем доступных friend
 		for(int i = 0; i < numVisibleFriends; i++)
         {
 			UIScrollViewPoolItem item = Lib.AddObject<UIScrollViewPoolItem>(scrollPoolItem, rootFriends);
             
 			UIButtonFriend btn = Lib.AddObject<UIButtonFriend>(buttonFriend, item.transform, true);
-			btn.Init(appFriends[i]);
+			btn.Init(mUsers[i + 1]);
 			buttons.Add(btn);
 
             item.itemBackoundSprite = btn.background;
@@ -252,7 +252,8 @@ public class UIFriendList : GameEvent
             item.name = "x";
 
 			item.itemBackoundSprite = addButton.backgroundSprite;
-            item.itemDataIndex = i;
+            // After the invite slot and the friends, as the padding's place in mUsers.
+            item.itemDataIndex = i + 1;
             
             item.itemHeight = 70;
             
@@ -273,9 +274,9 @@ public class UIFriendList : GameEvent
             lastItem.nextPoolItem = firstItem;            
             firstItem.prevPoolItem = lastItem;
 
-            // The data count comes from appFriends, while mUsers also holds the null padding
+            // The data count is that of mUsers: the invite slot, the friends and the null padding
             // entries.
-            firstItem.poolController.dataItemsCount = appFriends.Count;
+            firstItem.poolController.dataItemsCount = mUsers.Count;
             firstItem.poolController.scrollView.ResetPosition();
         }
 

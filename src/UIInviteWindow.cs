@@ -105,8 +105,8 @@ public class UIInviteWindow : UIPDABaseListController {
 		Lib.RemoveObjects(rootItems);
 		UIScrollViewPoolItem firstItem = null;
 		UIScrollViewPoolItem prev_pool_item = null;
-		// Creates at most ROWS_VISIVLE pooled rows of ITEMS_IN_ROW friends each.
-		for (int i = 0; i < mList.Count && i < ROWS_VISIVLE; i++)
+		// Creates a pooled row for each row of ITEMS_IN_ROW friends, at most ROWS_VISIVLE.
+		for (int i = 0; i * ITEMS_IN_ROW < mList.Count && i < ROWS_VISIVLE; i++)
 		{
 			UIScrollViewPoolItem pool_item = Lib.AddObject<UIScrollViewPoolItem>(gridItem, rootItems, true);
 			if(pool_item!=null) {

@@ -113,8 +113,8 @@ public class UIPDAFriendInactive : UIPDABaseListController
 		// empty cells.
 		int sumOfInactive = mList.Count;
 		// Padding to 8 cells gives at least four full rows even when the list is short or empty;
-		// longer lists are left as they are and are not rounded to an even count.
-		for (i = mList.Count; i < 8; i++)
+		// longer lists are rounded up to an even count, so the last row is whole.
+		for (i = mList.Count; i < 8 || i % 2 != 0; i++)
 			mList.Add(null);		
 
 		UIScrollViewPoolItem itemFirst = null;
@@ -179,8 +179,7 @@ public class UIPDAFriendInactive : UIPDABaseListController
 		{
 			itemPrev.nextPoolItem = itemFirst;
 			itemFirst.prevPoolItem = itemPrev;
-			// dataItemsCount is a count of rows, not of cells: 8 cells give 4 rows, and with an
-			// odd count the last cell is dropped.
+			// dataItemsCount is a count of rows, not of cells: 8 cells give 4 rows.
 			itemFirst.poolController.dataItemsCount = mList.Count / 2;
 			itemFirst.poolController.scrollView.ResetPosition();
 		}
@@ -213,8 +212,8 @@ public class UIPDAFriendInactive : UIPDABaseListController
         for (int j = 0; j < 2; j++)
 		{	
 			int dataIndex = pool_item.itemDataIndex * 2 + j;
-			// This index is not bounds-checked, so dataItemsCount must never exceed mList.Count /
-			// 2.
+			// This index is not bounds-checked: mList holds whole rows of two, and dataItemsCount
+			// is mList.Count / 2.
 			PDAUserCell userCell = mList[dataIndex];
 					
 			if (userCell != null)

@@ -50,6 +50,8 @@ namespace TunerLife.Tests
 			// A friend's button is named after their level, "off" in front while offline.
 			Assert.Equal("99", FriendButton("1702").name);
 			Assert.Equal("off99", FriendButton("1703").name);
+			// The list's data: the invite slot, Anna and Oleg, then the padding up to the rows shown.
+			Assert.Equal(8, Object.FindObjectOfType<UIFriendList>().rootFriends.GetComponentInChildren<UIScrollViewPoolItem>().poolController.dataItemsCount);
 
 			// Oleg has never played here: inactive, and asked back.
 			mGame.Tap("UIPDAFriendInactive Show");
@@ -159,6 +161,48 @@ namespace TunerLife.Tests
 			client.SendRequest("user.login", args);
 			Assert.Equal("ok", Next("user.login")["errorCode"]);
 			return client;
+		}
+	}
+	/// <summary>
+	/// Ivan with nine friends who have the game but never played here (all inactive) and four who don't play.
+	/// </summary>
+	public class ManyFriendsTests : IDisposable
+	{
+		private readonly TestGame mGame;
+
+		public ManyFriendsTests()
+		{
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", string.Join(",", Enumerable.Range(2801, 9).Select(id => id + ";Friend;Playing;male;app")
+				.Concat(Enumerable.Range(2811, 4).Select(id => id + ";Friend;New;female"))));
+			mGame = new TestGame("2800;Ivan;Petrov;male");
+			Assert.True(mGame.RunUntil(() => UnityEngine.GameObject.Find("UILogin") != null && SocialNetwork.Initialized));
+			Assert.True(mGame.RunUntil(() => { mGame.Tap("UILogin SetFB"); mGame.RunFrames(30); return SocialNetwork.NetworkType.Equals(SocialNetworkType.FACEBOOK); }));
+			Assert.True(mGame.RunUntil(() => ListGUI.curScene == GarageSceneType.CarFront && global::Player.instance != null && global::Player.instance.currentCar != null
+				&& Object.FindObjectsOfType<UIButtonFriend>().Any(button => button.user != null)));
+		}
+
+		public void Dispose()
+		{
+			mGame.Dispose();
+			Environment.SetEnvironmentVariable("TUNERLIFE_FRIENDS", null);
+		}
+
+		[Fact]
+		public void EveryInactiveFriendIsAskedForAndListedInWholeRowsAndTheInviteWindowHasARowForEachThree()
+		{
+			// Seven buttons show, but all nine friends are checked; nine cells fill five rows of two.
+			mGame.Tap("UIPDAFriendInactive Show");
+			Assert.True(mGame.RunUntil(() => Object.FindObjectsOfType<UIPDAFriendInactiveItem>().Length == 9));
+			Assert.Equal(Enumerable.Range(2801, 9).Select(id => id.ToString()), Object.FindObjectsOfType<UIPDAFriendInactiveItem>().Select(item => item.netID).OrderBy(id => id));
+			Assert.Equal(5, Object.FindObjectOfType<UIPDAFriendInactiveItem>().transform.parent.GetComponent<UIScrollViewPoolItem>().poolController.dataItemsCount);
+
+			// The four who don't play: two rows of three.
+			mGame.Tap("UIPDANewFriends Show");
+			Assert.True(mGame.RunUntil(() => Object.FindObjectOfType<UIPDANewFriendsItem>() != null));
+			mGame.Tap("UIFBInviteWindow Show");
+			UIFBInviteWindow invite = Object.FindObjectOfType<UIFBInviteWindow>();
+			Assert.Equal(2, invite.rootItems.childCount);
+			Assert.Equal(4, invite.rootItems.GetComponentsInChildren<UIFBInviteWindowItem>().Length);
 		}
 	}
 }
