@@ -61,6 +61,14 @@ public class UIGadgets : GameEvent
 						
 			break;
 
+			case ClientEvent.FriendGarageExit :
+
+				// Player has let the friend go: the player's own gadgets, without the close button.
+				inventory = Player.UserInfo.inventory;
+				UpdateButtons();
+
+			break;
+
 			case ClientEvent.SceneSetted :
 		
 				GarageSceneType garage_scene = (GarageSceneType)(int)args[0];

@@ -111,9 +111,14 @@ namespace TunerLife.Tests
 			mGame.Tap("UIUnderhoodItem#1 OnItemClick");
 			Assert.Equal("Crowbar", Object.FindObjectOfType<UIGadgetWindow>().labelTitle.text);
 
+			// The gadget bar shows Anna's crowbar and the close button, until Ivan is home, whose crowbar went on the steal.
+			UIGadgets gadgets = Object.FindObjectOfType<UIGadgets>();
+			UIGadgetButton crowbar = gadgets.buttons.Find(button => button.stringID == UIGadgets.STRINGID_CROWBAR);
+			Assert.True(crowbar.gameObject.activeSelf && gadgets.friendClose.activeSelf);
 			mGame.Tap("UIUnderhood FriendGarageExit");
 			Assert.True(mGame.RunUntil(() => global::Player.curFriend == null && ListGUI.curScene == GarageSceneType.CarFront
 				&& global::Player.instance.currentCar.id == global::Player.UserInfo.currentCarID));
+			Assert.False(crowbar.gameObject.activeSelf || gadgets.friendClose.activeSelf);
 		}
 
 		private static UIButtonFriend FriendButton(string network_id)
