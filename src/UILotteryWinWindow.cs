@@ -108,7 +108,7 @@ public class UILotteryWinWindow : GameEvent
 						{
 							if(prize.type == "item")
 							{
-								XmlNode itemNode = gambleNode.SelectSingleNode("/item[@id='" + prize.id + "']");
+								XmlNode itemNode = gambleNode.SelectSingleNode("item[@id='" + prize.id + "']");
 								og_id = itemNode.Attributes["ogid"].InnerText;
 							}
 							else
@@ -120,7 +120,7 @@ public class UILotteryWinWindow : GameEvent
 						{
 							if(prize.type == "item")
 							{
-								XmlNode itemNode = gambleNode.SelectSingleNode("/item[@id='" + prize.id + "']");
+								XmlNode itemNode = gambleNode.SelectSingleNode("item[@id='" + prize.id + "']");
 								og_id = itemNode.InnerText;
 							}
 							else
