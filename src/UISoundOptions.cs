@@ -24,9 +24,13 @@ public class UISoundOptions : GameEvent
 		
 		if (MainApp.sound)
 			SoundOff();
+		else
+			SoundOn();
 		
 		if (MainApp.music)
 			MusicOff();
+		else
+			MusicOn();
 	}
 	
 	

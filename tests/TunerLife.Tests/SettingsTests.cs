@@ -57,5 +57,40 @@ namespace TunerLife.Tests
 				}
 			}
 		}
+
+		// A new start with sound and music kept off: both settings windows show their off buttons and pause their music.
+		[Fact]
+		public void AStartWithSoundAndMusicKeptOffShowsThemOffAndPausesTheMusic()
+		{
+			EngineLoop.Reset();
+			PlayerPrefs.SetInt("sound", 0);
+			PlayerPrefs.SetInt("music", 0);
+			try
+			{
+				AudioSource[] music = { new GameObject("Music").AddComponent<AudioSource>(), new GameObject("AmbientSound").AddComponent<AudioSource>() };
+				foreach (AudioSource source in music)
+				{
+					source.clip = new AudioClip();
+					source.Play();
+				}
+				UISoundOptions options = new GameObject("UISoundOptions").AddComponent<UISoundOptions>();
+				SettingsWindow settings = new GameObject("SettingsWindow").AddComponent<SettingsWindow>();
+				GameObject[] buttons = { options.buttonSoundOff = new GameObject("SoundOff"), options.buttonMusicOff = new GameObject("MusicOff"),
+					settings.buttonSoundOff = new GameObject("SoundOff"), settings.buttonMusicOff = new GameObject("MusicOff") };
+				foreach (GameObject button in buttons)
+					button.SetActive(false);
+				EngineLoop.RunFrame();
+
+				Assert.All(buttons, button => Assert.True(button.activeSelf));
+				Assert.All(music, source => Assert.False(source.isPlaying));
+				Assert.Equal(new[] { 0, 0 }, new[] { PlayerPrefs.GetInt("sound"), PlayerPrefs.GetInt("music") });
+			}
+			finally
+			{
+				PlayerPrefs.DeleteKey("sound");
+				PlayerPrefs.DeleteKey("music");
+				PlayerPrefs.Save();
+			}
+		}
 	}
 }

@@ -36,10 +36,10 @@ namespace CyroNor.TunerLife
 			MainApp.sound = System.Convert.ToBoolean(PlayerPrefs.GetInt("sound", 1));
 			MainApp.music = System.Convert.ToBoolean(PlayerPrefs.GetInt("music", 1));
 			
-			// SoundOff and MusicOff set the flags to true, so these calls only sync the buttons to
-			// the "on" state.
-			if (MainApp.sound) SoundOff();
-			if (MainApp.music) MusicOff();
+			// SoundOff and MusicOff set the flags to true, SoundOn and MusicOn to false: these calls
+			// sync the buttons (and the music) to the kept state.
+			if (MainApp.sound) SoundOff(); else SoundOn();
+			if (MainApp.music) MusicOff(); else MusicOn();
 	
 			if (panel != null) panel.gameObject.SetActive(false);
 			
