@@ -54,6 +54,15 @@ namespace TunerLife.Tests
 				Assert.Equal(2, stages["garage"]);
 				Assert.Equal(1, stages["shop"]);
 				server.Disconnect();
+
+				// A step that points where the step before it did: its arrow is hidden and shown again in one frame.
+				TutorialArrowHolder holder = new GameObject("TutorialArrowHolder").AddComponent<TutorialArrowHolder>();
+				holder.place = TutorialArrowPlace.Underhood;
+				TutorialArrowHolder.Show(TutorialArrowPlace.Underhood);
+				TutorialArrowHolder.HideAll();
+				TutorialArrowHolder.Show(TutorialArrowPlace.Underhood);
+				game.RunFrames(1);
+				Assert.Equal(1, holder.transform.childCount);
 			}
 		}
 

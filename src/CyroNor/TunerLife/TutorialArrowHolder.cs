@@ -63,6 +63,9 @@ namespace CyroNor.TunerLife
 		{
 			if (mArrow != null)
 				Destroy(mArrow);
+			// Destroy takes effect at the end of the frame: the reference goes now, so a Show in the
+			// same frame makes a new arrow.
+			mArrow = null;
 		}
 		
 		
