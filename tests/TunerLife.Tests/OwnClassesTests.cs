@@ -92,8 +92,22 @@ namespace TunerLife.Tests
 		[Fact]
 		public void FiguresAndPathsAreBuiltForTheLabelsAndImages()
 		{
-			LocaleManager.SetLocaleData("MONEY_EUR=EUR\nMONEY_RUR=RUR\nSHOP_SPEED_VALUE=%value% km/h");
+			LocaleManager.SetLocaleData("MONEY_EUR=EUR\nMONEY_RUR=RUR\nSHOP_SPEED_VALUE=%value% km/h\nRACE_FACTOR=1.25");
 			Assert.Equal("12 500 EUR", TextUtil.GetEUR(12500));
+			// The locale's point reads the same on a device whose culture writes a decimal comma.
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			comma.NumberFormat.NumberGroupSeparator = ".";
+			System.Globalization.CultureInfo.CurrentCulture = comma;
+			try
+			{
+				Assert.Equal(1.25f, LocaleManager.GetFloat("RACE_FACTOR"));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 			Assert.Equal("240 km/h", TextUtil.GetMaxSpeed(new DC_CarData { maxSpeed = 240 }));
 			// Grade 1 of a 1000 rouble part costs the step from 0.2 to 0.3 of its price.
 			Assert.Equal("100 RUR", TextUtil.GetPriceUpgrade(new DC_ShopAttrData { priceRU = 1000 }, 1));

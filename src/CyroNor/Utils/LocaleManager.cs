@@ -127,9 +127,9 @@ namespace CyroNor.Utils {
 
 		public static float GetFloat(string key)
 		{
-			// Unlike GetInt, this has no fallback: a non-numeric value throws. Parsing follows the
-			// current culture's decimal separator.
-			return Convert.ToSingle(GetString(key));
+			// Unlike GetInt, this has no fallback: a non-numeric value throws. The locale files write
+			// a point, whatever the device's culture.
+			return Convert.ToSingle(GetString(key), System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }
