@@ -52,5 +52,19 @@ namespace TunerLife.Tests
 			Assert.Equal(0f, window.panel.alpha);
 			Assert.Equal(0f, window.panelFader.alpha);
 		}
+
+		[Fact]
+		public void TweensBelowAnObjectWithNoTweenOfItsOwnPlayAndResetWithIt()
+		{
+			// As the race's result window: a parent with no tween, its labels fading in.
+			GameObject root = new GameObject("Results");
+			TweenAlpha fade = new GameObject("Label").AddComponent<TweenAlpha>();
+			fade.transform.SetParent(root.transform, false);
+
+			CyroNor.Utils.NGUIUtil.PlayAllTweensRecursively(root);
+			Assert.Equal(1f, fade.tweenFactor);
+			CyroNor.Utils.NGUIUtil.ResetAllTweensRecursively(root);
+			Assert.Equal(0f, fade.tweenFactor);
+		}
 	}
 }

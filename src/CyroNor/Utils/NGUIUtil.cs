@@ -68,11 +68,11 @@ namespace CyroNor.Utils
             foreach (UITweener t in tweens)
             {
                 t.Play(forward);
+            }
                 
-                for (int i = 0; i < game_object.transform.childCount; ++i)
-                {
-                    PlayAllTweensRecursively(game_object.transform.GetChild(i).gameObject, forward);
-                }
+            for (int i = 0; i < game_object.transform.childCount; ++i)
+            {
+                PlayAllTweensRecursively(game_object.transform.GetChild(i).gameObject, forward);
             }
         }
     
@@ -83,11 +83,11 @@ namespace CyroNor.Utils
             {
                 // Puts each tween back at its start without playing it.
                 t.ResetToBeginning();
+            }
     
-                for (int i = 0; i < game_object.transform.childCount; ++i)
-                {
-                    ResetAllTweensRecursively(game_object.transform.GetChild(i).gameObject);
-                }
+            for (int i = 0; i < game_object.transform.childCount; ++i)
+            {
+                ResetAllTweensRecursively(game_object.transform.GetChild(i).gameObject);
             }
         }
 	}
