@@ -34,9 +34,12 @@ public class LoaderFade : GameEvent
                     this.Show();
                     break;
                 }
-                // When already shown, queued callbacks run at once instead of waiting for the next
-                // frame.
-                this.CallCallbacks();
+                // When already fully shown, queued callbacks run at once instead of waiting for the
+                // next frame; while the fade is still coming in, Update runs them once it covers.
+                if (this.panel.alpha == 1f)
+                {
+                    this.CallCallbacks();
+                }
                 break;
 
             case ClientEvent.LoaderFadeHide:

@@ -62,6 +62,10 @@ public class Root : MonoBehaviour
                     // unloaded.
                     StartCoroutine(DelayedPanelDestroy(pan));
                 }
+                else
+                {
+                    Destroy(obj);
+                }
             }
         }
         listGUI.Clear();

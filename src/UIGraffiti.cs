@@ -164,6 +164,8 @@ public class UIGraffiti : GameEvent {
 		Texture2D newDate = new Texture2D(graffiti.mainTexture.width, graffiti.mainTexture.height);
 		newDate.SetPixels32(tmpTex);
 		newDate.Apply();
+		// The discarded drawing's texture goes with it.
+		Destroy(graffiti.mainTexture);
 		graffiti.mainTexture = newDate;
 		GameEventDispatcher.GameEvent(ClientEvent.GraffitiEditHide);
 	}
