@@ -28,7 +28,7 @@ namespace Com.Google.Android.Gms.Games.Stats
 		/// Returns a pending result rather than the stats themselves; the stats arrive later
 		/// through it.
 		/// </summary>
-		Com.Google.Android.Gms.Common.Api.PendingResult<Com.Google.Android.Gms.Games.Stats.Stats_LoadPlayerStatsResultObject> loadPlayerStats(Com.Google.Android.Gms.Common.Api.GoogleApiClient arg_GoogleApiClient_1, bool arg_bool_2);
+		Com.Google.Android.Gms.Common.Api.PendingResult<Com.Google.Android.Gms.Games.Stats.Stats_LoadPlayerStatsResultObject> loadPlayerStats(Com.Google.Android.Gms.Common.Api.GoogleApiClient apiClient, bool forceReload);
 	}
 	
 	public interface Stats_LoadPlayerStatsResult : Com.Google.Android.Gms.Common.Api.Result
