@@ -432,7 +432,7 @@ public class UILogin : GameEvent
 		
 		object data = e.Data["data"];
 		SocialUserProfile profile = (SocialUserProfile)((IList)data)[0];
-		profile.network_type.setID(100);
+		profile.network_type.setID(SocialNetworkType.UNITY_SOCIAL_API);
 		
 		SetSocNetProfile(profile);
 

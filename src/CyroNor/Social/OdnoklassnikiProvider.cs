@@ -29,7 +29,7 @@ namespace CyroNor.Social
 		
 		//-------------------------------------------
 		
-		public OdnoklassnikiProvider() : base(3)
+		public OdnoklassnikiProvider() : base(SocialNetworkType.ODNOKLASSNIKI)
 		{
 		}
 		

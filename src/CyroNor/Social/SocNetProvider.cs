@@ -271,7 +271,7 @@ namespace CyroNor.Social
 				if (mNetworkType == null)
 				{
 					// The type is filled in lazily so this getter never returns null.
-					mNetworkType = new SocialNetworkType(0);
+					mNetworkType = new SocialNetworkType(SocialNetworkType.NONE);
 				}
 				return mNetworkType;
 			}

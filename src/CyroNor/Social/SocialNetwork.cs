@@ -84,21 +84,21 @@ namespace CyroNor.Social
 				return;
 			}
 			
-			// Network type codes: 1, 3, 4 and 100 each select a provider. Any other code keeps the
-			// current provider and calls Init on it again.
-			if (networktype == 1)
+			// VKONTAKTE, ODNOKLASSNIKI, FACEBOOK and UNITY_SOCIAL_API each select a provider. Any other
+			// code keeps the current provider and calls Init on it again.
+			if (networktype == SocialNetworkType.VKONTAKTE)
 			{
 				mProvider = new VKProvider();
 			}
-			else if (networktype == 3)
+			else if (networktype == SocialNetworkType.ODNOKLASSNIKI)
 			{
 				mProvider = new OdnoklassnikiProvider();
 			}
-			else if (networktype == 4)
+			else if (networktype == SocialNetworkType.FACEBOOK)
 			{
 				mProvider = new FacebookProvider();
 			}
-			else if (networktype == 100)
+			else if (networktype == SocialNetworkType.UNITY_SOCIAL_API)
 			{
 				mProvider = new UnitySocialAPIProvider();
 			}
@@ -111,12 +111,12 @@ namespace CyroNor.Social
 		
 		public static string GetUserPage(int networktype, string userid)
 		{
-			if (networktype == 1)
+			if (networktype == SocialNetworkType.VKONTAKTE)
 			{
-				// Only types 1 and 4 have a page URL; other types return an empty string.
+				// Only VKONTAKTE and FACEBOOK have a page URL; other types return an empty string.
 				return "http://vk.com/id" + userid;
 			}
-			else if (networktype == 4)
+			else if (networktype == SocialNetworkType.FACEBOOK)
 			{
 				return "http://www.facebook.com/profile.php?id=" + userid;
 			}
@@ -145,8 +145,8 @@ namespace CyroNor.Social
 		public static SocialNetworkType NetworkType
 		{
 			get {
-				// Without a provider, the network type reads as type 0.
-				return (mProvider != null ? mProvider.NetworkType : new SocialNetworkType(0));
+				// Without a provider, the network type reads as NONE.
+				return (mProvider != null ? mProvider.NetworkType : new SocialNetworkType(SocialNetworkType.NONE));
 			}
 		}
 		

@@ -72,7 +72,7 @@ namespace CyroNor.Social
 			} 
 			else
 			{
-				mValue = 0;
+				mValue = SocialNetworkType.NONE;
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace CyroNor.Social
 			}
 			else
 			{
-				mValue = 0;
+				mValue = SocialNetworkType.NONE;
 			}
 		}
 		
