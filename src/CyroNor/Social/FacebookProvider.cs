@@ -174,7 +174,7 @@ namespace CyroNor.Social
 			profile.photo_medium = GRAPH_URL + profile.id + "/picture?type=normal";
 			profile.photo_big = GRAPH_URL + profile.id + "/picture?type=large";
 			// As with Odnoklassniki, female is 2 and anything else 1.
-			profile.gender = ("female".Equals(data["gender"]) ? 2 : 1);
+			profile.gender = ("female".Equals(data["gender"]) ? (int)GameConst.GENDER_TYPE.FEMALE : (int)GameConst.GENDER_TYPE.MALE);
 
 			SetProfileData(profile);
 

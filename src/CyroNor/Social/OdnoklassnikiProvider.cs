@@ -439,7 +439,7 @@ namespace CyroNor.Social
 			profile.photo_medium = data.pic128x128;
 			profile.photo_big = data.pic2;
 			// Any gender other than "female" maps to 1, and female maps to 2.
-			profile.gender = data.gender.Equals("female") ? 2 : 1;
+			profile.gender = data.gender.Equals("female") ? (int)GameConst.GENDER_TYPE.FEMALE : (int)GameConst.GENDER_TYPE.MALE;
 			// The user counts as online unless the status is empty or contains "offline" in any
 			// letter case.
 			profile.online = (!System.String.IsNullOrEmpty(data.online) && ! data.online.ToLower().Contains("offline"));
