@@ -184,10 +184,10 @@ namespace CyroNor.Social
 					// 50.
 					int count = ( (i == num_portions-1) ? userids.Length - i * 100 : 100 );
 					
-					ArrayList targetInfoArray = userids_list.GetRange(startIndex, count);
-					string[] targetInfo = (string[]) targetInfoArray.ToArray(typeof(string));
+					ArrayList portion_list = userids_list.GetRange(startIndex, count);
+					string[] portion_ids = (string[]) portion_list.ToArray(typeof(string));
 					
-					OK.GetInfo(inner_callback, targetInfo, this.ProfileFields);
+					OK.GetInfo(inner_callback, portion_ids, this.ProfileFields);
 				}				
 			}
 			else if (callback != null)

@@ -151,11 +151,11 @@ namespace CyroNor.Social
 			// round trip. Here a supplied callback replaces the event.
 			if (userids.Length == 1 && userids[0] == mViewerID)
 			{
-				List<SocialUserProfile> LUparsedProfiles = new List<SocialUserProfile>();
-				LUparsedProfiles.Add(PrepareProfile(UnityEngine.Social.localUser));
+				List<SocialUserProfile> parsedProfiles = new List<SocialUserProfile>();
+				parsedProfiles.Add(PrepareProfile(UnityEngine.Social.localUser));
 				
 				ExpandoObject response = new ExpandoObject();
-				response["data"] = LUparsedProfiles;
+				response["data"] = parsedProfiles;
 				
 				if (callback != null)
 				{
@@ -218,15 +218,15 @@ namespace CyroNor.Social
 			// A null or empty list dispatches nothing and returns null.
 			if (profiles != null && profiles.Length > 0)
 			{
-				List<SocialUserProfile> LUparsedProfiles = new List<SocialUserProfile>();
+				List<SocialUserProfile> parsedProfiles = new List<SocialUserProfile>();
 				
 				foreach (IUserProfile userprofile in profiles)
 				{
-					LUparsedProfiles.Add(PrepareProfile(userprofile));
+					parsedProfiles.Add(PrepareProfile(userprofile));
 				}
 				
 				ExpandoObject response = new ExpandoObject();
-				response["data"] = LUparsedProfiles;
+				response["data"] = parsedProfiles;
 				
 				if (event_handler != null)
 				{

@@ -536,8 +536,8 @@ namespace CyroNor.Social
 			{
 				// Only the first entry of the execute result decides success. An empty value,
 				// "false" or "null" counts as failure.
-				string flag = Convert.ToString(((IList)data["response"])[0]);
-				result["result"] = (!string.IsNullOrEmpty(flag) && flag != "false" && flag != "null");
+				string invite_status = Convert.ToString(((IList)data["response"])[0]);
+				result["result"] = (!string.IsNullOrEmpty(invite_status) && invite_status != "false" && invite_status != "null");
 			}
 			else
 			{

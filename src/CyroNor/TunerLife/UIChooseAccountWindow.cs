@@ -35,8 +35,8 @@ namespace CyroNor.TunerLife
 
             mShown = true;
 
-            GameObject prefab = Show("UI/_Panels/ChooseAccount");
-            var window = prefab.GetComponent<UIChooseAccountWindow>();
+            GameObject windowObject = Show("UI/_Panels/ChooseAccount");
+            var window = windowObject.GetComponent<UIChooseAccountWindow>();
 
             TweenAlpha alpha = window.panel.GetComponent<TweenAlpha>();
             if(alpha != null)
