@@ -29,7 +29,7 @@ namespace CyroNor.Social
 		
 		//-------------------------------------------
 		
-		public OdnoklassnikiProvider() : base(3)
+		public OdnoklassnikiProvider() : base(SocialNetworkType.ODNOKLASSNIKI)
 		{
 		}
 		
@@ -184,10 +184,10 @@ namespace CyroNor.Social
 					// 50.
 					int count = ( (i == num_portions-1) ? userids.Length - i * 100 : 100 );
 					
-					ArrayList targetInfoArray = userids_list.GetRange(startIndex, count);
-					string[] targetInfo = (string[]) targetInfoArray.ToArray(typeof(string));
+					ArrayList portion_list = userids_list.GetRange(startIndex, count);
+					string[] portion_ids = (string[]) portion_list.ToArray(typeof(string));
 					
-					OK.GetInfo(inner_callback, targetInfo, this.ProfileFields);
+					OK.GetInfo(inner_callback, portion_ids, this.ProfileFields);
 				}				
 			}
 			else if (callback != null)
@@ -439,7 +439,7 @@ namespace CyroNor.Social
 			profile.photo_medium = data.pic128x128;
 			profile.photo_big = data.pic2;
 			// Any gender other than "female" maps to 1, and female maps to 2.
-			profile.gender = data.gender.Equals("female") ? 2 : 1;
+			profile.gender = data.gender.Equals("female") ? (int)GameConst.GENDER_TYPE.FEMALE : (int)GameConst.GENDER_TYPE.MALE;
 			// The user counts as online unless the status is empty or contains "offline" in any
 			// letter case.
 			profile.online = (!System.String.IsNullOrEmpty(data.online) && ! data.online.ToLower().Contains("offline"));
