@@ -138,8 +138,6 @@ namespace CyroNor.TunerLife.Net
 
 		private void OnRaceStart(ExpandoObject data)
 		{
-			bool hasnt_hosted = true;
-
 			string error = (string) data["errorCode"];
 			if(error == "ok")
 			{
@@ -166,7 +164,7 @@ namespace CyroNor.TunerLife.Net
 
 				// Only a server-side isBot of true marks a bot; a missing flag means a live
 				// opponent.
-				mOpponentIsBot = data.HasMember("isBot") && (((bool) data["isBot"]) == hasnt_hosted);
+				mOpponentIsBot = data.HasMember("isBot") && (bool) data["isBot"];
 				Debug.Log("[RACE] mOpponentIsBot " + Convert.ToString(mOpponentIsBot));
 				if(mOpponentIsBot)
 				{
