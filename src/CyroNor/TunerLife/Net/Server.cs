@@ -185,7 +185,6 @@ namespace CyroNor.TunerLife.Net
 
 		internal void DispatchEvent (string event_name, ExpandoObject data)
 		{
-			Type clsType = this.GetType ();
 			FieldInfo field = this.GetType ().GetField (event_name, BindingFlags.Public | BindingFlags.Instance);
 
 			if (field != null) {
@@ -305,7 +304,7 @@ namespace CyroNor.TunerLife.Net
 
 		public void Disconnect ()
 		{
-			bool flag = this.Connected;
+			bool wasConnected = this.Connected;
 			this.Logout ();
 			if (mCommunicatorRace != null)
 				mCommunicatorRace.Disconnect ();
@@ -317,7 +316,7 @@ namespace CyroNor.TunerLife.Net
 			mInstance = null;
 
 			Debug.Log ("<b>DISCONNECT called</b>");
-			if (flag)
+			if (wasConnected)
 				this.DispatchEvent (this.ConnectionFailed);
 		}
 
@@ -511,8 +510,8 @@ namespace CyroNor.TunerLife.Net
 					DispatchEvent (NotEnoughtReputation);
 
 				if (data.HasMember ("serverNotify")) {
-					ArrayList a = data ["serverNotify"] as ArrayList;
-					foreach (ExpandoObject d in a) {
+					ArrayList notifies = data ["serverNotify"] as ArrayList;
+					foreach (ExpandoObject d in notifies) {
 						this.DispatchEvent (this.DataReceived, d);
 					}
 				}
@@ -685,8 +684,8 @@ namespace CyroNor.TunerLife.Net
 				}
 
 				if (data.HasMember ("serverNotify")) {
-					ArrayList a = (ArrayList)data ["serverNotify"];
-					foreach (object o in a) {
+					ArrayList notifies = (ArrayList)data ["serverNotify"];
+					foreach (object o in notifies) {
 						ExpandoObject d = (ExpandoObject)o;
 						if (d.HasMember ("type")) {
 							this.DispatchEvent (this.DataReceived, d);
