@@ -83,10 +83,10 @@ namespace CyroNor.TunerLife
                     Response.server = null;
                 }
 
-			    GameObject a = mInstance.gameObject;
-			    if(a != null)
+			    GameObject instanceObject = mInstance.gameObject;
+			    if(instanceObject != null)
 			    {
-				    Destroy(a);
+				    Destroy(instanceObject);
 			    }
 
                 mInstance = null;
@@ -380,7 +380,7 @@ namespace CyroNor.TunerLife
         protected void OnLoginFailed(DataEventArgs e)
         {
             Debug.Log("[Main] OnLoginFailed()");
-            ExpandoObject res = e.Data as ExpandoObject;
+            ExpandoObject res = e.Data;
             if(res != null && ((string) res["errorCode"]).IndexOf("userNotFound") == 0)
             {
                 RegisterUser();
