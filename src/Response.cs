@@ -833,7 +833,7 @@ public class Response : ServerEventQueueMonoBehaviour
 			}
 
             // The blob is requested only once per run, and only for network type 1.
-            if ( mWebFriendsUids == null && SocialNetwork.NetworkType == 1 )
+            if ( mWebFriendsUids == null && SocialNetwork.NetworkType == SocialNetworkType.VKONTAKTE )
             {
                 server.Request( "common/friendsBlob.get" );
             }

@@ -389,7 +389,7 @@ namespace CyroNor.TunerLife
 
         private void RegisterUser()
         {
-            mServer.RegisterUser(SocialNetwork.NetworkType.StringID + userProfile.id, loginPass, userProfile.gender == 1, userProfile.id);
+            mServer.RegisterUser(SocialNetwork.NetworkType.StringID + userProfile.id, loginPass, userProfile.gender == (int)GameConst.GENDER_TYPE.MALE, userProfile.id);
         }
 
         private void OnConnectionFailed(DataEventArgs e)
