@@ -134,13 +134,13 @@ public class Response : ServerEventQueueMonoBehaviour
 
 
 		// отправка в очередь на отладку
-		string str = comName;
+		string debugName = comName;
 		if (comName == "user.info")
 		{
-			str += " " + (string)data["name"];
+			debugName += " " + (string)data["name"];
 		}
 		
-		GameEventDispatcher.GameEvent(ClientEvent.ComRun, str + " " + waitCommand);
+		GameEventDispatcher.GameEvent(ClientEvent.ComRun, debugName + " " + waitCommand);
 		
 		// Any errorCode other than "ok" ends handling here. A missing errorCode counts as success.
 		if (errorCode != null && errorCode != "ok")
