@@ -22,7 +22,6 @@ public class DC_ShopData
 	/// </summary>
 	public void SetData(ExpandoObject data)
 	{
-        ExpandoObject idata;
         int id;
         DC_ShopGroup group;
         ArrayList itemArray;
@@ -33,12 +32,11 @@ public class DC_ShopData
             itemArray = (ArrayList)data["itemGroups"];
             foreach( ExpandoObject item in itemArray )
             {
-                idata = item;
-                if( ! idata.HasMember("id") )
+                if( ! item.HasMember("id") )
                     continue;
-                id = (int)idata["id"];
+                id = (int)item["id"];
                 group = GetGroup(id);
-                group.SetData(idata);
+                group.SetData(item);
             }
         }
 
@@ -706,10 +704,10 @@ public class DC_Calendar : DataClass
                     PremiumSale = true;
                     // A "premium.price" entry must carry params with price0 to price2 as ints, or
                     // this throws. These fill the three slots of PremiumPrices in order.
-                    ExpandoObject exO = (ExpandoObject)item["params"];
-                    PremiumPrices[0] = (int)exO["price0"];
-                    PremiumPrices[1] = (int)exO["price1"];
-                    PremiumPrices[2] = (int)exO["price2"];
+                    ExpandoObject prices = (ExpandoObject)item["params"];
+                    PremiumPrices[0] = (int)prices["price0"];
+                    PremiumPrices[1] = (int)prices["price1"];
+                    PremiumPrices[2] = (int)prices["price2"];
 
                 }
             }
