@@ -19,23 +19,22 @@ namespace CyroNor.TunerLife
 		/// </summary>
 		protected ServerEventHandler CreateQueuedListener(Action<DataEventArgs> handler)
 		{
-			ServerEventHandler result = delegate(DataEventArgs e) {
+			return delegate(DataEventArgs e) {
 				this.mEventQueue.Enqueue(new EventQueueElement(handler, e));
 			};
-			return result;
 		}
 		
 		protected void ProcessEventQueue()
 		{
 			// Drains everything queued, including elements added by handlers while draining.
-			EventQueueElement curQueueElelement;
-			while(mEventQueue.TryDequeue(out curQueueElelement))
+			EventQueueElement element;
+			while(mEventQueue.TryDequeue(out element))
 			{
 				try
 				{
 					// Any exception from a handler is swallowed so the rest of the queue still
 					// runs.
-					curQueueElelement.handler.DynamicInvoke(curQueueElelement.args);
+					element.handler.DynamicInvoke(element.args);
 				}
 				catch(System.Exception)
 				{
