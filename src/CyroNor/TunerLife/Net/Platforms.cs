@@ -14,8 +14,8 @@ namespace CyroNor.TunerLife.Net
 		public static string Current
 		{
 			get {
-				return ((int) Application.platform) == ((int) RuntimePlatform.Android) ? ANDROID :
-					((int) Application.platform) == ((int) RuntimePlatform.IPhonePlayer) ? IOS :
+				return Application.platform == RuntimePlatform.Android ? ANDROID :
+					Application.platform == RuntimePlatform.IPhonePlayer ? IOS :
 					WEB;
 			}
 		}
