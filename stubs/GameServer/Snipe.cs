@@ -1,4 +1,4 @@
-// Stand-in for the game server's network side: the Snipe wire format of plan.md, a JSON object per message, over TCP with its 4-byte big-endian length in front, over a web socket as one text frame.
+// Stand-in for the game server's network side: the Snipe wire format, a JSON object per message, over TCP with its 4-byte big-endian length in front, over a web socket as one text frame.
 using System;
 using System.IO;
 using System.Net.Sockets;
