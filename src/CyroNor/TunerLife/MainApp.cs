@@ -83,10 +83,10 @@ namespace CyroNor.TunerLife
                     Response.server = null;
                 }
 
-			    GameObject a = mInstance.gameObject;
-			    if(a != null)
+			    GameObject instanceObject = mInstance.gameObject;
+			    if(instanceObject != null)
 			    {
-				    Destroy(a);
+				    Destroy(instanceObject);
 			    }
 
                 mInstance = null;
@@ -380,7 +380,7 @@ namespace CyroNor.TunerLife
         protected void OnLoginFailed(DataEventArgs e)
         {
             Debug.Log("[Main] OnLoginFailed()");
-            ExpandoObject res = e.Data as ExpandoObject;
+            ExpandoObject res = e.Data;
             if(res != null && ((string) res["errorCode"]).IndexOf("userNotFound") == 0)
             {
                 RegisterUser();
@@ -389,7 +389,7 @@ namespace CyroNor.TunerLife
 
         private void RegisterUser()
         {
-            mServer.RegisterUser(SocialNetwork.NetworkType.StringID + userProfile.id, loginPass, userProfile.gender == 1, userProfile.id);
+            mServer.RegisterUser(SocialNetwork.NetworkType.StringID + userProfile.id, loginPass, userProfile.gender == (int)GameConst.GENDER_TYPE.MALE, userProfile.id);
         }
 
         private void OnConnectionFailed(DataEventArgs e)
