@@ -60,7 +60,7 @@ namespace CyroNor.TunerLife
 			mPrevReportAcceleration = 0;
 		}
 
-		private void OnRaceReport(DataEventArgs obj)
+		private void OnRaceReport(DataEventArgs e)
 		{
 			if (RaceState.mRaceStarted)
 			{
@@ -68,7 +68,7 @@ namespace CyroNor.TunerLife
 				RaceState.mOpponentSpeed = Convert.ToSingle(Global.Server.Race.CarOpponent["speed"]);
 				RaceState.mOpponentAcceleration = Convert.ToSingle(Global.Server.Race.CarOpponent["acceleration"]);
 
-				float report_time = Convert.ToSingle(obj.Data["time"]);
+				float report_time = Convert.ToSingle(e.Data["time"]);
 				// Report times are milliseconds since the race start.
 				float dt = (report_time - mPrevReportTime) * 0.001f;
 
@@ -80,7 +80,7 @@ namespace CyroNor.TunerLife
 
 				// report_time is read before this check, so a report without a time already fails
 				// above.
-				if (obj.Data.HasMember("time"))
+				if (e.Data.HasMember("time"))
 				{
 					CompensateReportLag(report_time);
 				}

@@ -470,7 +470,7 @@ namespace CyroNor.TunerLife
 
 
 
-		private void OnRaceInitialized(DataEventArgs obj)
+		private void OnRaceInitialized(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInitialized");
 
@@ -624,12 +624,12 @@ namespace CyroNor.TunerLife
 			NGUIUtil.SetLabelText("WaitScreenRightCarNameLabel", Convert.ToString(Global.Server.Race.CarOpponent["name"]));
 		}
 
-		private void OnRaceInPool(DataEventArgs obj)
+		private void OnRaceInPool(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInPool");
 		}
 
-		private void OnRaceInitFailed(DataEventArgs obj)
+		private void OnRaceInitFailed(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInitFailed");
 
@@ -637,7 +637,7 @@ namespace CyroNor.TunerLife
 			SceneLoader.Load("Main");
 		}
 
-		private void OnRaceReady(DataEventArgs obj)
+		private void OnRaceReady(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceReady");
 
@@ -654,7 +654,7 @@ namespace CyroNor.TunerLife
 			PrestartRace();
 		}
 
-		private void OnRaceBroken(DataEventArgs obj)
+		private void OnRaceBroken(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceBroken");
 
@@ -686,20 +686,20 @@ namespace CyroNor.TunerLife
 			}
 		}
 
-		private void OnRaceCanceled(DataEventArgs obj)
+		private void OnRaceCanceled(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceCanceled");
 			QuitRace();
 		}
 		
-		private void OnRaceFinished(DataEventArgs obj)
+		private void OnRaceFinished(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceFinished");
 
 			// Отображаем результаты
 			RaceState.mRaceFullyEnded = true;
 			
-			mFinishData = obj.Data;
+			mFinishData = e.Data;
 
 			// The first enginePower entry in the finish data is swapped with the stored car power.
 			// The window then gets the stored value, and Pers.Info keeps the value the server
@@ -761,17 +761,17 @@ namespace CyroNor.TunerLife
 			}
 		}
 
-		private void OnRaceOpponentFinished(DataEventArgs obj)
+		private void OnRaceOpponentFinished(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceOpponentFinished");
 		}
 
-		private void OnResultTrackRewarded(DataEventArgs obj)
+		private void OnResultTrackRewarded(DataEventArgs e)
 		{	
 			Debug.Log("[RaceScript] OnResultTrackRewarded");
 		}
 
-		private void OnResultTrackIsKing(DataEventArgs obj)
+		private void OnResultTrackIsKing(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnResultTrackIsKing");
 		}
