@@ -106,7 +106,7 @@ namespace CyroNor.TunerLife
 				if (mBaseRPM > 0)
 				{
 					// Example: RPM 1500 on a 3000 base sample gives pitch 0.5.
-					float pitch = (float)value / (float)mBaseRPM;
+					float pitch = value / (float)mBaseRPM;
 
 					if (mSoundNormal != null)
 					{

@@ -44,10 +44,10 @@ namespace CyroNor.TunerLife
 			GameObject engine_sound_obj = GameObject.Find("EngineSound");
 			if (engine_sound_obj != null)
 			{
-				mEngineSound = (CarEngineSoundController)engine_sound_obj.GetComponent<CarEngineSoundController>();
+				mEngineSound = engine_sound_obj.GetComponent<CarEngineSoundController>();
 			}
 
-			mRaceCar = (RaceCar)this.gameObject.GetComponent<RaceCar>();
+			mRaceCar = this.gameObject.GetComponent<RaceCar>();
 			if (Global.Server != null && Global.Server.LoggedIn && Global.Server.Pers.Info != null)
 			{
 				mRaceCar.Init(Convert.ToInt32(Global.Server.Pers.Info["carID"]),

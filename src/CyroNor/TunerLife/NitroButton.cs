@@ -13,12 +13,12 @@ namespace CyroNor.TunerLife
 		void Start ()
         {
            
-            mAnimator =(Animator) this.gameObject.GetComponent<Animator> ();
+            mAnimator = this.gameObject.GetComponent<Animator> ();
             // Without an object named CarPlayer the button does nothing.
-            GameObject car_player_object = (GameObject)GameObject.Find("CarPlayer");
+            GameObject car_player_object = GameObject.Find("CarPlayer");
             if (car_player_object != null)
             {
-                mCarPlayerController = (CarPlayerController)car_player_object.GetComponent<CarPlayerController>();
+                mCarPlayerController = car_player_object.GetComponent<CarPlayerController>();
             }    
         }
 		

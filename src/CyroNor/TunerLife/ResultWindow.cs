@@ -571,7 +571,7 @@ namespace CyroNor.TunerLife
 
 			// The whole screen is captured; the panel corner computed above is not used to crop
 			// it.
-			Texture2D texture = new Texture2D((int)Screen.width, (int)Screen.height, TextureFormat.RGB24, false);
+			Texture2D texture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 			texture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
 			texture.Apply(false);
 
