@@ -505,11 +505,11 @@ namespace CyroNor.TunerLife
 						{
 							// ShiftRPMs is indexed by the gear shifted from, after the increment;
 							// shifting 2 to 3 checks ShiftRPMs[1].
-							int cur_rpm = mCarParams.ShiftRPMs[mCarParams.Gear - 2];
+							int shift_rpm = mCarParams.ShiftRPMs[mCarParams.Gear - 2];
 							// Perfect if rpm is within 150 of the shift point on either side;
 							// consecutive perfect shifts raise the combo shown as "Perfect1",
 							// "Perfect2" and so on.
-							if (mCarParams.RPM >= cur_rpm - PERFECT_SHIFT_RPM_RANGE && mCarParams.RPM <= cur_rpm + PERFECT_SHIFT_RPM_RANGE)
+							if (mCarParams.RPM >= shift_rpm - PERFECT_SHIFT_RPM_RANGE && mCarParams.RPM <= shift_rpm + PERFECT_SHIFT_RPM_RANGE)
 							{
 								mGearShiftCombo++;
 								ShowGearShiftComboAnim("Perfect" + mGearShiftCombo.ToString());

@@ -115,9 +115,9 @@ namespace CyroNor.TunerLife
 
 				if (string.IsNullOrEmpty(bundle_loader.error))
 				{
-					AssetBundle catbundle = bundle_loader.assetBundle;
-					loaded_object = GameObject.Instantiate(catbundle.mainAsset as GameObject) as GameObject;
-					catbundle.Unload(false);
+					AssetBundle car_bundle = bundle_loader.assetBundle;
+					loaded_object = GameObject.Instantiate(car_bundle.mainAsset as GameObject) as GameObject;
+					car_bundle.Unload(false);
 
 					loaded_object.transform.parent = mContainer.transform;
 					loaded_object.transform.localPosition = Vector3.zero;

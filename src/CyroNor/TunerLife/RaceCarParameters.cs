@@ -84,7 +84,7 @@ namespace CyroNor.TunerLife
 			mNitroUseTimeLeft = 0;
 		}
 		
-		public void Update(float delta_time, float mStartTime, bool race_ended) {
+		public void Update(float delta_time, float start_time, bool race_ended) {
 			float force;
 			if (mGear > 0 && Throttle)
 			{

@@ -1035,8 +1035,8 @@ namespace CyroNor.TunerLife
 		{
 			// A 1x1 placeholder sprite is shown at 50x50 until the download finishes. On error the
 			// placeholder stays.
-			Texture2D mAvatarTexture = new Texture2D(1, 1);
-			Sprite sprite = Sprite.Create(mAvatarTexture, new Rect(0, 0, mAvatarTexture.width, mAvatarTexture.height), new Vector2(0, 0));
+			Texture2D avatar_texture = new Texture2D(1, 1);
+			Sprite sprite = Sprite.Create(avatar_texture, new Rect(0, 0, avatar_texture.width, avatar_texture.height), new Vector2(0, 0));
 			container.GetComponent<UI2DSprite>().SetDimensions(50, 50);
 			container.GetComponent<UI2DSprite>().sprite2D = sprite;
 
@@ -1045,9 +1045,9 @@ namespace CyroNor.TunerLife
 
 			if (loader.isDone && loader.error == null)
 			{
-				loader.LoadImageIntoTexture(mAvatarTexture);
+				loader.LoadImageIntoTexture(avatar_texture);
 				loader.Dispose();
-				sprite = Sprite.Create(mAvatarTexture, new Rect(0, 0, mAvatarTexture.width, mAvatarTexture.height), new Vector2(0, 0));
+				sprite = Sprite.Create(avatar_texture, new Rect(0, 0, avatar_texture.width, avatar_texture.height), new Vector2(0, 0));
 				container.GetComponent<UI2DSprite>().SetDimensions(50, 50);
 				container.GetComponent<UI2DSprite>().sprite2D = sprite;
 			}
