@@ -88,8 +88,8 @@ public class UIRaceBetList : GameEvent
 		Lib.RemoveObjects(rootItems);
 		foreach(DC_BetItem item in list)
 		{
-			UIRaceBetListItem obj = Lib.AddObject<UIRaceBetListItem>(prefItem, rootItems, true);
-			obj.SetData(item);
+			UIRaceBetListItem row = Lib.AddObject<UIRaceBetListItem>(prefItem, rootItems, true);
+			row.SetData(item);
 		}
 		rootItems.GetComponent<UIGrid>().Reposition();
 
@@ -212,31 +212,31 @@ public class UIRaceChallenge : GameEvent
 		panel.GetComponent<TweenPosition>().PlayForward();
 		GameEventDispatcher.GameEvent(ClientEvent.FaderShow, false);
         
-        List<DC_BetItem> l = new List<DC_BetItem>();
-        int a = 0;
+        List<DC_BetItem> bets = new List<DC_BetItem>();
+        int bet = 0;
         // The free bet uses currency code 2 and amount 0; codes 1 and 0 are the EUR and RUR bets
         // below.
-        l.Add(new DC_BetItem(LocaleManager.GetString("BET_WIN_BET_FREE"), 2, a, raceBetList.colorRUR));
+        bets.Add(new DC_BetItem(LocaleManager.GetString("BET_WIN_BET_FREE"), 2, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_1");
-        l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_2");
-        l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_1");
+        bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_2");
+        bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_2");
-        l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_3");
-        l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_2");
+        bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_3");
+        bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_3");
-		l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_4");
-		l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_3");
+		bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_4");
+		bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_4");
-		l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_4");
+		bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
 		
-		raceBetList.SetData(l);
+		raceBetList.SetData(bets);
 	}
 	
 	public void Hide()
@@ -351,29 +351,29 @@ public class UIRaceSelector : GameEvent
 		panel.GetComponent<TweenPosition>().PlayForward();
 		GameEventDispatcher.GameEvent(ClientEvent.FaderShow, false);
         
-        List<DC_BetItem> l = new List<DC_BetItem>();
-        int a = 0;
-        l.Add(new DC_BetItem(LocaleManager.GetString("BET_WIN_BET_FREE"), 2, a, raceBetList.colorRUR));
+        List<DC_BetItem> bets = new List<DC_BetItem>();
+        int bet = 0;
+        bets.Add(new DC_BetItem(LocaleManager.GetString("BET_WIN_BET_FREE"), 2, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_1");
-        l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_2");
-        l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_1");
+        bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_2");
+        bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_2");
-        l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_3");
-        l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_2");
+        bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_3");
+        bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_3");
-		l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_RUR_4");
-		l.Add(new DC_BetItem(TextUtil.GetRUR(a), 0, a, raceBetList.colorRUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_3");
+		bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_RUR_4");
+		bets.Add(new DC_BetItem(TextUtil.GetRUR(bet), 0, bet, raceBetList.colorRUR));
 
-        a = (int)LocaleManager.GetInt("BET_WIN_BET_EUR_4");
-		l.Add(new DC_BetItem(TextUtil.GetEUR(a), 1, a, raceBetList.colorEUR));
+        bet = LocaleManager.GetInt("BET_WIN_BET_EUR_4");
+		bets.Add(new DC_BetItem(TextUtil.GetEUR(bet), 1, bet, raceBetList.colorEUR));
 		
-		raceBetList.SetData(l);
+		raceBetList.SetData(bets);
     }
 	
 	public void Hide()
