@@ -27,7 +27,7 @@ public class UIGear : GameEvent {
 	private bool over;
 	private bool down;
 	private int mask;
-	private Vector3 point1;
+	private Vector3 lastMousePosition;
 	private DC_CarData car;
 	private float halfPath;
 	private float deltaSpeed;
@@ -92,7 +92,7 @@ public class UIGear : GameEvent {
 		if (over && Input.GetMouseButtonDown(0) && Player.curFriend == null)
 		{
 			down = true;
-			point1 = Input.mousePosition;
+			lastMousePosition = Input.mousePosition;
 		}
 		
 		Vector3 pos = heandler.localPosition;
@@ -100,8 +100,8 @@ public class UIGear : GameEvent {
 		{
 			// The drag is applied from the frame-to-frame mouse x delta, not from an absolute
 			// position.
-			float delta = point1.x - Input.mousePosition.x;
-			point1 = Input.mousePosition;
+			float delta = lastMousePosition.x - Input.mousePosition.x;
+			lastMousePosition = Input.mousePosition;
 			pos.x -= delta;
 		}
 		if (pos.x < sectors[0].x1)
