@@ -259,14 +259,14 @@ namespace CyroNor.TunerLife
 			{
 				mCarParams.BeginUseNitro();
 
-				ExpandoObject gear_up_data = new ExpandoObject();
+				ExpandoObject nitro_data = new ExpandoObject();
 				// Log times are in milliseconds.
-				gear_up_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
-				gear_up_data["throttle"] = mCarParams.Throttle;
-				gear_up_data["gear"] = mCarParams.Gear;
-				gear_up_data["rpm"] = mCarParams.RPM;
-				gear_up_data["nitro"] = true;
-				mRaceLog.Add(gear_up_data);
+				nitro_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
+				nitro_data["throttle"] = mCarParams.Throttle;
+				nitro_data["gear"] = mCarParams.Gear;
+				nitro_data["rpm"] = mCarParams.RPM;
+				nitro_data["nitro"] = true;
+				mRaceLog.Add(nitro_data);
 
 				mRaceCar.ShowNitroFlame();
 				if ((NitroSound != null)) if(MainApp.sound) NitroSound.Play();
@@ -341,14 +341,14 @@ namespace CyroNor.TunerLife
 				// A log entry is written only when throttle or gear changes.
 				if (mCarParams.Throttle != mLastThrottle || mCarParams.Gear != mLastGear)
 				{
-					ExpandoObject gear_up_data = new ExpandoObject();
-					gear_up_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
-					gear_up_data["speed"] = CarParams.Speed;
-					gear_up_data["distance"] = mPassedDistance;
-					gear_up_data["throttle"] = mCarParams.Throttle;
-					gear_up_data["gear"] = mCarParams.Gear;
-					gear_up_data["rpm"] = mCarParams.RPM;
-					mRaceLog.Add(gear_up_data);
+					ExpandoObject change_data = new ExpandoObject();
+					change_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
+					change_data["speed"] = CarParams.Speed;
+					change_data["distance"] = mPassedDistance;
+					change_data["throttle"] = mCarParams.Throttle;
+					change_data["gear"] = mCarParams.Gear;
+					change_data["rpm"] = mCarParams.RPM;
+					mRaceLog.Add(change_data);
 
 					mLastThrottle = mCarParams.Throttle;
 					mLastGear = mCarParams.Gear;
