@@ -322,7 +322,7 @@ namespace CyroNor.TunerLife
 				{
 					// Off throttle before the start the revs fall by 150 per physics step down to
 					// idle.
-					mCarParams.CalculatedRPM = mCarParams.RPM - PERFECT_SHIFT_RPM_RANGE;
+					mCarParams.CalculatedRPM = mCarParams.RPM - 150;
 				}
 
 				if (mCarParams.CalculatedRPM > mCarParams.MaxRPM)
