@@ -44,10 +44,10 @@ namespace CyroNor.TunerLife
 			GameObject engine_sound_obj = GameObject.Find("EngineSound");
 			if (engine_sound_obj != null)
 			{
-				mEngineSound = (CarEngineSoundController)engine_sound_obj.GetComponent<CarEngineSoundController>();
+				mEngineSound = engine_sound_obj.GetComponent<CarEngineSoundController>();
 			}
 
-			mRaceCar = (RaceCar)this.gameObject.GetComponent<RaceCar>();
+			mRaceCar = this.gameObject.GetComponent<RaceCar>();
 			if (Global.Server != null && Global.Server.LoggedIn && Global.Server.Pers.Info != null)
 			{
 				mRaceCar.Init(Convert.ToInt32(Global.Server.Pers.Info["carID"]),
@@ -259,14 +259,14 @@ namespace CyroNor.TunerLife
 			{
 				mCarParams.BeginUseNitro();
 
-				ExpandoObject gear_up_data = new ExpandoObject();
+				ExpandoObject nitro_data = new ExpandoObject();
 				// Log times are in milliseconds.
-				gear_up_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
-				gear_up_data["throttle"] = mCarParams.Throttle;
-				gear_up_data["gear"] = mCarParams.Gear;
-				gear_up_data["rpm"] = mCarParams.RPM;
-				gear_up_data["nitro"] = true;
-				mRaceLog.Add(gear_up_data);
+				nitro_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
+				nitro_data["throttle"] = mCarParams.Throttle;
+				nitro_data["gear"] = mCarParams.Gear;
+				nitro_data["rpm"] = mCarParams.RPM;
+				nitro_data["nitro"] = true;
+				mRaceLog.Add(nitro_data);
 
 				mRaceCar.ShowNitroFlame();
 				if ((NitroSound != null)) if(MainApp.sound) NitroSound.Play();
@@ -322,7 +322,7 @@ namespace CyroNor.TunerLife
 				{
 					// Off throttle before the start the revs fall by 150 per physics step down to
 					// idle.
-					mCarParams.CalculatedRPM = mCarParams.RPM - PERFECT_SHIFT_RPM_RANGE;
+					mCarParams.CalculatedRPM = mCarParams.RPM - 150;
 				}
 
 				if (mCarParams.CalculatedRPM > mCarParams.MaxRPM)
@@ -341,14 +341,14 @@ namespace CyroNor.TunerLife
 				// A log entry is written only when throttle or gear changes.
 				if (mCarParams.Throttle != mLastThrottle || mCarParams.Gear != mLastGear)
 				{
-					ExpandoObject gear_up_data = new ExpandoObject();
-					gear_up_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
-					gear_up_data["speed"] = CarParams.Speed;
-					gear_up_data["distance"] = mPassedDistance;
-					gear_up_data["throttle"] = mCarParams.Throttle;
-					gear_up_data["gear"] = mCarParams.Gear;
-					gear_up_data["rpm"] = mCarParams.RPM;
-					mRaceLog.Add(gear_up_data);
+					ExpandoObject change_data = new ExpandoObject();
+					change_data["time"] = Convert.ToUInt32(RaceState.RaceTime * 1000);
+					change_data["speed"] = CarParams.Speed;
+					change_data["distance"] = mPassedDistance;
+					change_data["throttle"] = mCarParams.Throttle;
+					change_data["gear"] = mCarParams.Gear;
+					change_data["rpm"] = mCarParams.RPM;
+					mRaceLog.Add(change_data);
 
 					mLastThrottle = mCarParams.Throttle;
 					mLastGear = mCarParams.Gear;
@@ -505,11 +505,11 @@ namespace CyroNor.TunerLife
 						{
 							// ShiftRPMs is indexed by the gear shifted from, after the increment;
 							// shifting 2 to 3 checks ShiftRPMs[1].
-							int cur_rpm = mCarParams.ShiftRPMs[mCarParams.Gear - 2];
+							int shift_rpm = mCarParams.ShiftRPMs[mCarParams.Gear - 2];
 							// Perfect if rpm is within 150 of the shift point on either side;
 							// consecutive perfect shifts raise the combo shown as "Perfect1",
 							// "Perfect2" and so on.
-							if (mCarParams.RPM >= cur_rpm - PERFECT_SHIFT_RPM_RANGE && mCarParams.RPM <= cur_rpm + PERFECT_SHIFT_RPM_RANGE)
+							if (mCarParams.RPM >= shift_rpm - PERFECT_SHIFT_RPM_RANGE && mCarParams.RPM <= shift_rpm + PERFECT_SHIFT_RPM_RANGE)
 							{
 								mGearShiftCombo++;
 								ShowGearShiftComboAnim("Perfect" + mGearShiftCombo.ToString());

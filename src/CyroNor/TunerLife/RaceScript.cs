@@ -470,7 +470,7 @@ namespace CyroNor.TunerLife
 
 
 
-		private void OnRaceInitialized(DataEventArgs obj)
+		private void OnRaceInitialized(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInitialized");
 
@@ -624,12 +624,12 @@ namespace CyroNor.TunerLife
 			NGUIUtil.SetLabelText("WaitScreenRightCarNameLabel", Convert.ToString(Global.Server.Race.CarOpponent["name"]));
 		}
 
-		private void OnRaceInPool(DataEventArgs obj)
+		private void OnRaceInPool(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInPool");
 		}
 
-		private void OnRaceInitFailed(DataEventArgs obj)
+		private void OnRaceInitFailed(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceInitFailed");
 
@@ -637,7 +637,7 @@ namespace CyroNor.TunerLife
 			SceneLoader.Load("Main");
 		}
 
-		private void OnRaceReady(DataEventArgs obj)
+		private void OnRaceReady(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceReady");
 
@@ -654,7 +654,7 @@ namespace CyroNor.TunerLife
 			PrestartRace();
 		}
 
-		private void OnRaceBroken(DataEventArgs obj)
+		private void OnRaceBroken(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceBroken");
 
@@ -686,20 +686,20 @@ namespace CyroNor.TunerLife
 			}
 		}
 
-		private void OnRaceCanceled(DataEventArgs obj)
+		private void OnRaceCanceled(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceCanceled");
 			QuitRace();
 		}
 		
-		private void OnRaceFinished(DataEventArgs obj)
+		private void OnRaceFinished(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceFinished");
 
 			// Отображаем результаты
 			RaceState.mRaceFullyEnded = true;
 			
-			mFinishData = obj.Data;
+			mFinishData = e.Data;
 
 			// The first enginePower entry in the finish data is swapped with the stored car power.
 			// The window then gets the stored value, and Pers.Info keeps the value the server
@@ -761,17 +761,17 @@ namespace CyroNor.TunerLife
 			}
 		}
 
-		private void OnRaceOpponentFinished(DataEventArgs obj)
+		private void OnRaceOpponentFinished(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnRaceOpponentFinished");
 		}
 
-		private void OnResultTrackRewarded(DataEventArgs obj)
+		private void OnResultTrackRewarded(DataEventArgs e)
 		{	
 			Debug.Log("[RaceScript] OnResultTrackRewarded");
 		}
 
-		private void OnResultTrackIsKing(DataEventArgs obj)
+		private void OnResultTrackIsKing(DataEventArgs e)
 		{
 			Debug.Log("[RaceScript] OnResultTrackIsKing");
 		}
@@ -1035,8 +1035,8 @@ namespace CyroNor.TunerLife
 		{
 			// A 1x1 placeholder sprite is shown at 50x50 until the download finishes. On error the
 			// placeholder stays.
-			Texture2D mAvatarTexture = new Texture2D(1, 1);
-			Sprite sprite = Sprite.Create(mAvatarTexture, new Rect(0, 0, mAvatarTexture.width, mAvatarTexture.height), new Vector2(0, 0));
+			Texture2D avatar_texture = new Texture2D(1, 1);
+			Sprite sprite = Sprite.Create(avatar_texture, new Rect(0, 0, avatar_texture.width, avatar_texture.height), new Vector2(0, 0));
 			container.GetComponent<UI2DSprite>().SetDimensions(50, 50);
 			container.GetComponent<UI2DSprite>().sprite2D = sprite;
 
@@ -1045,9 +1045,9 @@ namespace CyroNor.TunerLife
 
 			if (loader.isDone && loader.error == null)
 			{
-				loader.LoadImageIntoTexture(mAvatarTexture);
+				loader.LoadImageIntoTexture(avatar_texture);
 				loader.Dispose();
-				sprite = Sprite.Create(mAvatarTexture, new Rect(0, 0, mAvatarTexture.width, mAvatarTexture.height), new Vector2(0, 0));
+				sprite = Sprite.Create(avatar_texture, new Rect(0, 0, avatar_texture.width, avatar_texture.height), new Vector2(0, 0));
 				container.GetComponent<UI2DSprite>().SetDimensions(50, 50);
 				container.GetComponent<UI2DSprite>().sprite2D = sprite;
 			}
