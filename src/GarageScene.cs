@@ -465,11 +465,11 @@ public class GarageScene : GameEvent
         {
             this.player = UnityEngine.Object.FindObjectOfType<Player>();
         }
-        int num = (Player.curFriend != null) ? Player.curFriend.userInfo.infoUID : this.player.userInfo.infoUID;
+        int uid = (Player.curFriend != null) ? Player.curFriend.userInfo.infoUID : this.player.userInfo.infoUID;
         // Uploads are grouped in folders of 10000 ids: id 123456 gives "12/123456_0".
-        string str = Mathf.FloorToInt((float)(num / 10000)) + "/" + num + "_0";
+        string imageName = Mathf.FloorToInt((float)(uid / 10000)) + "/" + uid + "_0";
         // The anti-cache suffix makes each visit fetch the latest graffiti.
-        string url = CyroNor.TunerLife.AppConfig.UploadServerAddress + IMAGE_PATH.Replace("%image%", str) + Global.AntiCacheURLSuffix;
+        string url = CyroNor.TunerLife.AppConfig.UploadServerAddress + IMAGE_PATH.Replace("%image%", imageName) + Global.AntiCacheURLSuffix;
         ImageLoader.Load(url, OnGraffitiImageLoaded, textureGraffiti, true);
     }
 
