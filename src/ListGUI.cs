@@ -50,26 +50,26 @@ public class ListGUI : GameEvent
         else
         {
             curScene = scene;
-            Root component = base.GetComponent<Root>();
-            component.Clear();
+            Root root = base.GetComponent<Root>();
+            root.Clear();
             foreach (GameObject item in list)
             {
                 if (item != null)
                 {
-                    component.AddObject(item, this.scene == GarageSceneType.Main);
+                    root.AddObject(item, this.scene == GarageSceneType.Main);
                 }
             }
-            component.rootBackGUI.gameObject.SetActive(false);
+            root.rootBackGUI.gameObject.SetActive(false);
             // The Main screen gets a backdrop only when the player owns a car.
             if (((scene != GarageSceneType.Main) || (Player.GetUserInfo().cars.Count != 0)) && (backName != string.Empty))
             {
                 GarageScene back = Resources.Load<GarageScene>("UI/Backs/" + backName);
-                Lib.AddObject<GarageScene>(back, component.rootBackGUI);
-                component.rootBackGUI.gameObject.SetActive(true);
+                Lib.AddObject<GarageScene>(back, root.rootBackGUI);
+                root.rootBackGUI.gameObject.SetActive(true);
             }
             if (vinyl != null)
             {
-                Lib.AddObject(vinyl, component.rootVinyls);
+                Lib.AddObject(vinyl, root.rootVinyls);
             }
 
             // Leaving for any non-Main screen forgets the open hood.
