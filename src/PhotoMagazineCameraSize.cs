@@ -29,12 +29,12 @@ public class PhotoMagazineCameraSize : MonoBehaviour
 		{
 			// Viewport coordinates depend on the current rect, so the corners are projected again
 			// after the first resize and the height is capped at 1.
-			Vector3 painttable = mCamera.WorldToViewportPoint(corner1.position);
-			Vector3 table = mCamera.WorldToViewportPoint(corner2.position);
-			mCamera.rect = new Rect(0.0f, 0.0f, Mathf.Abs(table.x-painttable.x), Mathf.Abs(table.y-painttable.y));
-			painttable = mCamera.WorldToViewportPoint(corner1.position);
-			table = mCamera.WorldToViewportPoint(corner2.position);
-			mCamera.rect = new Rect(0.0f, 0.0f, Mathf.Abs(table.x-painttable.x), Mathf.Min(1.0f,Mathf.Abs(table.y-painttable.y)));
+			Vector3 corner1Point = mCamera.WorldToViewportPoint(corner1.position);
+			Vector3 corner2Point = mCamera.WorldToViewportPoint(corner2.position);
+			mCamera.rect = new Rect(0.0f, 0.0f, Mathf.Abs(corner2Point.x-corner1Point.x), Mathf.Abs(corner2Point.y-corner1Point.y));
+			corner1Point = mCamera.WorldToViewportPoint(corner1.position);
+			corner2Point = mCamera.WorldToViewportPoint(corner2.position);
+			mCamera.rect = new Rect(0.0f, 0.0f, Mathf.Abs(corner2Point.x-corner1Point.x), Mathf.Min(1.0f,Mathf.Abs(corner2Point.y-corner1Point.y)));
 			
 			return true;
 		}
