@@ -64,8 +64,7 @@ public static void RemoveObjects( Transform root ) {
 public static string[] ParseStr( string data, string split ) {
     // Null is treated as empty, giving a one-element array holding an empty string.
     if( data == null ) data = string.Empty;
-	string[] list = data.Split( new string[]{split}, StringSplitOptions.None );
-	return list;
+	return data.Split( new string[]{split}, StringSplitOptions.None );
 }
 
 public static int StrToInt( string str ) {
@@ -108,8 +107,7 @@ public static string FloatToTime( float value ) {
 /// </summary>
 public static int TimeToFloat( string value ) {
 	string[] arrTime = value.Split( new string[]{":"}, StringSplitOptions.None );      
-	int time = Lib.StrToInt( arrTime[0] ) * 3600 + Lib.StrToInt( arrTime[1] ) * 60 + Lib.StrToInt( arrTime[2] );
-	return time;
+	return Lib.StrToInt( arrTime[0] ) * 3600 + Lib.StrToInt( arrTime[1] ) * 60 + Lib.StrToInt( arrTime[2] );
 }
 
 public static Vector3 ConvertPointToScreen( Vector3 point ) { 
@@ -138,13 +136,11 @@ public static Vector3 ConvertPointToScreenInt( Vector3 point ) {
 
 public static int GetArgInt( XmlNode node, string arg ) {
 	// A missing attribute throws, since the indexer returns null.
-	int val = StrToInt( node.Attributes[arg].Value );
-	return val;
+	return StrToInt( node.Attributes[arg].Value );
 }
 
 public static float GetArgFloat( XmlNode node, string arg ) {
-	float val = StrToFloat( node.Attributes[arg].Value );
-	return val;
+	return StrToFloat( node.Attributes[arg].Value );
 }
 
 public static string GetArgStr( XmlNode node, string arg ) {
