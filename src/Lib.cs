@@ -15,7 +15,7 @@ public static GameObject AddObject( GameObject obj, Transform parent ) {
 /// origin at unit scale.
 /// </summary>
 public static GameObject AddObject( GameObject obj, Transform parent, bool active ) {
-	GameObject newGameObject = Instantiate( obj ) as GameObject;  
+	GameObject newGameObject = Instantiate( obj );  
 	newGameObject.transform.parent = parent;
 	newGameObject.transform.localPosition = Vector3.zero;
 	newGameObject.transform.localRotation = Quaternion.identity ;
@@ -31,7 +31,7 @@ public static T AddObject<T>( T obj, Transform parent ) where T : Component {
 }
 
 public static T AddObject<T>( T obj, Transform parent, bool active ) where T : Component {
-	GameObject newGameObject = Instantiate( obj.gameObject ) as GameObject;  
+	GameObject newGameObject = Instantiate( obj.gameObject );  
 	newGameObject.transform.parent = parent;
 	newGameObject.transform.localPosition = Vector3.zero;
 	newGameObject.transform.localRotation = Quaternion.identity;

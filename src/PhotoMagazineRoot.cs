@@ -67,7 +67,7 @@ public class PhotoMagazineRoot : MonoBehaviour
 		if(go_prefab != null)
 		{
 			// Each view is a new prefab instance, destroyed once its picture is captured.
-			var go = GameObject.Instantiate(go_prefab) as GameObject;
+			var go = GameObject.Instantiate(go_prefab);
 			go.transform.parent = mInstance.transform;
 			go.transform.localPosition = Vector3.zero;
 			go.transform.localScale = Vector3.one;
