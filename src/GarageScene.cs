@@ -40,11 +40,11 @@ public class GarageScene : GameEvent
     private int vinylID;
     private int wheelID;
     private bool vinylSet;
+    private bool show;     
     /// <summary>
     /// Hood state is static, so it is shared by every GarageScene; one hood animation can run at a
     /// time across all backdrops.
     /// </summary>
-    private bool show;     
     private static bool mUnderhoodAnimationIsPlaying = false;
     public static Texture2D openCarImage = null;    
 
