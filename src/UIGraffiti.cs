@@ -20,7 +20,7 @@ public class UIGraffiti : GameEvent {
 	public UISlider slider;
 	public UITexture graffiti;
 	public Texture2D graffitiClear;
-	private Color32[] tmpTex;
+	private Color32[] savedPixels;
 	public bool show = false;
 	private int colorType;
 	private int mPos;
@@ -86,17 +86,17 @@ public class UIGraffiti : GameEvent {
 			}
 		}
 		// The first time the editor opens, the drawing starts as a copy of the blank texture.
-		// Later opens keep the current drawing and snapshot its pixels in tmpTex so Close can
+		// Later opens keep the current drawing and snapshot its pixels in savedPixels so Close can
 		// restore them.
 		if(!graffiti.gameObject.activeSelf) {
-			tmpTex = graffitiClear.GetPixels32();
-			Texture2D newDate = new Texture2D(graffitiClear.width, graffitiClear.height);
-			newDate.SetPixels32(tmpTex);
-			newDate.Apply();
-			graffiti.mainTexture = newDate;
+			savedPixels = graffitiClear.GetPixels32();
+			Texture2D newTexture = new Texture2D(graffitiClear.width, graffitiClear.height);
+			newTexture.SetPixels32(savedPixels);
+			newTexture.Apply();
+			graffiti.mainTexture = newTexture;
 			graffiti.gameObject.SetActive(true);
 		}
-		else tmpTex = (graffiti.mainTexture as Texture2D).GetPixels32();
+		else savedPixels = (graffiti.mainTexture as Texture2D).GetPixels32();
 	}
 
 	public void Hide() {
@@ -161,12 +161,12 @@ public class UIGraffiti : GameEvent {
 	public void Close() {
 		// Discards the edits by rebuilding the texture from the pixels saved when the editor was
 		// shown.
-		Texture2D newDate = new Texture2D(graffiti.mainTexture.width, graffiti.mainTexture.height);
-		newDate.SetPixels32(tmpTex);
-		newDate.Apply();
+		Texture2D newTexture = new Texture2D(graffiti.mainTexture.width, graffiti.mainTexture.height);
+		newTexture.SetPixels32(savedPixels);
+		newTexture.Apply();
 		// The discarded drawing's texture goes with it.
 		Destroy(graffiti.mainTexture);
-		graffiti.mainTexture = newDate;
+		graffiti.mainTexture = newTexture;
 		GameEventDispatcher.GameEvent(ClientEvent.GraffitiEditHide);
 	}
 
@@ -184,28 +184,28 @@ public class UIGraffiti : GameEvent {
 		deleteGraffiti = true;
 		Request.GetKey();
 		// The local drawing is cleared at once, without waiting for the key response.
-		Color32[] c = graffitiClear.GetPixels32();
-		Texture2D newDate = new Texture2D(graffitiClear.width, graffitiClear.height);
-		newDate.SetPixels32(c);
-		newDate.Apply();
-		graffiti.mainTexture = newDate;
+		Color32[] pixels = graffitiClear.GetPixels32();
+		Texture2D newTexture = new Texture2D(graffitiClear.width, graffitiClear.height);
+		newTexture.SetPixels32(pixels);
+		newTexture.Apply();
+		graffiti.mainTexture = newTexture;
 		GameEventDispatcher.GameEvent(ClientEvent.GraffitiEditHide);
 	}
 
 	private void DeleteGraffiti() {
 		DC_UserInfo userInfo = Player.GetUserInfo();
 		string url = AppConfig.GetDeleteImagePath(userInfo.infoUID, userInfo.infoUID, 0, token.key);
-		WWW www = new WWW(url);
+		new WWW(url);
 	}
 
 	private void SendGraffiti() {
 		DC_UserInfo userInfo = Player.GetUserInfo();
-		DC_UserInfo userInfo2 = Player.GetUserInfo();
+		DC_UserInfo targetInfo = Player.GetUserInfo();
 		if (Player.curFriend != null) {
-			userInfo2 = Player.curFriend.userInfo;
+			targetInfo = Player.curFriend.userInfo;
 		}
 		// The last argument is true when the editor has been open for more than 10 seconds.
-		string url = AppConfig.GetDrawingImageUploadPath(userInfo.infoUID, userInfo2.infoUID, 0, token.key, timer>10);
+		string url = AppConfig.GetDrawingImageUploadPath(userInfo.infoUID, targetInfo.infoUID, 0, token.key, timer>10);
 		SendImage(url);
 	}
 
