@@ -99,15 +99,15 @@ public class UISoundOptions : GameEvent
 	void CheckMusic()
 	{
 		// Needs an object named "Music" with an AudioSource in the scene.
-		AudioSource data = GameObject.Find("Music").GetComponent<AudioSource>();
+		AudioSource audio = GameObject.Find("Music").GetComponent<AudioSource>();
 		if (MainApp.music)
 		{
 			// Play only when stopped, so a paused track resumes without an extra start.
-			if (!data.isPlaying)
-				data.Play();
+			if (!audio.isPlaying)
+				audio.Play();
 		}
 		else
-			data.Pause();
+			audio.Pause();
 		
 		PlayerPrefs.SetInt("music", Convert.ToInt32(MainApp.music));
 	}
