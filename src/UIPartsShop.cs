@@ -114,9 +114,9 @@ public class UIPartsShop : GameEvent
 			part.carItem = player.userInfo.GetCarItemByType(part.typeID);
 			
             {
-                UIPartsShopItem obj = Lib.AddObject<UIPartsShopItem>(item, rootList, true);
-                obj.SetData(part);
-                obj.name = part.stringID;
+                UIPartsShopItem row = Lib.AddObject<UIPartsShopItem>(item, rootList, true);
+                row.SetData(part);
+                row.name = part.stringID;
                 cnt++;
             }
         }

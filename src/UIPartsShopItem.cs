@@ -122,9 +122,9 @@ public class UIPartsShopItem : MonoBehaviour
                 int i = 0;
                 // Pip i lights when grade >= i, so grade 0 already lights the first pip and grade
                 // 3 lights four.
-                foreach (GameObject obj in lightPoints)
+                foreach (GameObject point in lightPoints)
                 {
-                    obj.SetActive(part.carItem.grade >= i);
+                    point.SetActive(part.carItem.grade >= i);
                     i++;
                 }
             }
@@ -187,10 +187,10 @@ public class UIPartsShopItem : MonoBehaviour
             {
                 DC_DialogData data = new DC_DialogData();
                 data.icon = part.icon;
-                Player pl = UnityEngine.Object.FindObjectOfType<Player>();
+                Player player = UnityEngine.Object.FindObjectOfType<Player>();
                 data.title = LocaleManager.GetString("ITEM_FAST_INSTALL_TITLE");
                 data.text = LocaleManager.GetString("ITEM_FAST_INSTALL_INFO").Replace("%item%", part.name);
-                data.price = TextUtil.GetPriceEUR(pl.userInfo.carItemInstallPrice);
+                data.price = TextUtil.GetPriceEUR(player.userInfo.carItemInstallPrice);
                 data.textYes = LocaleManager.GetString("BTN_MSG_WINDOW_FASTINSTALL");
                 data.textNo = LocaleManager.GetString("BTN_MSG_WINDOW_CANCEL");
                 data.callBackYes = Install;

@@ -69,12 +69,12 @@ public class UIUserCarsWindow : GameEvent
 	/// </summary>
 	public void Align()
 	{
-		SpringPanel sp = rootList.parent.GetComponent<SpringPanel>();
-		if (sp == null)
+		SpringPanel springPanel = rootList.parent.GetComponent<SpringPanel>();
+		if (springPanel == null)
 			return;
 		
-		sp.target = new Vector3(-10, sp.target.y, sp.target.z);
-		sp.enabled = true;
+		springPanel.target = new Vector3(-10, springPanel.target.y, springPanel.target.z);
+		springPanel.enabled = true;
 	}
 	
 	private void UpdateList()
@@ -196,17 +196,17 @@ public class UIUserCarsWindow : GameEvent
 	
 	public void BuySlot()
 	{
-		DC_DialogData d = new DC_DialogData();
-		d.title = CyroNor.Utils.LocaleManager.GetString("GARAGE_CAR_LIST_BUY_SLOT_WIN_TITLE");
-		d.text = CyroNor.Utils.LocaleManager.GetString("GARAGE_CAR_LIST_BUY_SLOT_WIN_TEXT");
+		DC_DialogData dialog = new DC_DialogData();
+		dialog.title = CyroNor.Utils.LocaleManager.GetString("GARAGE_CAR_LIST_BUY_SLOT_WIN_TITLE");
+		dialog.text = CyroNor.Utils.LocaleManager.GetString("GARAGE_CAR_LIST_BUY_SLOT_WIN_TEXT");
 		// The slot price comes from the player's current data, so it is read each time the dialog
 		// opens.
-		d.price = TextUtil.GetCarSlotPrice(player.userInfo);
-		d.icon = iconSlot;
-		d.textYes = CyroNor.Utils.LocaleManager.GetString("BTN_MSG_WINDOW_BUY");
-		d.textNo = CyroNor.Utils.LocaleManager.GetString("BTN_MSG_WINDOW_CANCEL");
-		d.callBackYes = BuyCarSlot;
-		GameEventDispatcher.GameEvent(ClientEvent.WindowDialogShow, d);
+		dialog.price = TextUtil.GetCarSlotPrice(player.userInfo);
+		dialog.icon = iconSlot;
+		dialog.textYes = CyroNor.Utils.LocaleManager.GetString("BTN_MSG_WINDOW_BUY");
+		dialog.textNo = CyroNor.Utils.LocaleManager.GetString("BTN_MSG_WINDOW_CANCEL");
+		dialog.callBackYes = BuyCarSlot;
+		GameEventDispatcher.GameEvent(ClientEvent.WindowDialogShow, dialog);
 	}
 	
 	private void BuyCarSlot()

@@ -27,8 +27,8 @@ public class UIWallet : GameEvent
 	
 	private void Start()
 	{
-		LoaderFade lf = FindObjectOfType<LoaderFade>();
-		if (lf != null && !lf.firstLoad)
+		LoaderFade loaderFade = FindObjectOfType<LoaderFade>();
+		if (loaderFade != null && !loaderFade.firstLoad)
 		{
 			// Бывает, что этот скрипт рождается, когда все сообщения FirstLoad уже отправлены. Поэтому приходится проявлять инициативу и производить первую инициализацию, когда мы наверняка уже знаем есть ли у игрока первая покупка. Если она запоздает, то сработает UpdateData.
 			Init();
