@@ -47,8 +47,7 @@ public class UIGadgetWindow : GameEvent
 			labelPrice.text = "[01bdfe]" + labelPrice.text;
 		}
 		
-        Texture2D texture_image = Resources.Load<Texture2D>("Icons/Gadgets/" + data.stringID);
-		icon.mainTexture = texture_image;
+		icon.mainTexture = Resources.Load<Texture2D>("Icons/Gadgets/" + data.stringID);
 	}
 	
 	public void Hide()

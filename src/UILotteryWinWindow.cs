@@ -98,7 +98,7 @@ public class UILotteryWinWindow : GameEvent
 				// still sent without an image id.
 				try
 				{
-					XmlNode networkNode = (XmlNode)(CyroNor.TunerLife.Global.postImagesConfig[CyroNor.Social.SocialNetwork.NetworkType.StringID]);
+					XmlNode networkNode = CyroNor.TunerLife.Global.postImagesConfig[CyroNor.Social.SocialNetwork.NetworkType.StringID];
 					XmlNode gambleNode = networkNode["gamble"];
 					if((gambleNode != null) && !string.IsNullOrEmpty( gambleNode.InnerText ))
 					{

@@ -104,7 +104,7 @@ public class UINewLevelWindow : GameEvent {
                 // Any failure here (no config for this network, no "levelup" node) just leaves the
                 // post without an image instead of aborting it.
                 try {
-                    image = ((System.Xml.XmlNode)Global.postImagesConfig[SocialNetwork.NetworkType.StringID])["levelup"].InnerText;
+                    image = Global.postImagesConfig[SocialNetwork.NetworkType.StringID]["levelup"].InnerText;
                     if(!string.IsNullOrEmpty(image)) {
                         // Fills in the image folder and the level, so one template serves every
                         // level.

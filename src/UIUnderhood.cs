@@ -140,7 +140,7 @@ public class UIUnderhood : GameEvent
 							if (itemRepairAll != null)
 								if (mRepairAllPrice > 0)
 								{
-									GameObject objRepair = Lib.AddObject(itemRepairAll, rootList, true);
+									Lib.AddObject(itemRepairAll, rootList, true);
 									count ++;
 									repairAll = true;
 								}
@@ -155,8 +155,7 @@ public class UIUnderhood : GameEvent
 		// Runs at least once, so one shop tile is always added even when the list is full.
 		do 
 		{
-			GameObject obj = null;
-			obj = Lib.AddObject(itemShop, rootList, true);
+			Lib.AddObject(itemShop, rootList, true);
 			count ++;
 		}	while (count < MIN_PARTS_COUNT);
 		
