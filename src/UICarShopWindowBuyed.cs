@@ -61,7 +61,7 @@ public class UICarShopWindowBuyed : GameEvent
         labelMessage1.text = CyroNor.Utils.LocaleManager.GetString("CAR_BOUGHT_WIN_TEXT").Replace("%carname%", car.name).Replace("%reputation%", ((int)car.attrs.reputation).ToString());
         labelMessage2.text = CyroNor.Utils.LocaleManager.GetString("CAR_BOUGHT_WIN_BTN_BOAST");
 
-        // Posting is offered on every network except CUSTOM; the checkbox block is hidden
+        // Posting is offered on every network except UNITY_SOCIAL_API; the checkbox block is hidden
         // otherwise.
         mCanPost = SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API) == false;
 

@@ -58,8 +58,8 @@ public class UINewLevelWindow : GameEvent {
         labelText.text = CyroNor.Utils.LocaleManager.GetString("USER_LEVEL_REACHED_WIN_TEXT");
         labelLevel.text = data.level.ToString();
 
-        // For network type 100, posting is switched off and the share checkbox block is hidden.
-        mCanPost = !SocialNetwork.NetworkType.Equals(100);
+        // On UNITY_SOCIAL_API, posting is switched off and the share checkbox block is hidden.
+        mCanPost = !SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API);
 
         if (checkerBlock != null) {
             checkerBlock.SetActive(mCanPost);

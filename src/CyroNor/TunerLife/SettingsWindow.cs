@@ -78,7 +78,7 @@ namespace CyroNor.TunerLife
 			
 			GameEventDispatcher.GameEvent(ClientEvent.FaderShow);
 			
-			// Own and None both count as not logged in to a social network.
+			// NONE and UNITY_SOCIAL_API both count as not logged in to a social network.
 			bool logged_in = !SocialNetwork.NetworkType.Equals(SocialNetworkType.NONE) && !SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API);
 			
 			if(panelUser != null)
