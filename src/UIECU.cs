@@ -35,9 +35,9 @@ public class UIECU : GameEvent {
         
         labelPrice.text = LocaleManager.GetString("CPU_CHIP_APPLY_WIN_PRICE");
 		// The bonus is a percentage of the base torque: base 200 with a bonus of 10 gives 220.
-		float momentBase = car.momentBase + 0.01f * car.momentBonus * car.momentBase;
+		float momentCurrent = car.momentBase + 0.01f * car.momentBonus * car.momentBase;
 		// The fill is 0 at the model torque and 1 at the absolute maximum.
-		bar1.fillAmount = (momentBase - car.momentModel) / (car.momentAbsoluteMax - car.momentModel);
+		bar1.fillAmount = (momentCurrent - car.momentModel) / (car.momentAbsoluteMax - car.momentModel);
 		bar2.fillAmount = (car.momentMax - car.momentModel) / (car.momentAbsoluteMax - car.momentModel);
 
         DC_GlobalInfo info = Player.instance.calendar.GetInfo("customize.buyMoment");
@@ -59,7 +59,7 @@ public class UIECU : GameEvent {
             buttonApply.gameObject.SetActive(true);
             buttonRevert.gameObject.SetActive(true);
             labelPrice.gameObject.SetActive(true);
-            buttonApply.enabled = car.momentMax > momentBase;
+            buttonApply.enabled = car.momentMax > momentCurrent;
             buttonApply.SetState(buttonApply.enabled ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
             buttonRevert.enabled = car.momentBonus > 0;
             buttonRevert.SetState(buttonRevert.enabled ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);

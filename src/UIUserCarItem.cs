@@ -16,7 +16,7 @@ public class UIUserCarItem : MonoBehaviour
 	public UIToggle		toggle;
 	
 	private DC_CarData car;
-	private int indexCarID;
+	private int imageKey;
 	
 	public void SetData(DC_CarData car)
 	{
@@ -33,16 +33,16 @@ public class UIUserCarItem : MonoBehaviour
 		
 		// Key packs model and colour, e.g. model 12, colour 3 gives 12003; assumes colourID below
 		// 1000.
-		indexCarID = car.modelID*1000 + car.colorID;
-		if (!carSmallImages.ContainsKey(indexCarID))
+		imageKey = car.modelID*1000 + car.colorID;
+		if (!carSmallImages.ContainsKey(imageKey))
 		{
 			ImageLoader.Load(url, ImageLoaded);
 		}
 		else
 		{
-			texture.mainTexture = carSmallImages[indexCarID];
-			texture.width = carSmallImages[indexCarID].width;
-			texture.height = carSmallImages[indexCarID].height;
+			texture.mainTexture = carSmallImages[imageKey];
+			texture.width = carSmallImages[imageKey].width;
+			texture.height = carSmallImages[imageKey].height;
 		}
 
 		int price = car.priceRU;
@@ -55,8 +55,8 @@ public class UIUserCarItem : MonoBehaviour
 	private void ImageLoaded(DataImage data)
 	{
 		// The key is checked again because several rows can load the same image at once.
-		if (!carSmallImages.ContainsKey(indexCarID))
-			carSmallImages.Add(indexCarID, data.texture);
+		if (!carSmallImages.ContainsKey(imageKey))
+			carSmallImages.Add(imageKey, data.texture);
 
 		texture.mainTexture = data.texture;
 		texture.width = data.texture.width;

@@ -164,7 +164,7 @@ public class UIWinnersWindow : GameEvent
 		// Rows are rebuilt on every Show; the super winner row is kept and refilled, not
 		// recreated.
 		Lib.RemoveObjects(rootWinners);
-		gambleGet.winnersList.Sort(Sorting);
+		gambleGet.winnersList.Sort(CompareNewestFirst);
 		foreach (DC_GambleWinner winner in gambleGet.winnersList) 
 		{
 			UIWinner item = Lib.AddObject<UIWinner>(prefWinner, rootWinners, true);
@@ -187,10 +187,10 @@ public class UIWinnersWindow : GameEvent
 	/// Orders winners newest first by reading "hh:mm" as a number, for example "14:05" becomes 1405
 	/// and is placed before "09:30", 930. Across midnight this order does not hold.
 	/// </summary>
-	private int Sorting(DC_GambleWinner data1, DC_GambleWinner data2)
+	private int CompareNewestFirst(DC_GambleWinner data1, DC_GambleWinner data2)
 	{
-		int d1 = Lib.StrToInt(data1.time.Replace(":", ""));
-		return Lib.StrToInt(data2.time.Replace(":", "")).CompareTo(d1);
+		int time1 = Lib.StrToInt(data1.time.Replace(":", ""));
+		return Lib.StrToInt(data2.time.Replace(":", "")).CompareTo(time1);
 	}
 	
 	public void Hide()
