@@ -35,8 +35,8 @@ namespace CyroNor
 			UIDialogWindow wnd = panel.GetComponent<UIDialogWindow>();
 			QuestCompleteWindow script = panel.GetComponent<QuestCompleteWindow>();
 			
-			// Network type 100 disables posting and hides the share checkbox.
-			mCanPost = !SocialNetwork.NetworkType.Equals(100);
+			// The Unity social API disables posting and hides the share checkbox.
+			mCanPost = !SocialNetwork.NetworkType.Equals(SocialNetworkType.UNITY_SOCIAL_API);
 			if (script.checkerBlock != null)
 			{
 				script.checkerBlock.SetActive(mCanPost);
