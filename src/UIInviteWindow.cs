@@ -12,7 +12,7 @@ using Debug = CyroNor.Debug;
 /// own invite texts, and it also rebuilds when the invitable-friends response arrives.
 /// </summary>
 public class UIInviteWindow : UIPDABaseListController {
-	private const int ROWS_VISIVLE = 4;
+	private const int ROWS_VISIBLE = 4;
 	private const int ITEMS_IN_ROW = 3;
 
 	public UIPanel panel;
@@ -73,28 +73,28 @@ public class UIInviteWindow : UIPDABaseListController {
 	private void UpdateInvite() {
 		List<DC_User> inactiveUsers = User.GetFriendsNoApp();
 		
-		List<PDAUserCell> tmpArr = new List<PDAUserCell>();
+		List<PDAUserCell> totalList = new List<PDAUserCell>();
 		foreach(DC_User user in inactiveUsers) {
 			if(mTotalList!=null) {
 				PDAUserCell cell = FindUserCell(user);
 				// Reuses the existing cell for a friend so their selection survives the rebuild.
-				tmpArr.Add(cell!=null?cell:new PDAUserCell(user, false));
+				totalList.Add(cell!=null?cell:new PDAUserCell(user, false));
 			} else {
-				tmpArr.Add(new PDAUserCell(user, false));
+				totalList.Add(new PDAUserCell(user, false));
 			}
 		}
 		
-		mTotalList = tmpArr;
+		mTotalList = totalList;
 		UpdateList(inactiveUsers);
 	}
 	
 	private void UpdateList(List<DC_User> list) {
 		bool useSearch = searchInputField != null && ! string.IsNullOrEmpty(searchInputField.value);
-		string en_value = useSearch ? searchInputField.value.ToLower() : string.Empty;
+		string searchText = useSearch ? searchInputField.value.ToLower() : string.Empty;
 		
 		List<PDAUserCell> filteredList = new List<PDAUserCell>();
 		foreach(DC_User user in list) {
-			if(useSearch && ! user.networkInfo.first_name.ToLower().Contains(en_value) && ! user.networkInfo.last_name.ToLower().Contains(en_value)) {
+			if(useSearch && ! user.networkInfo.first_name.ToLower().Contains(searchText) && ! user.networkInfo.last_name.ToLower().Contains(searchText)) {
 				continue;
 			}
 			PDAUserCell cell = FindUserCell(user);
@@ -105,8 +105,8 @@ public class UIInviteWindow : UIPDABaseListController {
 		Lib.RemoveObjects(rootItems);
 		UIScrollViewPoolItem firstItem = null;
 		UIScrollViewPoolItem prev_pool_item = null;
-		// Creates a pooled row for each row of ITEMS_IN_ROW friends, at most ROWS_VISIVLE.
-		for (int i = 0; i * ITEMS_IN_ROW < mList.Count && i < ROWS_VISIVLE; i++)
+		// Creates a pooled row for each row of ITEMS_IN_ROW friends, at most ROWS_VISIBLE.
+		for (int i = 0; i * ITEMS_IN_ROW < mList.Count && i < ROWS_VISIBLE; i++)
 		{
 			UIScrollViewPoolItem pool_item = Lib.AddObject<UIScrollViewPoolItem>(gridItem, rootItems, true);
 			if(pool_item!=null) {
@@ -125,9 +125,9 @@ public class UIInviteWindow : UIPDABaseListController {
 
 
 				for(int j=0; j< ITEMS_IN_ROW; j++) {
-					int num = i * ITEMS_IN_ROW +j;
-					if(num < mList.Count) {
-						PDAUserCell cell = mList[num];
+					int cellIndex = i * ITEMS_IN_ROW +j;
+					if(cellIndex < mList.Count) {
+						PDAUserCell cell = mList[cellIndex];
 						UIFBInviteWindowItem flitem = Lib.AddObject<UIFBInviteWindowItem>(prefItem, pool_item.transform, true);
 						flitem.SetData(cell.user);
 						flitem.transform.localPosition = mSubItemPosition[j];
@@ -164,16 +164,16 @@ public class UIInviteWindow : UIPDABaseListController {
 				GameObject.Destroy(go);
 		}
 		for(int j=0; j< ITEMS_IN_ROW; j++) {
-			int num = pool_item.itemDataIndex * ITEMS_IN_ROW +j;
-			if(num >= mList.Count) break;
-			PDAUserCell cell = mList[num];
+			int cellIndex = pool_item.itemDataIndex * ITEMS_IN_ROW +j;
+			if(cellIndex >= mList.Count) break;
+			PDAUserCell cell = mList[cellIndex];
 			if(cell != null)
 			{
-				UIFBInviteWindowItem labitem = Lib.AddObject<UIFBInviteWindowItem>(prefItem, pool_item.transform, true);
-				labitem.SetData(cell.user);
-				labitem.transform.localPosition = mSubItemPosition[j];
-				labitem.selected = cell.selected;
-				labitem.controller = this;
+				UIFBInviteWindowItem flitem = Lib.AddObject<UIFBInviteWindowItem>(prefItem, pool_item.transform, true);
+				flitem.SetData(cell.user);
+				flitem.transform.localPosition = mSubItemPosition[j];
+				flitem.selected = cell.selected;
+				flitem.controller = this;
 			}
 		}
 		
