@@ -38,12 +38,12 @@ public class UIFriendList : GameEvent
 		buttonFriendAdd.gameObject.SetActive(false);
 		buttonFriendAdd.transform.parent = transform;
 		
-		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
+		bool showAuthPanel = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
 		if(authPanel != null)
 		{
-			authPanel.SetActive(notHas);			
+			authPanel.SetActive(showAuthPanel);			
 		}
-		rootFriends.gameObject.SetActive(!notHas);		
+		rootFriends.gameObject.SetActive(!showAuthPanel);		
 
 		
 
@@ -322,11 +322,11 @@ public class UIFriendList : GameEvent
 
 	public void Show()
 	{
-		bool notHas = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
-		authPanel.SetActive(notHas);			
-		rootFriends.parent.gameObject.SetActive(!notHas);		
+		bool showAuthPanel = (CyroNor.Social.SocialNetwork.NetworkType == CyroNor.Social.SocialNetworkType.UNITY_SOCIAL_API);
+		authPanel.SetActive(showAuthPanel);			
+		rootFriends.parent.gameObject.SetActive(!showAuthPanel);		
 		
-		if(!notHas)
+		if(!showAuthPanel)
 		{
 			// The list stays closed while the player has no car, or while the first update is
 			// still pending.
@@ -384,12 +384,12 @@ public class UIFriendList : GameEvent
 		// Tune mouse collision
 		over = false;
 		
-		RaycastHit mHit;
+		RaycastHit hit;
 		
-		Ray mRay = UICamera.currentCamera.ScreenPointToRay((Input.mousePosition));
+		Ray ray = UICamera.currentCamera.ScreenPointToRay((Input.mousePosition));
 		// The pointer counts as over the list only when the ray's first hit on that layer is the
 		// background itself.
-		if(Physics.Raycast(mRay, out mHit, Mathf.Infinity, mask) && mHit.collider.transform == background)
+		if(Physics.Raycast(ray, out hit, Mathf.Infinity, mask) && hit.collider.transform == background)
 		{
 			over = true;
 		}
