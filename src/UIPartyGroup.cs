@@ -46,40 +46,40 @@ public class UIPartyGroup : MonoBehaviour
 			// more.
 			UIPartyItem item = partyItems[index-1];
 			
-			int r1 = rating.rating;
-			int r2 = playerRating;
+			int entryValue = rating.rating;
+			int playerValue = playerRating;
 			
 			// Инвертируем рейтинг для гонок
 			if (ratingName == "races0" || ratingName == "races1")
 			{
-				r1 = -r1;
-				r2 = -r2;
+				entryValue = -entryValue;
+				playerValue = -playerValue;
 
-                if(r2 == 0)
-                    r2 = r1 - 1;
+                if(playerValue == 0)
+                    playerValue = entryValue - 1;
 			}
 
             // Once the player has taken a slot, each later slot shows the entry for the same
             // index, so that entry is shifted out of view.
-            if ((r1 > r2 && index < 6) || playerSetted)
+            if ((entryValue > playerValue && index < 6) || playerSetted)
 			{
                 item.SetData(index, ratingName, rating);
 				item.frame.SetActive(false);
 			}
 			else
 			{ // 用player填充
-				DC_Rating r = new DC_Rating();
-				r.networkinfo = Player.Data.networkInfo;
-				r.rating = playerRating;
+				DC_Rating playerEntry = new DC_Rating();
+				playerEntry.networkinfo = Player.Data.networkInfo;
+				playerEntry.rating = playerRating;
 				
                 // Sixth slot: the player is outside the top five, so the place is shown as 0.
                 if (index == 6)
 				{ // 不在这儿
-					item.SetData(0, ratingName, r);
+					item.SetData(0, ratingName, playerEntry);
 				}
 				else
 				{ // 玩家就是用来填充这个位置的
-					item.SetData(index, ratingName, r);
+					item.SetData(index, ratingName, playerEntry);
 				}
 				playerSetted = true;
 			}
