@@ -18,9 +18,9 @@ public class UIPDAQuest : MonoBehaviour
     {
         // The text is split on a literal backslash-n sequence, not on a newline; the first part is
         // the description, and the second part names tasks that come without a name.
-        string[] spl = quest.note.Split(new[] { "\\n" }, System.StringSplitOptions.RemoveEmptyEntries);
-        // If the note is empty or made only of separators, spl is empty and this throws.
-        quest.note = spl[0];
+        string[] noteParts = quest.note.Split(new[] { "\\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+        // If the note is empty or made only of separators, noteParts is empty and this throws.
+        quest.note = noteParts[0];
 
         labelNote.text = quest.note.Trim();
         // Only the first result is shown; a money reward turns on the matching currency label, and
@@ -55,8 +55,8 @@ public class UIPDAQuest : MonoBehaviour
         foreach (var questTask in quest.vars)
         {
             // This writes back into the quest data, so the name stays after a later SetData.
-            if (string.IsNullOrEmpty(questTask.name) && spl.Length > 1)
-                questTask.name = spl[1];
+            if (string.IsNullOrEmpty(questTask.name) && noteParts.Length > 1)
+                questTask.name = noteParts[1];
             var item = Lib.AddObject<UIPDAQuestTask>(prefQuestTask, rootList, true);
             item.SetData(questTask);
         }
