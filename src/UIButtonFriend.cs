@@ -14,19 +14,19 @@ public class UIButtonFriend : GameEvent
 	{
 		this.user = user;
 
-		string fn = user.networkInfo.first_name;
+		string firstName = user.networkInfo.first_name;
 		// Each name part is cut to 11 characters to fit the two-line label.
-		if(fn.Length > 11)
+		if(firstName.Length > 11)
 		{
-			fn = fn.Substring(0, 11);
+			firstName = firstName.Substring(0, 11);
 		}
-		string ln = user.networkInfo.last_name;
-		if(ln.Length > 11)
+		string lastName = user.networkInfo.last_name;
+		if(lastName.Length > 11)
 		{
-			ln = ln.Substring(0, 11);
+			lastName = lastName.Substring(0, 11);
 		}
 
-		labelName.text = fn + "\n" + ln;
+		labelName.text = firstName + "\n" + lastName;
 		labelLevel.text = user.level.ToString();
 		online.SetActive(user.networkInfo.online);
 		ImageLoader.Load(user.networkInfo.photo_small, OnImageLoaded, avatar);
