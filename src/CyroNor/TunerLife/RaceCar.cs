@@ -116,7 +116,7 @@ namespace CyroNor.TunerLife
 				if (string.IsNullOrEmpty(bundle_loader.error))
 				{
 					AssetBundle car_bundle = bundle_loader.assetBundle;
-					loaded_object = GameObject.Instantiate(car_bundle.mainAsset as GameObject) as GameObject;
+					loaded_object = GameObject.Instantiate(car_bundle.mainAsset as GameObject);
 					car_bundle.Unload(false);
 
 					loaded_object.transform.parent = mContainer.transform;
