@@ -69,7 +69,7 @@ namespace CyroNor
 			
 			if(window_prefab != null)
 			{
-				GameObject window = GameObject.Instantiate(window_prefab) as GameObject;
+				GameObject window = GameObject.Instantiate(window_prefab);
 				window.transform.localScale = Vector3.one;
 				
 				UIDialogWindow window_logic = window.GetComponent<UIDialogWindow>();

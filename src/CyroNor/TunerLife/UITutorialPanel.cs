@@ -26,7 +26,7 @@ namespace CyroNor.TunerLife
 			GameObject prefab = Resources.Load(prefab_path) as GameObject;
 			if (prefab != null)
 			{
-				GameObject result = GameObject.Instantiate(prefab) as GameObject;
+				GameObject result = GameObject.Instantiate(prefab);
 				UITutorialPanel component = result.AddComponent<UITutorialPanel>();
 				
 				result.SetLabelText("Label", text);
